@@ -1,0 +1,106 @@
+using System;
+using System.Runtime.ExceptionServices;
+using System.Runtime.InteropServices;
+using ManagedValneZa;
+
+namespace ManagedValneZa
+{
+    public class ManagedIntArray : IDisposable
+    {
+        private unsafe NativeIntArray* mUnManagedIntArray;
+
+        public unsafe ManagedIntArray()
+        {
+            // 24 bytes is also the size passed to delete when this array is released, and the two
+            // must match.
+            NativeIntArray* memory = (NativeIntArray*) Module1.@new(24ul);
+            bool constructed = false;
+            NativeIntArray* array;
+            try
+            {
+                if (memory != null)
+                {
+                    array = Module1.dpf(memory);
+                }
+                else
+                {
+                    array = null;
+                }
+                constructed = true;
+            }
+            finally
+            {
+                // If dpf throws, constructed stays false and the raw block is freed here. A null
+                // allocation leaves the held pointer null.
+                if (!constructed)
+                {
+                    Module1.delete((void*) memory, 24ul);
+                }
+            }
+            this.mUnManagedIntArray = array;
+            GC.KeepAlive(this);
+        }
+
+        private unsafe void ReleaseNativeArray()
+        {
+            NativeIntArray* array = this.mUnManagedIntArray;
+            // The null check makes a second release do nothing. Clearing the pointer afterwards
+            // stops a later call from freeing it again.
+            if (array != null)
+            {
+                Module1.dpg(array);
+                Module1.delete((void*) array, 24ul);
+                this.mUnManagedIntArray = null;
+            }
+            GC.KeepAlive(this);
+        }
+
+        public unsafe void AddInt(int iValueToAdd)
+        {
+            Module1.dph(this.mUnManagedIntArray, iValueToAdd);
+            // Keeps this object reachable until the native call returns, so the pointer is not
+            // released while in use.
+            GC.KeepAlive(this);
+        }
+
+        public unsafe void AddIntArray(NativeIntArray* iArray)
+        {
+            // Replaces the held pointer with the caller's. That array is then freed by this
+            // wrapper's release.
+            this.mUnManagedIntArray = iArray;
+        }
+
+        public unsafe int GetSize()
+        {
+            int size = Module1.dpi(this.mUnManagedIntArray);
+            GC.KeepAlive(this);
+            return size;
+        }
+
+        public unsafe int GetIntAt(int iPosition)
+        {
+            int value = Module1.dpj(this.mUnManagedIntArray, iPosition);
+            GC.KeepAlive(this);
+            return value;
+        }
+
+        [HandleProcessCorruptedStateExceptions]
+        protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
+        {
+            if (disposing)
+            {
+                ReleaseNativeArray();
+            }
+            else
+            {
+                ReleaseNativeArray();
+            }
+        }
+
+        public void Dispose()
+        {
+            this.Dispose(true);
+            GC.SuppressFinalize(this);
+        }
+    }
+}

@@ -1,0 +1,11 @@
+namespace ManagedValneZa
+{
+    using std;
+
+    /// <summary>
+    /// Declares no members, so it carries no state or behaviour.
+    /// </summary>
+    public class ManagedStringConverter
+    {
+    }
+}

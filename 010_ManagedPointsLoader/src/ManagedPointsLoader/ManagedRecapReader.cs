@@ -1,0 +1,9 @@
+namespace ManagedPointsLoader
+{
+    /// <summary>
+    /// Declares no members, holds no native pointer and is not disposable.
+    /// </summary>
+    public class ManagedRecapReader
+    {
+    }
+}
