@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using MELROZOStream.Input;
-using MELROZOStream.Output;
 
 namespace SelriLia
 {

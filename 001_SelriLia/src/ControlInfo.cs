@@ -25,7 +25,7 @@ namespace SelriLia
             void SetDialogName(string iDialogIdentifier);
         }
         
-        public static I Create(string internalName, string displayName, string loggingName, string imageFileName, MELROZOToolTip iMELROZOToolTip, bool isToolTipNecessary, bool isLoggingAllowed = true)
+        public static I Create(string internalName, string displayName, string loggingName, string imageFileName = null, MELROZOToolTip iMELROZOToolTip = null, bool isToolTipNecessary = false, bool isLoggingAllowed = true)
         {
             return new Concrete(internalName, displayName, loggingName, imageFileName, iMELROZOToolTip, isToolTipNecessary, isLoggingAllowed);
         }

@@ -21,7 +21,13 @@ namespace SelriLia
             None,
 
             /// <summary>when verity authenticates before any products</summary>
-            Gatekeeper
+            Gatekeeper,
+
+            /// <summary>a command that runs its own method without the product's licence gate</summary>
+            ExecuteMethod,
+
+            /// <summary>a command with no checking type</summary>
+            NotApplicable
         }
     }
 }

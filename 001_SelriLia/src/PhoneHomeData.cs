@@ -266,6 +266,11 @@ namespace SelriLia
 			EvaluationFeature = 14,
 			TrainingFeature = 15,
 			ListOfKnownFeatures = 20,
+			RngSeed = 21,
+			CheckCode = 22,
+			CheckCodeMustEqual = 23,
+			EncodingKey = 24,
+			EncodingKeyMustEqual = 25,
 		}
 
 		public interface IRO

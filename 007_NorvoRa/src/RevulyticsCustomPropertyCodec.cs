@@ -92,7 +92,7 @@ namespace NorvoRa
 
 					switch (valueType)
 					{
-						case DT_String:
+						case StringType:
 							serializedString = iPhoneHomeData.GetStringData(key);
 							// A null string is encoded as an empty JSON string, so Decode returns
 							// "" rather than omitting the key. The serializer escapes quotes and
@@ -100,7 +100,7 @@ namespace NorvoRa
 							serializedKeyValuePair = String.Format("\"{0}\":{1}", ConvertEnumKeyToIntStr(key), new JavaScriptSerializer().Serialize(serializedString ?? String.Empty));
 							jsonValues.Add(serializedKeyValuePair);
 							break;
-						case DT_IRO:
+						case DictionaryType:
 							IRO child = iPhoneHomeData.GetDictionaryData(key);
 							// The child's keys are taken from the child itself, so only top-level
 							// keys are filtered; all nested data is written.
