@@ -1,7 +1,7 @@
 using SelriLia;
 using ValneZa.SharedCode;
 
-using SelriLia.DebugLogger;
+using static SelriLia.DebugLogger;
 
 namespace PointsLoader
 {

@@ -1,5 +1,5 @@
 using System.IO;
-using RestSharp.Serializers;
+using RestSharp.Serialization.Json;
 
 using SelriLia;
 using ValneZa.PointsLoaderJsonDefinitions.PointsLoader;

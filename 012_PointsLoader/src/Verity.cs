@@ -15,6 +15,7 @@ namespace PointsLoader {
 
   public static class Verity {
     public static partial class Writer {
+      public interface IRO { }
       /// <summary>
       /// Writes point collections to batch files named from a counter template, optionally keeping
       /// only points inside an oriented box.
@@ -64,7 +65,7 @@ namespace PointsLoader {
         void WriteToFile(PointNodeCollection.IRO iPointCollection) {
           string filename = GetFileNameToWriteTo();
           if(String.IsNullOrEmpty(filename) == false) {
-            PointNodeCollection.WriteToFile(iPointCollection, filename);
+            PointNodeCollection.WriteToFile(iPointCollection, Path.Combine(mOutputPath, filename));
             // The counter advances only after a write, so each batch gets the next number in the
             // file name template.
             mCounter++;
@@ -238,6 +239,7 @@ namespace PointsLoader {
         }
 
         public static partial class VoxelManager {
+          public interface IRO { }
           public interface I : IRO {
             void Store(ref Point3D point3D, ref Color color, ref Vector3D vector3D);
             void FlushAllVoxelsToDisk();

@@ -1,9 +1,17 @@
 namespace ManagedPointsLoader
 {
     /// <summary>
-    /// Declares no members, holds no native pointer and is not disposable.
+    /// Holds no native pointer and is not disposable.
     /// </summary>
     public class ManagedRecapReader
     {
+        /// <summary>Iterates the scan's points that the filter (null: none) keeps, up to iBatchSize per batch.</summary>
+        public static unsafe PointBatchIterator CreatePointIterator(ManagedRecapScan iScan, ManagedFilterBase iFilter, int iBatchSize)
+        {
+            NativePointBatchIterator* iterator = Module1.xh(
+                (NativePointBatchIterator*) Module1.@new(16ul), iScan.GetNative(), iFilter == null ? null : iFilter.GetNative(), iBatchSize);
+            System.GC.KeepAlive(iScan);
+            return new PointBatchIterator(iterator);
+        }
     }
 }

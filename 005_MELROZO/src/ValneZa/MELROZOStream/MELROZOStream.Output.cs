@@ -1,0 +1,127 @@
+using System;
+using System.Collections.Generic;
+using System.Windows.Media.Media3D;
+using ManagedValneZa;
+using SelriLia;
+
+namespace ValneZa
+{
+    /// <summary>
+    /// The core's file streams (SelriLia.MELROZOStream names the interfaces). The binary ones go
+    /// through ManagedValneZa's native dp streams: the file starts with the format version, then the
+    /// values in write order (layout in ManagedValneZa's Module1). The C# data are written as
+    /// primitives: a location or vector as x, y, z doubles; a list as an int count and its items; an
+    /// int64 as two ints (high, low); a Guid as its string.
+    /// </summary>
+    public static partial class MELROZOStream
+    {
+        public static partial class Output
+        {
+            private class BinaryConcrete : SelriLia.MELROZOStream.Output.IRO
+            {
+                private readonly ManageddpOStream mStream;
+
+                public BinaryConcrete(string iFileName)
+                {
+                    mStream = new ManageddpOStream(iFileName);
+                }
+
+                /// <summary>A null string is written as the null marker only when iReplaceNullStringsWithStringRepresentingNull is true; else as an empty string.</summary>
+                public void WriteString(string writeString, bool? iReplaceNullStringsWithStringRepresentingNull = null)
+                {
+                    mStream.WriteString(writeString == null && iReplaceNullStringsWithStringRepresentingNull != true ? string.Empty : writeString);
+                }
+
+                public void WriteInt(int value)
+                {
+                    mStream.WriteInt(value);
+                }
+
+                public void WriteDouble(double iValue)
+                {
+                    mStream.WriteDouble(iValue);
+                }
+
+                public void WriteBool(bool iValue)
+                {
+                    mStream.WriteBool(iValue);
+                }
+
+                public void WriteVector(Vector3D iVector)
+                {
+                    WriteDouble(iVector.X);
+                    WriteDouble(iVector.Y);
+                    WriteDouble(iVector.Z);
+                }
+
+                public void WriteLocation(Point3D position)
+                {
+                    WriteVector((Vector3D)position);
+                }
+
+                public void WriteListOfLocations(IList<Point3D> positions)
+                {
+                    WriteInt(positions.Count);
+                    foreach (Point3D position in positions)
+                    {
+                        WriteLocation(position);
+                    }
+                }
+
+                public void WriteListOfVectors(IList<Vector3D> vectors)
+                {
+                    WriteInt(vectors.Count);
+                    foreach (Vector3D vector in vectors)
+                    {
+                        WriteVector(vector);
+                    }
+                }
+
+                public void WriteListOfIntegers(IList<int> integers)
+                {
+                    WriteInt(integers.Count);
+                    foreach (int integer in integers)
+                    {
+                        WriteInt(integer);
+                    }
+                }
+
+                public void WriteListOfDoubles(IList<double> listOfDoubles)
+                {
+                    WriteInt(listOfDoubles.Count);
+                    foreach (double value in listOfDoubles)
+                    {
+                        WriteDouble(value);
+                    }
+                }
+
+                public void WriteInt64(long value)
+                {
+                    WriteInt((int)(value >> 32));
+                    WriteInt((int)value);
+                }
+
+                public void WriteGuid(Guid id)
+                {
+                    WriteString(id.ToString());
+                }
+
+                public void WriteStreamableObject(MELROZOStreamable.I iObjectToStream)
+                {
+                    iObjectToStream.StreamTo(this);
+                }
+
+                public void Dispose()
+                {
+                    mStream.Dispose();
+                }
+            }
+
+            /// <summary>A binary writer on a new (or emptied) file; dispose it to close the file.</summary>
+            public static SelriLia.MELROZOStream.Output.IRO CreateBinary(string iFileName)
+            {
+                return new BinaryConcrete(iFileName);
+            }
+        }
+    }
+}

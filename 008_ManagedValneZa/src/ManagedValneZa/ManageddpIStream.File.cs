@@ -1,0 +1,61 @@
+using System;
+
+namespace ManagedValneZa
+{
+    public partial class ManageddpIStream
+    {
+        /// <summary>Opens the file and reads its format version; a missing file leaves the stream closed.</summary>
+        public unsafe ManageddpIStream(string iFileName)
+        {
+            this.mNativeReader = Module1.dpq((dpIStream*) Module1.@new((ulong) sizeof(dpIStream)), iFileName);
+            this.SetStream((dpStream*) this.mNativeReader);
+        }
+
+        /// <summary>Destroys the reader part; the base stream closes the file and frees the memory.</summary>
+        private unsafe void ReleaseNativeReader()
+        {
+            if (this.mNativeReader != null)
+            {
+                Module1.dpr(this.mNativeReader);
+                this.mNativeReader = null;
+            }
+            GC.KeepAlive(this);
+        }
+
+        public unsafe int ReadInt()
+        {
+            int result = Module1.dps(this.mNativeReader);
+            GC.KeepAlive(this);
+            return result;
+        }
+
+        public unsafe double ReadDouble()
+        {
+            double result = Module1.dpt(this.mNativeReader);
+            GC.KeepAlive(this);
+            return result;
+        }
+
+        public unsafe bool ReadBool()
+        {
+            bool result = Module1.dpu(this.mNativeReader);
+            GC.KeepAlive(this);
+            return result;
+        }
+
+        /// <summary>Null for a string written as null.</summary>
+        public unsafe string ReadString()
+        {
+            string result = Module1.dpv(this.mNativeReader);
+            GC.KeepAlive(this);
+            return result;
+        }
+
+        public unsafe bool IsAtEndOfFile()
+        {
+            bool result = Module1.dpw(this.mNativeReader);
+            GC.KeepAlive(this);
+            return result;
+        }
+    }
+}
