@@ -21,8 +21,8 @@ internal static unsafe class Module1
     internal static bool* __imp_gContractChecksOn;
     internal static bool* __imp_gContractWarningChecksOn;
 
-    private delegate void ContractReporter(cg* iMessage);
-    private static ContractReporter sContractReporter;
+    /// <summary>The native side's pointer to the function that takes contract messages (null: none).</summary>
+    private static delegate* unmanaged[Stdcall]<cg*, void> sContractReporter;
 
     static Module1()
     {
@@ -47,7 +47,7 @@ internal static unsafe class Module1
     /// <summary>Hands native contract messages to this function pointer (a ReportManagedContract).</summary>
     internal static void dqa(IntPtr iReporter)
     {
-        sContractReporter = (ContractReporter)Marshal.GetDelegateForFunctionPointer(iReporter, typeof(ContractReporter));
+        sContractReporter = (delegate* unmanaged[Stdcall]<cg*, void>)iReporter;
     }
 
     /// <summary>A failed native contract check: when checks are on, the message goes to the reporter.</summary>
