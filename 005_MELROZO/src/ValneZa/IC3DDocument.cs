@@ -1,0 +1,8 @@
+namespace ValneZa
+{
+    /// <summary>The product's own document.</summary>
+    public interface IC3DDocument
+    {
+        Units GetModelUnits();
+    }
+}
