@@ -1,8 +1,8 @@
 // Stand-in for the HASP licence runtime (Aladdin.HASP), with only the members 005 (MELROZO) and 014
 // (VerityLicenseInstaller) call. It ALWAYS REFUSES: no key is ever found, so every Login answers
-// FeatureNotFound whatever the feature or vendor code, and nothing (key, switch, date or setting) lets it
-// pass. Everything else answers as a runtime with no key would: there is never an open session, so
-// session information and key files cannot be read.
+// FeatureNotFound whatever the feature or vendor code, every licence update answers HaspNotFound, and
+// nothing (key, switch, date or setting) lets it pass. Everything else answers as a runtime with no key
+// would: there is never an open session, so session information and key files cannot be read.
 namespace Aladdin.HASP
 {
     public enum HaspStatus
@@ -64,6 +64,12 @@ namespace Aladdin.HASP
         public HaspStatus GetSessionInfo(string format, ref string info)
         {
             return HaspStatus.AccessDenied;
+        }
+
+        /// <summary>A licence update (V2C) finds no key to go to, so it is never applied.</summary>
+        public static HaspStatus Update(string updateData, ref string acknowledgeData)
+        {
+            return HaspStatus.HaspNotFound;
         }
 
         public HaspFile GetFile(HaspFileId fileId)

@@ -1,4 +1,4 @@
-using MELROZO.SharedCode.LicenseInfo;
+using static MELROZO.SharedCode.LicenseInfo;
 using SelriLia;
 using System.Drawing;
 using Verity_License_Installer.Properties;
@@ -37,6 +37,8 @@ namespace Verity_License_Installer
             string TryGetV2CToApply();
             int? TryGetEncryptionFeatureID();
         }
+
+        internal interface I : IRO { }
 
         /// <summary>
         /// Public methods forward to protected abstract v-methods, so each reseller only supplies

@@ -1,6 +1,5 @@
 using MELROZO.SharedCode;
-using MELROZO.SharedCode.LicenseInfo;
-using HaspNet;
+using static MELROZO.SharedCode.LicenseInfo;
 using System;
 using System.Windows.Forms;
 

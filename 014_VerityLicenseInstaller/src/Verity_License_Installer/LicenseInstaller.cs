@@ -1,4 +1,4 @@
-using MELROZO.SharedCode.LicenseInfo;
+using static MELROZO.SharedCode.LicenseInfo;
 using SelriLia;
 using System.IO;
 namespace Verity_License_Installer

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using SelriLia;
-using ValneZa.CollageWeb;
 namespace MELROZO.SharedCode
 {
     static partial class LicenseInfo
@@ -548,6 +547,8 @@ namespace MELROZO.SharedCode
 
                 }
                 
+                public interface I : SelriLia.LicenseChecker.Error.I { }
+
                 public enum ErrorID
                 {
                     DateMatching,

@@ -28,7 +28,7 @@ namespace MELROZO.SharedCode
 
         public static LicensingFlagManager Create()
         {
-            LicensingFlagManager oLicensingManager = null;
+            LicensingFlagManager oLicensingManager = new LicenseInfo.SafenetHasp(false);
 
             return oLicensingManager;
         }
