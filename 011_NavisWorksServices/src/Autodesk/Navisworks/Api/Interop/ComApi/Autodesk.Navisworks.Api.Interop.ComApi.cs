@@ -5,7 +5,6 @@ namespace Autodesk.Navisworks.Api.Interop.ComApi
     /// </summary>
     [System.Runtime.InteropServices.Guid("43716034-CC32-4917-9155-ED7D3B6ACEC0")]
     [System.Runtime.InteropServices.ComImport()]
-    [System.Runtime.InteropServices.TypeIdentifier()]
     [System.Reflection.DefaultMember("Item")]
     public interface InwCollBase : System.Collections.IEnumerable
     {
@@ -24,7 +23,6 @@ namespace Autodesk.Navisworks.Api.Interop.ComApi
     /// user-defined flag.
     /// </summary>
     [System.Runtime.InteropServices.Guid("AD5C4959-032C-4CE4-9FE6-68C1089A4C07")]
-    [System.Runtime.InteropServices.TypeIdentifier()]
     [System.Runtime.InteropServices.ComImport()]
     public interface InwGUIAttribute2 : InwGUIAttribute
     {
@@ -66,7 +64,6 @@ namespace Autodesk.Navisworks.Api.Interop.ComApi
     /// <summary>
     /// Collection of GUI attributes that can be enumerated in managed code.
     /// </summary>
-    [System.Runtime.InteropServices.TypeIdentifier()]
     [System.Runtime.InteropServices.Guid("93BBE079-8E92-4372-8675-46711F37FD8B")]
     [System.Runtime.InteropServices.ComImport()]
     [System.Reflection.DefaultMember("Item")]
@@ -87,7 +84,6 @@ namespace Autodesk.Navisworks.Api.Interop.ComApi
     /// <summary>
     /// Extends the GUI property node with calls that edit user-defined attributes by index.
     /// </summary>
-    [System.Runtime.InteropServices.TypeIdentifier()]
     [System.Runtime.InteropServices.ComImport()]
     [System.Runtime.InteropServices.Guid("27C88BFB-387A-4BE0-B71D-1EA1056CC281")]
     public interface InwGUIPropertyNode2 : Interop.ComApi.InwGUIPropertyNode
@@ -128,7 +124,6 @@ namespace Autodesk.Navisworks.Api.Interop.ComApi
     /// </summary>
     [System.Runtime.InteropServices.ComImport()]
     [System.Runtime.InteropServices.Guid("9DDD7BBB-ABDB-11D4-A05E-00B0D011BBC8")]
-    [System.Runtime.InteropServices.TypeIdentifier()]
     public interface InwLBox3f : Interop.ComApi.InwBase
     {
         /// <summary>
@@ -178,7 +173,6 @@ namespace Autodesk.Navisworks.Api.Interop.ComApi
     /// </summary>
     [System.Runtime.InteropServices.ComImport()]
     [System.Runtime.InteropServices.Guid("9DDD7BAC-ABDB-11D4-A05E-00B0D011BBC8")]
-    [System.Runtime.InteropServices.TypeIdentifier()]
     public interface InwLPos3f : Interop.ComApi.InwLBaseVec3f
     {
         [System.Runtime.InteropServices.DispId(0x60030000)]
@@ -231,7 +225,6 @@ namespace Autodesk.Navisworks.Api.Interop.ComApi
     /// Transform whose matrix comes back as a variant and must be cast by the caller.
     /// </summary>
     [System.Runtime.InteropServices.Guid("96E07BA0-5FDF-11D5-A06E-00B0D011BBC8")]
-    [System.Runtime.InteropServices.TypeIdentifier()]
     [System.Runtime.InteropServices.ComImport()]
     public interface InwLTransform3f : Interop.ComApi.InwBase
     {
@@ -254,7 +247,6 @@ namespace Autodesk.Navisworks.Api.Interop.ComApi
     /// </summary>
     [System.Runtime.InteropServices.ComImport()]
     [System.Runtime.InteropServices.Guid("2106EB10-AE4B-11D4-A05E-00B0D011BBC8")]
-    [System.Runtime.InteropServices.TypeIdentifier()]
     public interface InwLVec3f : Interop.ComApi.InwLBaseVec3f
     {
         [System.Runtime.InteropServices.DispId(0x60030000)]
@@ -309,7 +301,6 @@ namespace Autodesk.Navisworks.Api.Interop.ComApi
     [System.Runtime.InteropServices.ComImport()]
     [System.Reflection.DefaultMember("Item")]
     [System.Runtime.InteropServices.Guid("96E07B9D-5FDF-11D5-A06E-00B0D011BBC8")]
-    [System.Runtime.InteropServices.TypeIdentifier()]
     public interface InwNodeFragsColl : Interop.ComApi.InwCollBase
     {
         /// <summary>
@@ -329,7 +320,6 @@ namespace Autodesk.Navisworks.Api.Interop.ComApi
     /// View3DInfo.
     /// </summary>
     [System.Runtime.InteropServices.Guid("9DDD7BA9-ABDB-11D4-A05E-00B0D011BBC8")]
-    [System.Runtime.InteropServices.TypeIdentifier()]
     [System.Runtime.InteropServices.ComImport()]
     public interface InwNvCamera : Interop.ComApi.InwBase
     {
@@ -356,7 +346,6 @@ namespace Autodesk.Navisworks.Api.Interop.ComApi
     /// <summary>
     /// COM viewpoint that holds the camera.
     /// </summary>
-    [System.Runtime.InteropServices.TypeIdentifier()]
     [System.Runtime.InteropServices.ComImport()]
     [System.Runtime.InteropServices.Guid("9DDD7BA3-ABDB-11D4-A05E-00B0D011BBC8")]
     public interface InwNvViewPoint : Interop.ComApi.InwBase
