@@ -21,6 +21,11 @@ namespace ManagedPCL
 		Point3D mLocalOrigin;
 
 		#region Destructors and Init and Dispose
+		public unsafe ManagedElementPointClashCalculator()
+		{
+			mUnManagedElementPointClashCalculator = new ClosestPointCalculator().Init();
+		}
+
 		~ManagedElementPointClashCalculator() 
 		{
 			CleanUpUnmanagedResources();

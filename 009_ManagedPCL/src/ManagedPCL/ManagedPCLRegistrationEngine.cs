@@ -59,6 +59,11 @@ namespace ManagedPCL
 		PlanarRegressionFunction mMethodPassedToNative_PlanarRegression;
 		#endregion
 
+		public unsafe ManagedPCLRegistrationEngine()
+		{
+			mUnmanagedRegistrationEngine = new NativePCLRegistrationEngine().Init();
+		}
+
 		/// <summary>
 		/// Default Destructor for ManagedPCLRegistrationEngine 
 		/// </summary>

@@ -18,6 +18,15 @@ namespace ManagedPCL
 		/// Owned by this wrapper and nulled after deletion.
 		/// </summary>
 		private unsafe NativeIterationDataReader* mData;
+
+		/// <summary>
+		/// Reads the iteration data file iFileName; not readable when it cannot be opened.
+		/// </summary>
+		public unsafe ManagedRegistrationIterationData(string iFileName)
+		{
+			mData = new NativeIterationDataReader().Init(iFileName);
+		}
+
 		/// <summary>
 		/// This class has no finalizer, so the native reader is freed only when Dispose is called.
 		/// </summary>
