@@ -1,7 +1,7 @@
 using SelriLia;
 using ValneZa;
 using RestSharp;
-using RestSharp.Deserializers;
+using RestSharp.Serialization.Json;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -12,6 +12,7 @@ using System.Windows.Forms;
 using System.Windows.Media.Media3D;
 using TokenAccessInformation = ValneZa.Issue.TrackingSystem.TokenAccessInformation;
 using ProjectGroup = ValneZa.Issue.TrackingSystem.ProjectGroup;
+using Issue = ValneZa.Issue;
 
 namespace FieldBridge
 {
@@ -29,14 +30,14 @@ namespace FieldBridge
         {
             // A factory is registered rather than an instance, so the singleton is only built when
             // the interface is first requested.
-            Issue.TrackingSystem.RegisterTrackingSystemInterface(GetBIMTrackInterface);
+            Issue.TrackingSystem.FactoryTrackingSystemInterface.RegisterTrackingSystemInterface(GetBIMTrackInterface);
         }
 
         private static Issue.TrackingSystem.I GetBIMTrackInterface()
         {
             // Each call wraps the same singleton in a new APIBase.
             var lIssueTrackingSystemAPI = new Issue.TrackingSystem.APIBase(CreateOrGetBIMTrackSingleton());
-            return Issue.TrackingSystem.Create(
+            return Issue.TrackingSystem.FactoryTrackingSystemInterface.Create(
                             SCRIPTING_NAME,
                             lIssueTrackingSystemAPI,
                             ALWAYS_CREATE_MENU);
@@ -471,11 +472,11 @@ namespace FieldBridge
             /// </summary>
             private class ConcreteBIMTrackLink : IRO
             {
-                private const string mBaseURL = "https://api.bimtrackapp.co";
+                private static readonly string mBaseURL = Environment.GetEnvironmentVariable("VERITY_BIMTRACK_API_URL") ?? "https://api.bimtrackapp.co";
                 private const string mClientId = "YOUR_CLIENT_ID";
                 private const string mClientSecret = "YOUR_CLIENT_SECRET";
                 private const string mScope = "BIMTrack_Api offline_access";
-                private const string mAuthUrl = "https://auth.bimtrackapp.co";
+                private static readonly string mAuthUrl = Environment.GetEnvironmentVariable("VERITY_BIMTRACK_AUTH_URL") ?? "https://auth.bimtrackapp.co";
 
                 private const string mRedirectURI = "http://127.0.0.1";
                 private string mCodeVerifier;
@@ -619,7 +620,7 @@ namespace FieldBridge
 
                                 // A view mode other than Orthogonal or Perspective leaves both
                                 // camera objects non-null, with default positions and vectors.
-                                if (mode == View3DInfo.ViewMode.Orthogonal)
+                                if (mode == View3DInfo.ViewMode.Orthographic)
                                 {
                                     lOrthogonalCamera.CameraPosition = cameraPosition;
                                     lOrthogonalCamera.CameraDirection = lLookDirection;
@@ -679,7 +680,7 @@ namespace FieldBridge
                                 // The viewpoint description travels as a JSON part named
                                 // viewpointMetadata. The image file is added next to it as a
                                 // separate part.
-                                request.AddParameter("viewpointMetadata", request.JsonSerializer.Serialize(viewpointToCreate), "application/json", ParameterType.RequestBody);
+                                request.AddParameter("viewpointMetadata", new JsonSerializer().Serialize(viewpointToCreate), "application/json", ParameterType.RequestBody);
                             }
                             else
                             {

@@ -3,7 +3,7 @@ using ValneZa;
 using ValneZa.Issue.Attachment;
 using ValneZa.Issue.TrackingSystem;
 using RestSharp;
-using RestSharp.Deserializers;
+using RestSharp.Serialization.Json;
 using RestSharp.Serializers;
 using System;
 using System.Collections.Generic;

@@ -17,7 +17,7 @@ using System.Text;
 using System.Net;
 using System.Net.Http;
 using System.Net.Http.Headers;
-using RestSharp.Deserializers;
+using RestSharp.Serialization.Json;
 using System.Windows.Media.Media3D;
 using RestSharp.Extensions;
 
@@ -32,13 +32,13 @@ namespace FieldBridge
 
         public static void Initialize()
         {
-            ValneZa.Issue.TrackingSystem.RegisterTrackingSystemInterface(GetProcoreInterface);
+            ValneZa.Issue.TrackingSystem.FactoryTrackingSystemInterface.RegisterTrackingSystemInterface(GetProcoreInterface);
         }
 
         private static ValneZa.Issue.TrackingSystem.I GetProcoreInterface()
         {
             var apiBase = new ValneZa.Issue.TrackingSystem.APIBase(CreateOrGetProcoreSingleton());
-            return ValneZa.Issue.TrackingSystem.Create(SCRIPTING_NAME, apiBase, ALWAYS_CREATE_MENU);
+            return ValneZa.Issue.TrackingSystem.FactoryTrackingSystemInterface.Create(SCRIPTING_NAME, apiBase, ALWAYS_CREATE_MENU);
         }
 
         public static ValneZa.Issue.TrackingSystem.Imp.Base CreateOrGetProcoreSingleton()
@@ -559,7 +559,7 @@ namespace FieldBridge
                 private static string mSandBoxClientID = "YOUR_SANDBOX_CLIENT_ID";
                 private static string mSandBoxClientSecret = "YOUR_SANDBOX_CLIENT_SECRET";
 
-                private static string mBaseURL = "https://api.procore.com";
+                private static string mBaseURL = Environment.GetEnvironmentVariable("VERITY_PROCORE_URL") ?? "https://api.procore.com";
                 private static string mClientID = "YOUR_CLIENT_ID";
                 private static string mRedirectURL = "http://localhost";
                 private static string mClientSecret = "YOUR_CLIENT_SECRET";
@@ -2008,7 +2008,7 @@ namespace FieldBridge
                     private string GetCameraDataInBCFFormat(Product.I iProduct)
                     {
                         string retString;
-                        var serializer = new RestSharp.Serializers.JsonSerializer();
+                        var serializer = new RestSharp.Serialization.Json.JsonSerializer();
 
                         var viewMode = mCameraInfo.GetCurrentViewMode();
                         var cameraData = ViewpointCameraData.CreateGenericViewPoint(mCameraInfo, mTargetUnit, iProduct);

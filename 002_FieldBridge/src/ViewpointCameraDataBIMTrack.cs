@@ -1,8 +1,6 @@
 using System;
-using SelriLia.View3DInfo;
+using SelriLia;
 using ValneZa;
-using ValneZa.Product;
-using ValneZa.ViewpointCameraData;
 
 namespace FieldBridge
 {

@@ -30,7 +30,7 @@ namespace NavisWorksServices
             IPoint3D rotation = null;
             MELROZOEulerAngles.I eulerAngles = null;
 
-            if(MELROZOMath.TryCalculateEulerAngles(iTransform.Value, ref eulerAngles))
+            if(MELROZOMath.TryCalculateEulerAngles(iTransform.Value, out eulerAngles))
             {
                 rotation = SectionBoxPoint3D.Create(eulerAngles.Alpha.Value, eulerAngles.Beta.Value, eulerAngles.Gamma.Value);
             }
