@@ -122,7 +122,7 @@ namespace NavisWorksServices
 
                         string fileName = NavisworksUtilities.GetSourceFile(item);
 
-                        rtn = NavisworksScanCloud.CreateRCSFormat(item, fileName, point, unit, iNotifyFirstTimeElementSeenThisSession);
+                        rtn = NavisworksScanCloud.CreateRCSFormat(item, fileName, point, unit, iNotifyFirstTimeElementSeenThisSession, null);
                     }
                     else
                     {

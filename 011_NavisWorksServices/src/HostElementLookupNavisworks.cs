@@ -4,9 +4,9 @@ namespace NavisWorksServices
     using Autodesk.Navisworks.Api.DocumentParts;
     using SelriLia;
     using ValneZa;
-    using ValneZa.HostElementLookup;
-    using ValneZa.HostElementLookup.HostElementInfo;
-    using ValneZa.HostElementLookup.HostElementInfo.Builder;
+    using static ValneZa.HostElementLookup;
+    using static ValneZa.HostElementLookup.HostElementInfo;
+    using static ValneZa.HostElementLookup.HostElementInfo.Builder;
     using System;
     using System.Collections.Generic;
     using System.Collections.ObjectModel;

@@ -1562,7 +1562,7 @@ namespace NavisWorksServices
             try
             {
                 RestResponse toDeserialize = new RestResponse() { Content = rawData };
-                deserializedClippingPlanes = new RestSharp.Deserializers.JsonDeserializer().Deserialize<NavisworksSectionBox>(toDeserialize);
+                deserializedClippingPlanes = new RestSharp.Serialization.Json.JsonDeserializer().Deserialize<NavisworksSectionBox>(toDeserialize);
 
                 if (!deserializedClippingPlanes.Enabled)
                 {

@@ -119,6 +119,8 @@ namespace NavisWorksServices
                                             NavisworksElement.I
     {
         private readonly NavisworksDocument mDocument; 
+        /// <summary>The GUID written on items that are not model elements (MarkAsUninteresting).</summary>
+        private static readonly Guid mModelItemIsNotAModelElementGUID = new Guid("b3e5f0a1-7c2d-4e69-8f14-5a6d0c9e2b77");
         
         /// <summary>
         /// Null when the wrapped item is missing or disposed.
@@ -535,7 +537,7 @@ namespace NavisWorksServices
             bool wasInTransaction = mDocument.IsActiveTransaction;
             if (!wasInTransaction)
             {
-                using (Transaction existingOrNewTransaction = mDocument.BeginTransaction("Verity Transform"))
+                using (MELROZOTransaction.I existingOrNewTransaction = mDocument.BeginTransaction("Verity Transform"))
                 {
                     retVal = TranformAsDesigned(value, cachedMesh);
                 }

@@ -722,7 +722,7 @@ namespace NavisWorksServices
           Angle? angle = value.AsAAngle();
           if (angle != null) {
             propertyName += " (deg)";
-            variantData = VariantData.FromDouble(angle.Value.GetValueIn(Angle.Unit.Degrees));
+            variantData = VariantData.FromDouble(angle.Value.GetValueIn(Angle.Unit.DEGREES));
           } else {
             CONTRACTS.Fail("is not an area");
           }

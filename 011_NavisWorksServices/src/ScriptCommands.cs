@@ -1,6 +1,6 @@
 using System;
 using SelriLia;
-using SelriLia.Command;
+using static SelriLia.Command;
 using Autodesk.Navisworks.Api;
 
 namespace NavisWorksServices

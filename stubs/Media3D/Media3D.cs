@@ -40,6 +40,7 @@ namespace System.Windows.Media.Media3D
         }
 
         public static Vector3D Multiply(Vector3D v, double s) => v * s;
+        public static Vector3D Multiply(double s, Vector3D v) => v * s;
         public static Vector3D Multiply(Vector3D v, Matrix3D m) => m.Transform(v);
         public static Vector3D Add(Vector3D a, Vector3D b) => a + b;
         public static Vector3D Subtract(Vector3D a, Vector3D b) => a - b;

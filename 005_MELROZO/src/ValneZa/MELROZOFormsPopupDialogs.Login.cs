@@ -14,13 +14,13 @@ namespace ValneZa
         {
             using (var form = new Form { Text = "Sign in", FormBorderStyle = FormBorderStyle.FixedDialog, MaximizeBox = false, MinimizeBox = false, StartPosition = FormStartPosition.CenterScreen, ClientSize = new Size(320, 150) })
             {
-                var message = new Label { Text = iIsFirstAttempt ? "Enter your user name and password." : "The sign-in failed. Please try again.", Location = new Point(10, 10), AutoSize = true };
-                var userNameLabel = new Label { Text = "User name", Location = new Point(10, 43), AutoSize = true };
-                var userName = new TextBox { Name = "UserName", Text = ioUserName ?? "", Location = new Point(100, 40), Width = 210 };
-                var passwordLabel = new Label { Text = "Password", Location = new Point(10, 73), AutoSize = true };
-                var password = new TextBox { Name = "Password", UseSystemPasswordChar = true, Location = new Point(100, 70), Width = 210 };
-                var ok = new Button { Text = "OK", DialogResult = DialogResult.OK, Location = new Point(150, 110) };
-                var cancel = new Button { Text = "Cancel", DialogResult = DialogResult.Cancel, Location = new Point(235, 110) };
+                var message = new Label { Text = iIsFirstAttempt ? "Enter your user name and password." : "The sign-in failed. Please try again.", Location = new System.Drawing.Point(10, 10), AutoSize = true };
+                var userNameLabel = new Label { Text = "User name", Location = new System.Drawing.Point(10, 43), AutoSize = true };
+                var userName = new TextBox { Name = "UserName", Text = ioUserName ?? "", Location = new System.Drawing.Point(100, 40), Width = 210 };
+                var passwordLabel = new Label { Text = "Password", Location = new System.Drawing.Point(10, 73), AutoSize = true };
+                var password = new TextBox { Name = "Password", UseSystemPasswordChar = true, Location = new System.Drawing.Point(100, 70), Width = 210 };
+                var ok = new Button { Text = "OK", DialogResult = DialogResult.OK, Location = new System.Drawing.Point(150, 110) };
+                var cancel = new Button { Text = "Cancel", DialogResult = DialogResult.Cancel, Location = new System.Drawing.Point(235, 110) };
                 form.Controls.AddRange(new Control[] { message, userNameLabel, userName, passwordLabel, password, ok, cancel });
                 form.AcceptButton = ok;
                 form.CancelButton = cancel;

@@ -118,7 +118,7 @@ namespace ValneZa
 
                 public T ReadStreamableObject<T>(Func<SelriLia.MELROZOStream.Input.IRO, T> iUnstreamMethod) where T : class, MELROZOStreamable.I
                 {
-                    return iUnstreamMethod(this);
+                    return ReadBool() ? iUnstreamMethod(this) : null;
                 }
 
                 public void Dispose()

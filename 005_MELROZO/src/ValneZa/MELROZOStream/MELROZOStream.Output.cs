@@ -11,7 +11,8 @@ namespace ValneZa
     /// through ManagedValneZa's native dp streams: the file starts with the format version, then the
     /// values in write order (layout in ManagedValneZa's Module1). The C# data are written as
     /// primitives: a location or vector as x, y, z doubles; a list as an int count and its items; an
-    /// int64 as two ints (high, low); a Guid as its string.
+    /// int64 as two ints (high, low); a Guid as its string; a streamable object
+    /// as a bool (false for null), then what it writes.
     /// </summary>
     public static partial class MELROZOStream
     {
@@ -108,7 +109,11 @@ namespace ValneZa
 
                 public void WriteStreamableObject(MELROZOStreamable.I iObjectToStream)
                 {
-                    iObjectToStream.StreamTo(this);
+                    WriteBool(iObjectToStream != null);
+                    if (iObjectToStream != null)
+                    {
+                        iObjectToStream.StreamTo(this);
+                    }
                 }
 
                 public void Dispose()

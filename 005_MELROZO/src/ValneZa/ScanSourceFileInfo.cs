@@ -1,0 +1,51 @@
+namespace ValneZa
+{
+    /// <summary>Where a scan comes from: its file, the file-to-host transform and the host instance.</summary>
+    public static partial class ScanSourceFileInfo
+    {
+        public interface I
+        {
+            /// <summary>Null when not known.</summary>
+            string GetSourceFileName();
+
+            /// <summary>Null when not known.</summary>
+            FrameTransform.I GetTransformFromFileToHost();
+
+            string GetInstanceGuid();
+        }
+
+        public static I Create(string iSourceFileName, FrameTransform.I iTransformFromFileToHost, string iInstanceGuid)
+        {
+            return new Concrete(iSourceFileName, iTransformFromFileToHost, iInstanceGuid);
+        }
+
+        private class Concrete : I
+        {
+            private readonly string mSourceFileName;
+            private readonly FrameTransform.I mTransform;
+            private readonly string mInstanceGuid;
+
+            public Concrete(string iSourceFileName, FrameTransform.I iTransform, string iInstanceGuid)
+            {
+                mSourceFileName = iSourceFileName;
+                mTransform = iTransform;
+                mInstanceGuid = iInstanceGuid;
+            }
+
+            public string GetSourceFileName()
+            {
+                return mSourceFileName;
+            }
+
+            public FrameTransform.I GetTransformFromFileToHost()
+            {
+                return mTransform;
+            }
+
+            public string GetInstanceGuid()
+            {
+                return mInstanceGuid;
+            }
+        }
+    }
+}

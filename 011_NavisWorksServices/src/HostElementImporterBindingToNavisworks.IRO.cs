@@ -1,0 +1,9 @@
+namespace NavisWorksServices
+{
+    internal static partial class HostElementImporterBindingToNavisworks
+    {
+        public interface IRO : ValneZa.HostElementImporter.Binding.HostApp.IRO
+        {
+        }
+    }
+}

@@ -1,0 +1,11 @@
+using ValneZa;
+
+namespace NavisWorksServices
+{
+    public static partial class NavisworksTransaction
+    {
+        public interface I : HostTransaction.I
+        {
+        }
+    }
+}
