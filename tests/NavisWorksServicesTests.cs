@@ -155,7 +155,7 @@ public class NavisWorksServicesTests : IDisposable
         Assert.Null(VerityProperty(Item(0, "Wall 1"), "Note"));
         document.PushPropertiesToHost(wall, new HashSet<Property.Key.I> { status }, null, null);
         Assert.Equal(string.Empty, wall.GetPropertyValue(status).ToString());
-        Assert.False(Item(0, "Wall 1").GetUserFilteredPropertyCategories().Any(c => c.DisplayName == "Verity"));
+        Assert.DoesNotContain(Item(0, "Wall 1").GetUserFilteredPropertyCategories(), c => c.DisplayName == "Verity");
 
         wall.SetOpacity(0.25);
         Assert.Equal(0.75, body.PermanentTransparency);
