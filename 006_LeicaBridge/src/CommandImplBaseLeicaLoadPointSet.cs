@@ -1,5 +1,5 @@
 using SelriLia;
-using SelriLia.Command;
+using static SelriLia.Command;
 using System;
 using System.IO;
 

@@ -32,15 +32,32 @@ namespace RecapStandIn
         public double[] Min { get; private set; }
         public double[] Max { get; private set; }
         public long PointCount { get; private set; }
+        /// <summary>The ids of the selected scans, in file order, each once.</summary>
+        public List<string> ScanIds { get; private set; }
+        private byte[] mContents;
 
         /// <summary>Null when the file cannot be read or holds no scan with this id.</summary>
         public static PlainPointScan Open(string iFileName, string iScanId)
         {
             if (!File.Exists(iFileName))
                 return null;
-            var scan = new PlainPointScan { FileName = iFileName, ScanId = iScanId, UnitName = "Meters", Min = new double[3], Max = new double[3] };
+            return Open(new PlainPointScan { FileName = iFileName, ScanId = iScanId });
+        }
+
+        /// <summary>The same for a file's contents held in memory.</summary>
+        public static PlainPointScan Open(byte[] iContents, string iScanId)
+        {
+            return iContents == null ? null : Open(new PlainPointScan { mContents = iContents, ScanId = iScanId });
+        }
+
+        private static PlainPointScan Open(PlainPointScan scan)
+        {
+            scan.UnitName = "Meters";
+            scan.Min = new double[3];
+            scan.Max = new double[3];
+            scan.ScanIds = new List<string>();
             bool found = false, allStructured = true;
-            using (var reader = new PointReader(iFileName, iScanId))
+            using (var reader = scan.OpenPoints())
             {
                 PlainPoint p;
                 while (reader.TryReadLine(out p, true))
@@ -59,6 +76,8 @@ namespace RecapStandIn
                 {
                     found = true;
                     allStructured &= section.Structured;
+                    if (!scan.ScanIds.Contains(section.Id))
+                        scan.ScanIds.Add(section.Id);
                     if (scan.Origin == null)
                         scan.Origin = section.Origin;
                 }
@@ -74,7 +93,7 @@ namespace RecapStandIn
         /// <summary>A new reader over the points of this scan, from the first.</summary>
         public PointReader OpenPoints()
         {
-            return new PointReader(FileName, ScanId);
+            return mContents != null ? new PointReader(new StreamReader(new MemoryStream(mContents)), ScanId) : new PointReader(FileName, ScanId);
         }
     }
 
@@ -97,8 +116,13 @@ namespace RecapStandIn
         internal bool LineIsPoint;
 
         public PointReader(string iFileName, string iScanId)
+            : this(new StreamReader(iFileName), iScanId)
         {
-            mReader = new StreamReader(iFileName);
+        }
+
+        internal PointReader(StreamReader iReader, string iScanId)
+        {
+            mReader = iReader;
             mScanId = iScanId;
         }
 

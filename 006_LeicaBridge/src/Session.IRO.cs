@@ -1,0 +1,9 @@
+namespace LeicaBridge
+{
+    internal static partial class Session
+    {
+        public interface IRO
+        {
+        }
+    }
+}
