@@ -1,0 +1,80 @@
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.Windows.Media.Media3D;
+using ValneZa.Messages;
+
+namespace ValneZa
+{
+    /// <summary>
+    /// A large point set read in batches through vGetData (the points in LoadOptions.Units, already placed);
+    /// each loading starts again from the first point (vReset).
+    /// </summary>
+    public abstract class HostPointSetLargeBase : IHostPointSetLarge, IDisposable
+    {
+        /// <summary>The most points asked for at once.</summary>
+        private const int BATCH_SIZE = 100000;
+
+        protected HostPointSetLargeBase(BoundingBox iBoundingBox)
+        {
+            BoundingBox = iBoundingBox;
+            LoadOptions = new LoadOptions();
+        }
+
+        public BoundingBox BoundingBox { get; }
+
+        /// <summary>How the points are loaded: the loader sets the units it wants them in.</summary>
+        public LoadOptions LoadOptions { get; set; }
+
+        public bool IsEmpty()
+        {
+            return BoundingBox.IsEmpty();
+        }
+
+        public PointSetLoaded.Iterator.IRO GetPointSetLoaded()
+        {
+            vReset();
+            return new Batches(this);
+        }
+
+        public void Dispose()
+        {
+            vDispose();
+        }
+
+        /// <summary>Appends the next points, at most iMaxNumberOfPoints, to the (empty) lists.</summary>
+        protected abstract void vGetData(int iMaxNumberOfPoints, List<Point3D> locations, List<Color> colors, List<Vector3D> normals);
+
+        protected abstract void vReset();
+
+        protected abstract void vDispose();
+
+        private class Batches : PointSetLoaded.Iterator.IRO
+        {
+            private readonly HostPointSetLargeBase mSet;
+
+            public Batches(HostPointSetLargeBase iSet)
+            {
+                mSet = iSet;
+            }
+
+            public PointSetLoaded TryGetNext()
+            {
+                var locations = new List<Point3D>();
+                var colors = new List<Color>();
+                var normals = new List<Vector3D>();
+                mSet.vGetData(BATCH_SIZE, locations, colors, normals);
+                if (locations.Count == 0)
+                {
+                    return null;
+                }
+                var builder = new PointSetLoaded.Builder(mSet.BoundingBox);
+                for (int i = 0; i < locations.Count; i++)
+                {
+                    builder.AddPoint(locations[i], colors[i], normals[i]);
+                }
+                return builder.Create();
+            }
+        }
+    }
+}
