@@ -256,7 +256,7 @@ namespace NavisWorksPlugin
             switch (name)
             {
                 case ValneZa.Registrationstrings.ApplicationStrings.AlrinorLicenseServer:
-                    ovverideExecutionMethod = () => { LicenseDialogs.ShowAlrinorLicenseServerAddressDialog(); };
+                    ovverideExecutionMethod = () => { LicenseDialogs.ShowLeicaLicenseServerAddressDialog(); };
                     break;
             }
 

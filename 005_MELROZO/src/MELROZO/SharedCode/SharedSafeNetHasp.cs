@@ -3,10 +3,10 @@ using System.Runtime.CompilerServices;
 using Aladdin.HASP;
 using IxlaTorDLL.License;
 using SelriLia;
-using SelriLia.LicenseChecker;
-using SelriLia.LicenseChecker.Error;
-using LicenseInfo;
-using LicenseInfo.Response;
+using static SelriLia.LicenseChecker;
+using static SelriLia.LicenseChecker.Error;
+using static MELROZO.SharedCode.LicenseInfo;
+using static MELROZO.SharedCode.LicenseInfo.Response;
 using IxlaTorDLL.License.Checker;
 
 namespace MELROZO.SharedCode

@@ -1,7 +1,7 @@
 using SelriLia;
 using ValneZa;
 using MELROZO.SharedCode;
-using MELROZO.SharedCode.LicenseInfo;
+using static MELROZO.SharedCode.LicenseInfo;
 using System;
 using System.Collections.Generic;
 using System.Text;

@@ -1,0 +1,13 @@
+namespace SynchroBridge
+{
+    /// <summary>
+    /// The SynchroBridge module is not part of this product's code: its entry point only has to be there
+    /// for the loader to call, and does nothing.
+    /// </summary>
+    public static class DllMain
+    {
+        public static void Initialize()
+        {
+        }
+    }
+}
