@@ -57,7 +57,7 @@ public class LeicaBridgeTests : IDisposable
             }
             Nw.Application.Automation.OpenFile(Path.Combine(iDir, "site.json"));
             Nw.Application.Automation.AppendFile(Path.Combine(iDir, "cloud.cwprj"));
-            using (var document = new NavisworksDocument(Nw.Application.ActiveDocument, new TestProduct()))
+            using (var document = new NavisworksDocument(Nw.Application.ActiveDocument, VerityCore.VerityProduct.SingletonInstance))
             {
                 foreach (IHostScanCloud scan in document.GetScanClouds(null, false))
                 {
@@ -78,17 +78,6 @@ public class LeicaBridgeTests : IDisposable
                 points.AddRange(batch.GetLocations().Select(p => string.Format(System.Globalization.CultureInfo.InvariantCulture, "{0:0.###},{1:0.###},{2:0.###}", p.X, p.Y, p.Z)));
             return string.Join(" ", points);
         }
-    }
-
-    private class TestProduct : Product.I
-    {
-        public bool IsHostApplicationEnabled(ApplicationController.HostApplication iHostApplication, bool iShowMessages) => false;
-        public IDictionary<string, SelriLia.HostToolbarButtonViewModel.I> GetHostViewModels() => null;
-        public void AddHostDocument(IHostDocument iHostDocument) { }
-        public IC3DDocument GetActiveDocument() => null;
-        public string GetApplicationName() => "Verity";
-        public SoftwareVersionManager.IRO GetSoftwareVersionManager() => null;
-        public string GetBuildIdString() => string.Empty;
     }
 
     private List<string> RunIn(string iApplicationBase)

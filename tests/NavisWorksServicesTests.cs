@@ -12,7 +12,7 @@ using Nw = Autodesk.Navisworks.Api;
 [Collection("Navisworks host")]
 public class NavisWorksServicesTests : IDisposable
 {
-    private const string Model = @"{ ""units"": ""Meters"", ""name"": ""Site"", ""children"": [
+    internal const string Model = @"{ ""units"": ""Meters"", ""name"": ""Site"", ""children"": [
         { ""name"": ""Wall 1"", ""class"": ""Composite Object"", ""composite"": true, ""children"": [
             { ""name"": ""Body"", ""class"": ""Solid"", ""color"": [0.8, 0.2, 0.2],
               ""triangles"": [ [0,0,0, 4,0,0, 4,0,3], [0,0,0, 4,0,3, 0,0,3] ] } ] },
@@ -49,12 +49,12 @@ public class NavisWorksServicesTests : IDisposable
         foreach (string model in iModelFiles.Skip(1))
             Nw.Application.Automation.AppendFile(PathOf(model));
         Assert.True(Nw.Application.ActiveDocument.TrySaveFile(PathOf("project.nwf")));
-        var document = new NavisworksDocument(Nw.Application.ActiveDocument, new TestProduct());
+        var document = new NavisworksDocument(Nw.Application.ActiveDocument, VerityCore.VerityProduct.SingletonInstance);
         mDocuments.Add(document);
         return document;
     }
 
-    private static Nw.ModelItem Item(int iModel, params string[] iNames)
+    internal static Nw.ModelItem Item(int iModel, params string[] iNames)
     {
         Nw.ModelItem item = Nw.Application.ActiveDocument.Models.ElementAt(iModel).RootItem;
         foreach (string name in iNames)
@@ -179,7 +179,7 @@ public class NavisWorksServicesTests : IDisposable
         Assert.True(Nw.Application.ActiveDocument.TrySaveFile(PathOf("project.nwf")));
         document.Dispose();
         Nw.Application.Automation.OpenFile(PathOf("project.nwf"));
-        document = new NavisworksDocument(Nw.Application.ActiveDocument, new TestProduct());
+        document = new NavisworksDocument(Nw.Application.ActiveDocument, VerityCore.VerityProduct.SingletonInstance);
         mDocuments.Add(document);
         document.SelectItems(new HashSet<Guid> { wallGuid, scanGuid });
         Assert.Equal(new[] { "Wall 1", "b" }, SelectedNames());
@@ -229,17 +229,5 @@ public class NavisWorksServicesTests : IDisposable
                 return null;
             }
         }
-    }
-
-    /// <summary>Stands in for the product (a later part).</summary>
-    private class TestProduct : Product.I
-    {
-        public bool IsHostApplicationEnabled(ApplicationController.HostApplication iHostApplication, bool iShowMessages) => false;
-        public IDictionary<string, SelriLia.HostToolbarButtonViewModel.I> GetHostViewModels() => null;
-        public void AddHostDocument(IHostDocument iHostDocument) { }
-        public IC3DDocument GetActiveDocument() => null;
-        public string GetApplicationName() => "Verity";
-        public SoftwareVersionManager.IRO GetSoftwareVersionManager() => null;
-        public string GetBuildIdString() => string.Empty;
     }
 }

@@ -10,19 +10,6 @@ using Xunit;
 
 public class RevulyticsBridgeTests
 {
-    // Only the three members the bridge reads: the product class itself comes with the plug-in.
-    class ProductDouble : Product.I, SoftwareVersionManager.IRO
-    {
-        public string GetApplicationName() { return "Verity"; }
-        public SoftwareVersionManager.IRO GetSoftwareVersionManager() { return this; }
-        public string GetApplicationVersionTag() { return "3.1"; }
-        public string GetBuildIdString() { return "3.1.0.42"; }
-        public bool IsHostApplicationEnabled(ApplicationController.HostApplication iHostApplication, bool iShowMessages) { throw new NotImplementedException(); }
-        public IDictionary<string, HostToolbarButtonViewModel.I> GetHostViewModels() { throw new NotImplementedException(); }
-        public void AddHostDocument(IHostDocument iHostDocument) { throw new NotImplementedException(); }
-        public IC3DDocument GetActiveDocument() { throw new NotImplementedException(); }
-    }
-
     static readonly PhoneHomeData.DataId[] Sent =
     {
         PhoneHomeData.DataId.RngSeed, PhoneHomeData.DataId.LicenseType, PhoneHomeData.DataId.ExpirationDate,
@@ -54,10 +41,10 @@ public class RevulyticsBridgeTests
             RevulyticsBridge.DllMain.Initialize();
             var manager = new PhoneHomeCallerManager();
 
-            manager.PhoneHome(null, config, new ProductDouble());
+            manager.PhoneHome(null, config, VerityCore.VerityProduct.SingletonInstance);
             Assert.False(File.Exists(log));
 
-            manager.PhoneHome(data, config, new ProductDouble());
+            manager.PhoneHome(data, config, VerityCore.VerityProduct.SingletonInstance);
             string[] fields = Assert.Single(File.ReadAllLines(log)).Split('\t').Select(Unescape).ToArray();
             Assert.Equal(new[] { "License", "Check", "Version", "2" }, fields.Take(4));
             Assert.Equal(Sent.Select(id => id.ToString()), fields.Skip(4).Where((f, i) => i % 2 == 0));
@@ -71,7 +58,7 @@ public class RevulyticsBridgeTests
             Assert.True(data.Equals(decoded));
 
             // The SDK stays stopped after the first upload: a later call sends nothing.
-            manager.PhoneHome(data, config, new ProductDouble());
+            manager.PhoneHome(data, config, VerityCore.VerityProduct.SingletonInstance);
             Assert.Single(File.ReadAllLines(log));
         }
         finally

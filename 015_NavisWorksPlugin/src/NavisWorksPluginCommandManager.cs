@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using ValneZa.Product;
 using VerityCore;
 using RomeoCore;
 using GateKeeper;

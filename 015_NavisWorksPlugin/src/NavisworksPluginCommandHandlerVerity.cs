@@ -6,6 +6,7 @@ using Autodesk.Navisworks.Api.Plugins;
 using SelriLia;
 using System;
 using GateKeeper;
+using Registrationstrings = ValneZa.Registrationstrings;
 
 namespace NavisWorksPlugin
 {

@@ -3,7 +3,8 @@
 // Loads the plug-in assemblies found in the Plugins folder beside it (registered by their [Plugin]
 // attributes), opens the model files into the active document (the first opened, the others appended),
 // shows the model tree (selecting a node sets the current selection; Ctrl adds to it) and a button per
-// [Command] of each command-handler plug-in, and runs the add-in plug-in named on the command line.
+// [Command] of each command-handler plug-in (F1 on a focused button shows the command's help), and runs
+// the add-in plug-in named on the command line.
 using System;
 using System.Collections.Generic;
 using System.Drawing;
@@ -132,6 +133,16 @@ namespace Roamer
                         if (record.LoadPlugin() is CommandHandlerPlugin handler)
                             handler.ExecuteCommand(command.Id);
                     });
+                    // F1 on a focused button asks the plug-in for the command's help.
+                    button.KeyDown += (s, e) =>
+                    {
+                        if (e.KeyCode == Keys.F1)
+                            Run(() =>
+                            {
+                                if (record.LoadPlugin() is CommandHandlerPlugin handler)
+                                    handler.TryShowCommandHelp(command.Id);
+                            });
+                    };
                     mCommands.Controls.Add(button);
                 }
             }

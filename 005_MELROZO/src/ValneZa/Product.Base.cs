@@ -1,0 +1,69 @@
+using System;
+using System.Collections.Generic;
+
+namespace ValneZa
+{
+    public static partial class Product
+    {
+        /// <summary>
+        /// What every product shares: its document (the Verity items and the host document they come
+        /// from) and its version, that of the assembly the product is built in.
+        /// </summary>
+        public abstract class Base : I
+        {
+            private readonly MELROZODocument mDocument = new MELROZODocument();
+
+            protected abstract bool vIsHostApplicationEnabled(ApplicationController.HostApplication iHostApplication, bool iShowMessages);
+
+            protected abstract IDictionary<string, SelriLia.HostToolbarButtonViewModel.I> vGetHostViewModels();
+
+            protected abstract string vGetApplicationName();
+
+            public bool IsHostApplicationEnabled(ApplicationController.HostApplication iHostApplication, bool iShowMessages)
+            {
+                return vIsHostApplicationEnabled(iHostApplication, iShowMessages);
+            }
+
+            public IDictionary<string, SelriLia.HostToolbarButtonViewModel.I> GetHostViewModels()
+            {
+                return vGetHostViewModels();
+            }
+
+            /// <summary>The host document the items are taken from (the last one added).</summary>
+            public void AddHostDocument(IHostDocument iHostDocument)
+            {
+                mDocument.SetHostDocument(iHostDocument);
+            }
+
+            public IC3DDocument GetActiveDocument()
+            {
+                return mDocument;
+            }
+
+            protected MELROZODocument GetDocument()
+            {
+                return mDocument;
+            }
+
+            public string GetApplicationName()
+            {
+                return vGetApplicationName();
+            }
+
+            public SoftwareVersionManager.IRO GetSoftwareVersionManager()
+            {
+                return SoftwareVersionManager.Create(GetVersion());
+            }
+
+            public string GetBuildIdString()
+            {
+                return GetVersion().ToString();
+            }
+
+            private Version GetVersion()
+            {
+                return GetType().Assembly.GetName().Version;
+            }
+        }
+    }
+}
