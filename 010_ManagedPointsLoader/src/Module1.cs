@@ -102,6 +102,13 @@ internal static unsafe class Module1
             oMinMax[i] = ((ScanData*)iScan)->mMinMax[i];
     }
 
+    /// <summary>RecapScan::GetOrigin: the scanner position x, y, z into oOrigin.</summary>
+    internal static void xs(RecapScan* iScan, double* oOrigin)
+    {
+        for (int i = 0; i < 3; i++)
+            oOrigin[i] = Scan(iScan).Origin[i];
+    }
+
     /// <summary>RecapScan::GetUnitName (the SDK's names are the core's unit names)</summary>
     internal static string xd(RecapScan* iScan)
     {

@@ -13,6 +13,10 @@ namespace ValneZa
     {
         public static string CreateClippingPlanesString(ISectionBox iSectionBox, bool iEnable)
         {
+            if (iSectionBox == null)
+            {
+                return "{\"Type\":\"ClipPlaneSet\",\"Version\":1,\"Enabled\":" + (iEnable ? "true" : "false") + "}";
+            }
             IPoint3D c = iSectionBox.Center, r = iSectionBox.Rotation, s = iSectionBox.Size;
             return "{\"Type\":\"ClipPlaneSet\",\"Version\":1,\"OrientedBox\":{\"Type\":\"OrientedBox3D\",\"Version\":1,\"Box\":["
                 + Triple(c.X - s.X / 2, c.Y - s.Y / 2, c.Z - s.Z / 2) + "," + Triple(c.X + s.X / 2, c.Y + s.Y / 2, c.Z + s.Z / 2)

@@ -30,6 +30,15 @@ namespace ManagedPointsLoader
             return new ValneZa.BoundingBox(new Point3D(minMax[0], minMax[1], minMax[2]), new Point3D(minMax[3], minMax[4], minMax[5]));
         }
 
+        /// <summary>The scanner's position, in the scan's own units.</summary>
+        public unsafe Point3D GetScannerLocation()
+        {
+            double* origin = stackalloc double[3];
+            Module1.xs(mNativeRecapScan, origin);
+            GC.KeepAlive(this);
+            return new Point3D(origin[0], origin[1], origin[2]);
+        }
+
         public unsafe string GetUnitTypeInMELROZOName()
         {
             string result = Module1.xd(mNativeRecapScan);
