@@ -233,6 +233,7 @@ public class NavisWorksServicesTests : IDisposable
     {
         File.WriteAllText(PathOf("recap.rcs"), "units Millimeters\norigin 500 0 0\nstructured\n0 0 0 255 0 0\n2000 0 0 0 255 0\n2000 2000 0\n");
         Open("site.json", "recap.rcs");
+        RecapBridge.DllMain.Initialize(); // the loader's call behind the licence registers the ReCap importer
         var binder = ModelManager.Create().GetBinders().OfType<HostElementImporterBindingToNavisworks.I>()
             .Single(b => b.GetType().DeclaringType == typeof(HostElementImporterBinderRecap));
         Nw.ModelItem item = Item(1, "0");

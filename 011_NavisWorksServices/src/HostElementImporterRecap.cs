@@ -12,12 +12,12 @@ namespace NavisWorksServices
     /// ReCap binder (HostElementImporterBinderRecap) around a creator whose point-set getter reads
     /// the scan file through the ReCap reader (ManagedPointsLoader).
     /// </summary>
-    internal static class HostElementImporterRecap
+    public static class HostElementImporterRecap
     {
         private static readonly Concrete sSingleton = new Concrete();
 
         /// <summary>Registers the importer; the manager keeps it once however often this is called.</summary>
-        internal static void Initialize()
+        public static void Initialize()
         {
             ValneZa.HostElementImporter.Manager.Register(sSingleton);
         }

@@ -149,7 +149,6 @@ namespace NavisWorksServices
                 // tries binders in order and keeps the first non-null result, so this binder wins
                 // whenever it accepts an item.
                 this.AddBinder(HostElementImporterBinderRCSScan.Create());
-                HostElementImporterRecap.Initialize();
 
                 // If there is no factory, only the RCS binder is available, and the contract
                 // failure reports it.

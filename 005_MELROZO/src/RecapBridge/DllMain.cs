@@ -1,13 +1,14 @@
 namespace RecapBridge
 {
     /// <summary>
-    /// The RecapBridge module is not part of this product's code: its entry point only has to be there
-    /// for the loader to call, and does nothing.
+    /// The ReCap bridge's entry point: the loader calls it behind the licence, and it registers the
+    /// ReCap importer (NavisWorksServices.HostElementImporterRecap) with the core's importer manager.
     /// </summary>
     public static class DllMain
     {
         public static void Initialize()
         {
+            NavisWorksServices.HostElementImporterRecap.Initialize();
         }
     }
 }
