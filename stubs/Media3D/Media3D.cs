@@ -24,35 +24,16 @@ namespace System.Windows.Media.Media3D
             X /= length; Y /= length; Z /= length;
         }
 
-        public void Negate() { X = -X; Y = -Y; Z = -Z; }
-
         public static double DotProduct(Vector3D a, Vector3D b) => a.X * b.X + a.Y * b.Y + a.Z * b.Z;
 
         public static Vector3D CrossProduct(Vector3D a, Vector3D b) =>
             new Vector3D(a.Y * b.Z - a.Z * b.Y, a.Z * b.X - a.X * b.Z, a.X * b.Y - a.Y * b.X);
 
-        /// <summary>Angle between the two vectors in degrees.</summary>
-        public static double AngleBetween(Vector3D a, Vector3D b)
-        {
-            a.Normalize(); b.Normalize();
-            double dot = Math.Max(-1.0, Math.Min(1.0, DotProduct(a, b)));
-            return Math.Acos(dot) * 180.0 / Math.PI;
-        }
-
-        public static Vector3D Multiply(Vector3D v, double s) => v * s;
         public static Vector3D Multiply(double s, Vector3D v) => v * s;
-        public static Vector3D Multiply(Vector3D v, Matrix3D m) => m.Transform(v);
-        public static Vector3D Add(Vector3D a, Vector3D b) => a + b;
-        public static Vector3D Subtract(Vector3D a, Vector3D b) => a - b;
 
-        public static Vector3D operator +(Vector3D a, Vector3D b) => new Vector3D(a.X + b.X, a.Y + b.Y, a.Z + b.Z);
-        public static Vector3D operator -(Vector3D a, Vector3D b) => new Vector3D(a.X - b.X, a.Y - b.Y, a.Z - b.Z);
-        public static Vector3D operator -(Vector3D v) => new Vector3D(-v.X, -v.Y, -v.Z);
         public static Vector3D operator *(Vector3D v, double s) => new Vector3D(v.X * s, v.Y * s, v.Z * s);
         public static Vector3D operator *(double s, Vector3D v) => v * s;
         public static Vector3D operator /(Vector3D v, double s) => new Vector3D(v.X / s, v.Y / s, v.Z / s);
-        public static Vector3D operator *(Vector3D v, Matrix3D m) => m.Transform(v);
-        public static Point3D operator +(Vector3D v, Point3D p) => p + v;
         public static explicit operator Point3D(Vector3D v) => new Point3D(v.X, v.Y, v.Z);
 
         public static bool operator ==(Vector3D a, Vector3D b) => a.X == b.X && a.Y == b.Y && a.Z == b.Z;
@@ -70,17 +51,12 @@ namespace System.Windows.Media.Media3D
         public double Y { get; set; }
         public double Z { get; set; }
 
-        public void Offset(double dx, double dy, double dz) { X += dx; Y += dy; Z += dz; }
-
         public static Point3D Add(Point3D p, Vector3D v) => p + v;
         public static Vector3D Subtract(Point3D a, Point3D b) => a - b;
-        public static Point3D Subtract(Point3D p, Vector3D v) => p - v;
-        public static Point3D Multiply(Point3D p, Matrix3D m) => m.Transform(p);
 
         public static Point3D operator +(Point3D p, Vector3D v) => new Point3D(p.X + v.X, p.Y + v.Y, p.Z + v.Z);
         public static Point3D operator -(Point3D p, Vector3D v) => new Point3D(p.X - v.X, p.Y - v.Y, p.Z - v.Z);
         public static Vector3D operator -(Point3D a, Point3D b) => new Vector3D(a.X - b.X, a.Y - b.Y, a.Z - b.Z);
-        public static Point3D operator *(Point3D p, Matrix3D m) => m.Transform(p);
         public static explicit operator Vector3D(Point3D p) => new Vector3D(p.X, p.Y, p.Z);
 
         public static bool operator ==(Point3D a, Point3D b) => a.X == b.X && a.Y == b.Y && a.Z == b.Z;
@@ -168,17 +144,9 @@ namespace System.Windows.Media.Media3D
 
         public static Matrix3D operator *(Matrix3D a, Matrix3D b) => Multiply(a, b);
 
-        public void Append(Matrix3D m) { this = this * m; }
-        public void Prepend(Matrix3D m) { this = m * this; }
-
         public void Translate(Vector3D offset)
         {
             this = this * new Matrix3D(1, 0, 0, 0, 0, 1, 0, 0, 0, 0, 1, 0, offset.X, offset.Y, offset.Z, 1);
-        }
-
-        public void Scale(Vector3D scale)
-        {
-            this = this * new Matrix3D(scale.X, 0, 0, 0, 0, scale.Y, 0, 0, 0, 0, scale.Z, 0, 0, 0, 0, 1);
         }
 
         public void Rotate(Quaternion q) { this = this * RotationOf(q); }
@@ -206,23 +174,11 @@ namespace System.Windows.Media.Media3D
             return new Point3D(x, y, z);
         }
 
-        public void Transform(Point3D[] points)
-        {
-            for (int i = 0; i < points.Length; i++) points[i] = Transform(points[i]);
-        }
-
         /// <summary>Vectors ignore the translation.</summary>
         public Vector3D Transform(Vector3D v) => new Vector3D(
             v.X * M11 + v.Y * M21 + v.Z * M31,
             v.X * M12 + v.Y * M22 + v.Z * M32,
             v.X * M13 + v.Y * M23 + v.Z * M33);
-
-        public double Determinant
-        {
-            get { double[] inv; return Inverse(out inv); }
-        }
-
-        public bool HasInverse => Math.Abs(Determinant) > double.Epsilon;
 
         public void Invert()
         {
@@ -283,7 +239,6 @@ namespace System.Windows.Media.Media3D
 
     public class AxisAngleRotation3D : Rotation3D
     {
-        public AxisAngleRotation3D() { Axis = new Vector3D(0, 1, 0); }
         public AxisAngleRotation3D(Vector3D axis, double angle) { Axis = axis; Angle = angle; }
 
         public Vector3D Axis { get; set; }
@@ -295,42 +250,21 @@ namespace System.Windows.Media.Media3D
     public abstract class Transform3D
     {
         public abstract Matrix3D Value { get; }
-        public Point3D Transform(Point3D p) => Value.Transform(p);
         public Vector3D Transform(Vector3D v) => Value.Transform(v);
     }
 
     public class RotateTransform3D : Transform3D
     {
-        public RotateTransform3D() { Rotation = new AxisAngleRotation3D(); }
         public RotateTransform3D(Rotation3D rotation) { Rotation = rotation; }
-        public RotateTransform3D(Rotation3D rotation, Point3D center)
-        {
-            Rotation = rotation; CenterX = center.X; CenterY = center.Y; CenterZ = center.Z;
-        }
 
         public Rotation3D Rotation { get; set; }
-        public double CenterX { get; set; }
-        public double CenterY { get; set; }
-        public double CenterZ { get; set; }
 
-        public override Matrix3D Value
-        {
-            get
-            {
-                Matrix3D m = Matrix3D.Identity;
-                m.Translate(new Vector3D(-CenterX, -CenterY, -CenterZ));
-                m.Rotate(Rotation.Quaternion);
-                m.Translate(new Vector3D(CenterX, CenterY, CenterZ));
-                return m;
-            }
-        }
+        public override Matrix3D Value => Matrix3D.RotationOf(Rotation.Quaternion);
     }
 
     public class TranslateTransform3D : Transform3D
     {
-        public TranslateTransform3D() { }
         public TranslateTransform3D(double offsetX, double offsetY, double offsetZ) { OffsetX = offsetX; OffsetY = offsetY; OffsetZ = offsetZ; }
-        public TranslateTransform3D(Vector3D offset) : this(offset.X, offset.Y, offset.Z) { }
 
         public double OffsetX { get; set; }
         public double OffsetY { get; set; }

@@ -169,7 +169,7 @@ namespace RecapStandIn
                 mCurrent.Structured = true;
             else if (items.Length == 4 && items[0] == "origin" && numbers == 3)
                 mCurrent.Origin = new[] { v[1], v[2], v[3] };
-            else if (numbers == items.Length && (numbers == 3 || numbers == 6 || numbers == 9))
+            else if (numbers == items.Length && (numbers == 3 || ((numbers == 6 || numbers == 9) && IsColour(v[3]) && IsColour(v[4]) && IsColour(v[5]))))
             {
                 if (!Selected(mCurrent))
                     return true;
@@ -188,6 +188,11 @@ namespace RecapStandIn
             else if (!iSkipBadLines)
                 throw new FormatException("line " + mLineNumber + ": not a line of the plain point format");
             return true;
+        }
+
+        private static bool IsColour(double iValue)
+        {
+            return iValue >= 0 && iValue <= 255;
         }
 
         private void Note(Section iSection)

@@ -2,7 +2,7 @@
  * 004_RUISDK551's RUISDK class loads at run time, built by the build with gcc as a shared object under
  * that name. It exports the 33 entry points the wrapper looks up (cdecl; a C# bool arrives as a 32-bit
  * int; strings are NUL-terminated UTF-8), keeps the SDK's state machine (the numbers of RUIState in
- * 004_RUISDK551/src/RUITypes.cs), copies every string it is given and hands out strings and arrays it
+ * 004_RUISDK551/src/RUITypes.cs), copies every string it keeps and hands out strings and arrays it
  * allocates itself, released with ruiFree. It sends nothing anywhere: each tracked event is appended as
  * one line to the file named by the environment variable VERITY_RUISDK_EVENT_LOG (nothing is written
  * when it is unset or empty). Line format, fields separated by TAB:
@@ -36,25 +36,14 @@ enum { RESULT_OK = 0, RESULT_INVALID_SDK = 1, RESULT_INVALID_ARGUMENT = 2, RESUL
 typedef struct { const char *name; const char *value; } NameValuePair;
 typedef struct { const char *className; const char *methodName; const char *exceptionMessage;
                  const char *stackTrace; } ExceptionEvent;
-typedef struct { uint32_t id; char *value; } CustomProperty;
-
+/* Only what a call answers from is kept: configuration, product data, proxy, custom properties and
+ * sessions would go to the server with the events, and there is none. */
 typedef struct {
-    uint32_t shimType;
-    int registerDefaultReachOutHandler;
     int state;
     int optedOut;
-    char *configFilePath, *productID, *appName, *serverURL, *aesKeyHex;
-    int protocol, multiSessionEnabled, reachOutOnAutoSync;
-    char *proxyAddress, *proxyUsername, *proxyPassword;
-    uint16_t proxyPort;
-    char *productEdition, *productLanguage, *productVersion, *productBuildNum;
     int licenseData[LICENSE_VALUES];
     char *licenseKey;
-    CustomProperty *customProperties;
-    size_t customPropertyCount;
-    void *reachOutHandler, *reachOutCloser, *reachOutGetReadyForNext, *reachOutArg;
     char *clientID;
-    char *sessionID;
 } Sdk;
 
 static pthread_mutex_t logLock = PTHREAD_MUTEX_INITIALIZER;
@@ -76,6 +65,12 @@ static int Store(char **slot, const char *s)
     free(*slot);
     *slot = copy;
     return RESULT_OK;
+}
+
+/* A call that needs nothing but a valid instance. */
+static int Known(const Sdk *sdk)
+{
+    return sdk == NULL ? RESULT_INVALID_SDK : RESULT_OK;
 }
 
 static int IsStarted(const Sdk *sdk)
@@ -148,8 +143,6 @@ void *ruiCreateInstanceShimToShim(uint32_t shimTypeID, int32_t registerDefaultGr
 {
     Sdk *sdk = calloc(1, sizeof(Sdk));
     if (sdk == NULL) return NULL;
-    sdk->shimType = shimTypeID;
-    sdk->registerDefaultReachOutHandler = registerDefaultGraphicalReachOutHandler;
     sdk->state = NOT_STARTED;
     for (int i = 0; i < LICENSE_VALUES; i++) sdk->licenseData[i] = -1; /* unknown */
     return sdk;
@@ -158,13 +151,8 @@ void *ruiCreateInstanceShimToShim(uint32_t shimTypeID, int32_t registerDefaultGr
 int ruiDestroyInstance(Sdk *sdk)
 {
     if (sdk == NULL) return RESULT_INVALID_SDK;
-    char **strings[] = { &sdk->configFilePath, &sdk->productID, &sdk->appName, &sdk->serverURL,
-                         &sdk->aesKeyHex, &sdk->proxyAddress, &sdk->proxyUsername, &sdk->proxyPassword,
-                         &sdk->productEdition, &sdk->productLanguage, &sdk->productVersion,
-                         &sdk->productBuildNum, &sdk->licenseKey, &sdk->clientID, &sdk->sessionID };
-    for (size_t i = 0; i < sizeof strings / sizeof strings[0]; i++) free(*strings[i]);
-    for (size_t i = 0; i < sdk->customPropertyCount; i++) free(sdk->customProperties[i].value);
-    free(sdk->customProperties);
+    free(sdk->licenseKey);
+    free(sdk->clientID);
     free(sdk);
     return RESULT_OK;
 }
@@ -200,64 +188,44 @@ int ruiCreateConfig(Sdk *sdk, const char *configFilePath, const char *productID,
 {
     if (sdk == NULL) return RESULT_INVALID_SDK;
     if (sdk->state != NOT_STARTED) return RESULT_INVALID_STATE;
-    int r = Store(&sdk->configFilePath, configFilePath);
-    if (r == RESULT_OK) r = Store(&sdk->productID, productID);
-    if (r == RESULT_OK) r = Store(&sdk->appName, appName);
-    if (r == RESULT_OK) r = Store(&sdk->serverURL, serverURL);
-    if (r == RESULT_OK) r = Store(&sdk->aesKeyHex, aesKeyHex);
-    if (r != RESULT_OK) return r;
-    sdk->protocol = protocol;
-    sdk->multiSessionEnabled = multiSessionEnabled;
-    sdk->reachOutOnAutoSync = reachOutOnAutoSync;
     sdk->state = ERROR_CREATE_ARTIFACTS; /* configured, not started */
     return RESULT_OK;
 }
 
 int ruiSetProxy(Sdk *sdk, const char *address, uint16_t port, const char *username, const char *password)
 {
-    if (sdk == NULL) return RESULT_INVALID_SDK;
-    int r = Store(&sdk->proxyAddress, address);
-    if (r == RESULT_OK) r = Store(&sdk->proxyUsername, username);
-    if (r == RESULT_OK) r = Store(&sdk->proxyPassword, password);
-    sdk->proxyPort = port;
-    return r;
+    return Known(sdk);
 }
 
 int ruiSetReachOutOnAutoSync(Sdk *sdk, int32_t reachOutOnAutoSyncSetting)
 {
-    if (sdk == NULL) return RESULT_INVALID_SDK;
-    sdk->reachOutOnAutoSync = reachOutOnAutoSyncSetting;
-    return RESULT_OK;
+    return Known(sdk);
 }
 
 int ruiSetProductEdition(Sdk *sdk, const char *productEdition)
 {
-    return sdk == NULL ? RESULT_INVALID_SDK : Store(&sdk->productEdition, productEdition);
+    return Known(sdk);
 }
 
 int ruiSetProductLanguage(Sdk *sdk, const char *productLanguage)
 {
-    return sdk == NULL ? RESULT_INVALID_SDK : Store(&sdk->productLanguage, productLanguage);
+    return Known(sdk);
 }
 
 int ruiSetProductVersion(Sdk *sdk, const char *productVersion)
 {
-    return sdk == NULL ? RESULT_INVALID_SDK : Store(&sdk->productVersion, productVersion);
+    return Known(sdk);
 }
 
 int ruiSetProductBuildNumber(Sdk *sdk, const char *productBuildNum)
 {
-    return sdk == NULL ? RESULT_INVALID_SDK : Store(&sdk->productBuildNum, productBuildNum);
+    return Known(sdk);
 }
 
 int ruiSetProductData(Sdk *sdk, const char *productEdition, const char *productLanguage,
                       const char *productVersion, const char *productBuildNum)
 {
-    int r = ruiSetProductEdition(sdk, productEdition);
-    if (r == RESULT_OK) r = ruiSetProductLanguage(sdk, productLanguage);
-    if (r == RESULT_OK) r = ruiSetProductVersion(sdk, productVersion);
-    if (r == RESULT_OK) r = ruiSetProductBuildNumber(sdk, productBuildNum);
-    return r;
+    return Known(sdk);
 }
 
 int ruiSetLicenseData(Sdk *sdk, int keyType, int keyExpired, int keyActivated, int keyBlacklisted,
@@ -271,30 +239,13 @@ int ruiSetLicenseData(Sdk *sdk, int keyType, int keyExpired, int keyActivated, i
 
 int ruiSetCustomProperty(Sdk *sdk, uint32_t customPropertyID, const char *customValue)
 {
-    if (sdk == NULL) return RESULT_INVALID_SDK;
-    for (size_t i = 0; i < sdk->customPropertyCount; i++)
-        if (sdk->customProperties[i].id == customPropertyID)
-            return Store(&sdk->customProperties[i].value, customValue);
-    CustomProperty *grown = realloc(sdk->customProperties, (sdk->customPropertyCount + 1) * sizeof(CustomProperty));
-    if (grown == NULL) return RESULT_NO_MEMORY;
-    sdk->customProperties = grown;
-    CustomProperty *added = &grown[sdk->customPropertyCount];
-    added->id = customPropertyID;
-    added->value = NULL;
-    if (Store(&added->value, customValue) != RESULT_OK) return RESULT_NO_MEMORY;
-    sdk->customPropertyCount++;
-    return RESULT_OK;
+    return Known(sdk);
 }
 
-/* Kept for Reach Out messages, which only a server sends: they are never called here. */
+/* Reach Out messages come only from a server: the handler is never called. */
 int ruiSetReachOutHandler(Sdk *sdk, void *handler, void *closer, void *getReadyForNext, void *arg)
 {
-    if (sdk == NULL) return RESULT_INVALID_SDK;
-    sdk->reachOutHandler = handler;
-    sdk->reachOutCloser = closer;
-    sdk->reachOutGetReadyForNext = getReadyForNext;
-    sdk->reachOutArg = arg;
-    return RESULT_OK;
+    return Known(sdk);
 }
 
 /* Registers at once (no server to wait for): a configured SDK is started and registered on return. */
@@ -339,17 +290,12 @@ int ruiSync(Sdk *sdk, int32_t getReachOut)
 int ruiStartSession(Sdk *sdk, const char *sessionID)
 {
     if (sdk == NULL) return RESULT_INVALID_SDK;
-    if (!IsStarted(sdk)) return RESULT_INVALID_STATE;
-    return Store(&sdk->sessionID, sessionID);
+    return IsStarted(sdk) ? RESULT_OK : RESULT_INVALID_STATE;
 }
 
 int ruiStopSession(Sdk *sdk, const char *sessionID)
 {
-    if (sdk == NULL) return RESULT_INVALID_SDK;
-    if (!IsStarted(sdk)) return RESULT_OK; /* no-op when not started */
-    free(sdk->sessionID);
-    sdk->sessionID = NULL;
-    return RESULT_OK;
+    return Known(sdk);
 }
 
 int ruiTrackException(Sdk *sdk, ExceptionEvent exceptionData, const char *sessionID)

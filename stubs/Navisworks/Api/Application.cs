@@ -26,7 +26,7 @@ namespace Autodesk.Navisworks.Api
 
         public static Progress BeginProgress(string title, string message)
         {
-            CurrentProgress = new Progress(title, message);
+            CurrentProgress = new Progress();
             return CurrentProgress;
         }
 
@@ -35,10 +35,8 @@ namespace Autodesk.Navisworks.Api
 
     public class Progress
     {
-        internal Progress(string title, string message) { Title = title; Message = message; }
+        internal Progress() { }
 
-        internal string Title { get; }
-        internal string Message { get; }
         internal double Fraction { get; private set; }
 
         public bool IsCanceled { get; private set; }

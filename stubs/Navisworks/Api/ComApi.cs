@@ -119,17 +119,18 @@ namespace Autodesk.Navisworks.Api.ComApi
         public object ArrayData => ComApiBridge.OneBased(Application.ActiveDocument.Models.CreateIndexPath(Item).ToArray());
 
         /// <summary>One fragment holding the item's own geometry, none when it has no geometry.</summary>
-        public InwNodeFragsColl Fragments() => new ComFragments(Item.HasGeometry ? new[] { new ComFragment(this) } : new ComFragment[0]);
+        public InwNodeFragsColl Fragments() => new ComReadOnlyColl(Item.HasGeometry ? new[] { new ComFragment(this) } : new ComFragment[0]);
     }
 
-    class ComFragments : InwNodeFragsColl
+    /// <summary>A read-only COM collection: an item's fragments or its attributes.</summary>
+    class ComReadOnlyColl : InwNodeFragsColl, InwGUIAttributesColl
     {
-        readonly IList<ComFragment> mFragments;
+        readonly IEnumerable mItems;
 
-        public ComFragments(IList<ComFragment> fragments) { mFragments = fragments; }
+        public ComReadOnlyColl(IEnumerable items) { mItems = items; }
 
-        public void Add(object item) => throw new NotSupportedException("fragments are read only");
-        public IEnumerator GetEnumerator() => mFragments.GetEnumerator();
+        public void Add(object item) => throw new NotSupportedException("the collection is read only");
+        public IEnumerator GetEnumerator() => mItems.GetEnumerator();
     }
 
     class ComFragment : InwOaFragment3
@@ -200,7 +201,7 @@ namespace Autodesk.Navisworks.Api.ComApi
 
         public ComPropertyNode(ModelItem item) { mItem = item; }
 
-        public InwGUIAttributesColl GUIAttributes() => new ComAttributes(mItem.mAttributes.ToList());
+        public InwGUIAttributesColl GUIAttributes() => new ComReadOnlyColl(mItem.mAttributes.ToList());
 
         public void RemoveUserDefined(int ndx) => mItem.mAttributes.Remove(UserDefined(ndx));
 
@@ -221,16 +222,6 @@ namespace Autodesk.Navisworks.Api.ComApi
                 throw new ArgumentOutOfRangeException(nameof(ndx));
             return user[ndx - 1];
         }
-    }
-
-    class ComAttributes : InwGUIAttributesColl
-    {
-        readonly IList<ComAttribute> mAttributes;
-
-        public ComAttributes(IList<ComAttribute> attributes) { mAttributes = attributes; }
-
-        public void Add(object item) => throw new NotSupportedException("use SetUserDefined");
-        public IEnumerator GetEnumerator() => mAttributes.GetEnumerator();
     }
 
     /// <summary>A property category of an item: internal name, name shown (ClassUserName), properties.</summary>

@@ -9,6 +9,7 @@ using System.IO;
 using System.Linq;
 using System.Web.Script.Serialization;
 using Autodesk.Navisworks.Api.ComApi;
+using RecapStandIn;
 
 namespace Autodesk.Navisworks.Api
 {
@@ -114,64 +115,42 @@ namespace Autodesk.Navisworks.Api
 
         // ---- scans: the shared plain point format ----
 
+        /// <summary>One child item per scan id (RecapStandIn reads the file); a line that does not follow
+        /// the format makes the file a corrupt scan.</summary>
         static Model ReadScans(string path)
         {
             var root = new ModelItem(Path.GetFileName(path), "File");
-            var units = Units.Meters;
-            ModelItem scan = null;
-            var origins = new Dictionary<ModelItem, Point3D>();
-            int lineNumber = 0;
-            foreach (string rawLine in File.ReadLines(path))
+            PlainPointScan all = PlainPointScan.Open(path, null);
+            if (all == null)
+                Points(path, new PointReader(path, null));   // no scan: an empty file, else corrupt
+            foreach (string id in all == null ? new List<string>() : all.ScanIds)
             {
-                lineNumber++;
-                int hash = rawLine.IndexOf('#');
-                string[] t = (hash >= 0 ? rawLine.Substring(0, hash) : rawLine).Split((char[])null, StringSplitOptions.RemoveEmptyEntries);
-                if (t.Length == 0)
-                    continue;
+                PlainPointScan one = PlainPointScan.Open(path, id);
+                var scan = new ModelItem(id, "Scan") { mParent = root };
+                root.mChildren.Add(scan);
+                scan.mPoints.AddRange(Points(path, one.OpenPoints()));
+                AddProperty(scan, "AutodeskRealityCaptureProps", null, "AutodeskRealityCaptureOrigin", null, new Point3D(one.Origin[0], one.Origin[1], one.Origin[2]), false);
+                AddProperty(scan, XRefCategory, null, XRefPath, null, path, false);
+            }
+            return new Model(path, all == null ? Units.Meters : (Units)Enum.Parse(typeof(Units), all.UnitName, true), root);
+        }
+
+        /// <summary>x y z, r g b, nx ny nz of each point the reader gives.</summary>
+        static List<double[]> Points(string path, PointReader reader)
+        {
+            var points = new List<double[]>();
+            using (reader)
                 try
                 {
-                    if (t[0] == "units" && t.Length == 2)
-                        units = (Units)Enum.Parse(typeof(Units), t[1], true);
-                    else if (t[0] == "scan" && t.Length == 2)
-                        scan = AddScan(root, t[1], origins);
-                    else if (t[0] == "origin" && t.Length == 4)
-                        origins[scan ?? (scan = AddScan(root, "0", origins))] = new Point3D(Number(t[1]), Number(t[2]), Number(t[3]));
-                    else if (t[0] == "structured" && t.Length == 1)
-                        scan = scan ?? AddScan(root, "0", origins);
-                    else if (t.Length == 3 || t.Length == 6 || t.Length == 9)
-                    {
-                        double[] p = { 0, 0, 0, 255, 255, 255, 0, 0, 0 };
-                        for (int i = 0; i < t.Length; i++)
-                            p[i] = Number(t[i]);
-                        if (p.Skip(3).Take(3).Any(c => c < 0 || c > 255))
-                            throw new FormatException("colour out of range");
-                        (scan ?? (scan = AddScan(root, "0", origins))).mPoints.Add(p);
-                    }
-                    else
-                        throw new FormatException("unknown line");
+                    for (PlainPoint p; reader.TryReadPoint(out p);)
+                        points.Add(new double[] { p.X, p.Y, p.Z, p.R, p.G, p.B, p.NX, p.NY, p.NZ });
                 }
-                catch (Exception e) when (e is FormatException || e is ArgumentException || e is OverflowException)
+                catch (FormatException e)
                 {
-                    throw new InvalidDataException("corrupt scan " + path + ", line " + lineNumber + ": " + e.Message, e);
+                    throw new InvalidDataException("corrupt scan " + path + ", " + e.Message, e);
                 }
-            }
-            foreach (var scanAndOrigin in origins)
-            {
-                AddProperty(scanAndOrigin.Key, "AutodeskRealityCaptureProps", null, "AutodeskRealityCaptureOrigin", null, scanAndOrigin.Value, false);
-                AddProperty(scanAndOrigin.Key, XRefCategory, null, XRefPath, null, path, false);
-            }
-            return new Model(path, units, root);
+            return points;
         }
-
-        static ModelItem AddScan(ModelItem root, string name, Dictionary<ModelItem, Point3D> origins)
-        {
-            var scan = new ModelItem(name, "Scan") { mParent = root };
-            root.mChildren.Add(scan);
-            origins[scan] = new Point3D(0, 0, 0);
-            return scan;
-        }
-
-        static double Number(string text) => double.Parse(text, NumberStyles.Float, CultureInfo.InvariantCulture);
 
         // ---- saved documents ----
 

@@ -37,8 +37,6 @@ namespace Autodesk.Navisworks.Api
         public DateTime ToDateTime() => (DateTime)mValue;
         public Point3D ToPoint3D() => (Point3D)mValue;
 
-        internal object Value => mValue;
-
         public override string ToString()
         {
             if (mValue is Point3D p)
