@@ -12,29 +12,12 @@ namespace RomeoCore
 
         private static RomeoProduct sSingletonInstance;
 
-        public static Product.I SingletonInstance
-        {
-            get
-            {
-                if (sSingletonInstance == null)
-                {
-                    sSingletonInstance = new RomeoProduct();
-                }
-                return sSingletonInstance;
-            }
-        }
+        public static Product.I SingletonInstance => sSingletonInstance ??= new RomeoProduct();
 
         /// <summary>Hands out the product (the singleton when ioProduct is null) with the running application controller bound to it.</summary>
         public static void CreateOrGetApplicationControllerSingleton(ref Product.I ioProduct, bool iIsScripterActive, ValneZa.HostPluginQueries.IRO iHostPluginQueries, bool iIsClassGeneratorActive)
         {
-            if (ioProduct == null)
-            {
-                ioProduct = SingletonInstance;
-            }
-            if (ApplicationController.SingletonInstance.GetProduct() != ioProduct)
-            {
-                ApplicationController.CreateSingleton(ioProduct, iHostPluginQueries);
-            }
+            BindApplicationController(ref ioProduct, () => SingletonInstance, iHostPluginQueries);
         }
 
         protected override bool vIsHostApplicationEnabled(ApplicationController.HostApplication iHostApplication, bool iShowMessages)

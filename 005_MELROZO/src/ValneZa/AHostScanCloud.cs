@@ -77,11 +77,6 @@ namespace ValneZa
             return vTryGetPointQueryWithIn(iBox);
         }
 
-        public ScanSourceFileInfo.I GetScanSourceFileInfo()
-        {
-            return vGetScanSourceFileInfo();
-        }
-
         protected abstract List<IHostPointSet> vGetPointSets();
 
         protected abstract PointSetLoaded.Iterator.IRO vTryGetPointQueryWithIn(OrientedBoundingBox obb);

@@ -5,9 +5,9 @@ namespace ValneZa
     /// <summary>The transform from one frame (a file's) into another (the host's).</summary>
     public static partial class FrameTransform
     {
+        /// <summary>Nothing in this build reads the transform back: the object keeps it.</summary>
         public interface I
         {
-            Matrix3D GetMatrix();
         }
 
         public static I Create(Matrix3D iMatrix)
@@ -22,11 +22,6 @@ namespace ValneZa
             public Concrete(Matrix3D iMatrix)
             {
                 mMatrix = iMatrix;
-            }
-
-            public Matrix3D GetMatrix()
-            {
-                return mMatrix;
             }
         }
     }

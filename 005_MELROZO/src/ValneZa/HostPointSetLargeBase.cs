@@ -12,9 +12,6 @@ namespace ValneZa
     /// </summary>
     public abstract class HostPointSetLargeBase : IHostPointSetLarge, IDisposable
     {
-        /// <summary>The most points asked for at once.</summary>
-        private const int BATCH_SIZE = 100000;
-
         protected HostPointSetLargeBase(BoundingBox iBoundingBox)
         {
             BoundingBox = iBoundingBox;
@@ -34,7 +31,7 @@ namespace ValneZa
         public PointSetLoaded.Iterator.IRO GetPointSetLoaded()
         {
             vReset();
-            return new Batches(this);
+            return new PointSetLoaded.Iterator.Batches(BoundingBox, Matrix3D.Identity, null, vGetData);
         }
 
         public void Dispose()
@@ -48,33 +45,5 @@ namespace ValneZa
         protected abstract void vReset();
 
         protected abstract void vDispose();
-
-        private class Batches : PointSetLoaded.Iterator.IRO
-        {
-            private readonly HostPointSetLargeBase mSet;
-
-            public Batches(HostPointSetLargeBase iSet)
-            {
-                mSet = iSet;
-            }
-
-            public PointSetLoaded TryGetNext()
-            {
-                var locations = new List<Point3D>();
-                var colors = new List<Color>();
-                var normals = new List<Vector3D>();
-                mSet.vGetData(BATCH_SIZE, locations, colors, normals);
-                if (locations.Count == 0)
-                {
-                    return null;
-                }
-                var builder = new PointSetLoaded.Builder(mSet.BoundingBox);
-                for (int i = 0; i < locations.Count; i++)
-                {
-                    builder.AddPoint(locations[i], colors[i], normals[i]);
-                }
-                return builder.Create();
-            }
-        }
     }
 }

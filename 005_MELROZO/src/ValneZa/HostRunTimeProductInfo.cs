@@ -3,9 +3,9 @@ namespace ValneZa
     /// <summary>The host program that runs the product (its product name).</summary>
     public static partial class HostRunTimeProductInfo
     {
+        /// <summary>Nothing in this build reads the name back: the object keeps it.</summary>
         public interface I
         {
-            string GetProductName();
         }
 
         public static I Create(string iProductName)
@@ -20,11 +20,6 @@ namespace ValneZa
             public Concrete(string iProductName)
             {
                 mProductName = iProductName;
-            }
-
-            public string GetProductName()
-            {
-                return mProductName;
             }
         }
     }

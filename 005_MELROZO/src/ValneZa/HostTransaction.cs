@@ -8,11 +8,6 @@ namespace ValneZa
         public interface I : IDisposable
         {
             void Commit();
-
-            /// <summary>False once committed or disposed.</summary>
-            bool IsActive();
-
-            bool IsDisposed();
         }
 
         public abstract class Base : I
@@ -20,16 +15,6 @@ namespace ValneZa
             public void Commit()
             {
                 vCommit();
-            }
-
-            public bool IsActive()
-            {
-                return vIsActive();
-            }
-
-            public bool IsDisposed()
-            {
-                return vIsDisposed();
             }
 
             public void Dispose()
@@ -46,6 +31,7 @@ namespace ValneZa
 
             protected abstract bool vIsDisposed();
 
+            /// <summary>The host's transaction answers it; nothing in this build asks.</summary>
             protected abstract bool vIsActive();
         }
     }

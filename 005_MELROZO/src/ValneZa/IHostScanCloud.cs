@@ -10,9 +10,6 @@ namespace ValneZa
 
         bool? IsStructuredScan { get; }
 
-        /// <summary>The scanner's position and axes.</summary>
-        Frame ScanHeadOrientation { get; }
-
         Point3D GetScannerLocation();
 
         Units GetUnits();
@@ -23,7 +20,5 @@ namespace ValneZa
 
         /// <summary>The points inside the box; null when the scan has no box query.</summary>
         PointSetLoaded.Iterator.IRO TryGetPointQueryWithIn(OrientedBoundingBox iBox);
-
-        ScanSourceFileInfo.I GetScanSourceFileInfo();
     }
 }

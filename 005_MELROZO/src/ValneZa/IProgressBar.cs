@@ -1,5 +1,4 @@
 using System;
-using SelriLia;
 
 namespace ValneZa
 {
@@ -17,8 +16,5 @@ namespace ValneZa
 
         /// <summary>The fraction done, 0 to 1.</summary>
         void Update(double fractionDone);
-
-        /// <summary>Hides the bar until the returned object is disposed.</summary>
-        OnDisposeAction HideProgressbar();
     }
 }

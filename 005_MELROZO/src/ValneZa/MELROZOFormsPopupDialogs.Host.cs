@@ -1,4 +1,5 @@
 using System.Windows.Forms;
+using SelriLia;
 
 namespace ValneZa
 {
@@ -31,13 +32,15 @@ namespace ValneZa
         /// <summary>Shows the message under the product's name.</summary>
         public static void ShowDialog(string iMessage, Product.I iProduct)
         {
-            MessageBox.Show(iMessage, iProduct == null ? string.Empty : iProduct.GetApplicationName());
+            PopupMessenger.ShowSimpleDialog(iMessage, iProduct == null ? string.Empty : iProduct.GetApplicationName());
         }
 
         /// <summary>True when the user answers yes.</summary>
         public static bool AskUserYesNo(string iMessage, Product.I iProduct)
         {
-            return MessageBox.Show(iMessage, iProduct == null ? string.Empty : iProduct.GetApplicationName(), MessageBoxButtons.YesNo) == DialogResult.Yes;
+            bool answerWasYes, wasCanceled;
+            PopupMessenger.ShowYesNoDialog(iMessage, iProduct == null ? string.Empty : iProduct.GetApplicationName(), out answerWasYes, out wasCanceled);
+            return answerWasYes;
         }
     }
 }

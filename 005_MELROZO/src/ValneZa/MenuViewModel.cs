@@ -13,7 +13,6 @@ namespace ValneZa
     {
         public interface IRO : DialogItemViewModel.I
         {
-            List<ExecutableItem.I> GetItems();
         }
 
         public interface I : IRO
@@ -38,11 +37,6 @@ namespace ValneZa
             {
                 mItems = iItems ?? new List<ExecutableItem.I>();
                 mIsExecutable = iIsExecutable;
-            }
-
-            public List<ExecutableItem.I> GetItems()
-            {
-                return mItems;
             }
 
             public void Add(Func<List<ExecutableItem.I>> iCreateItems)

@@ -1,7 +1,7 @@
 namespace ValneZa
 {
-    /// <summary>A location given by its three coordinates.</summary>
-    public class Point
+    /// <summary>A location given by its three coordinates (also the three numbers of a section box).</summary>
+    public class Point : IPoint3D
     {
         public Point(double iX, double iY, double iZ)
         {

@@ -8,16 +8,15 @@ namespace ValneZa
     {
         public static partial class Iterator
         {
-            /// <summary>The most points asked of a manager at once.</summary>
-            private const int BATCH_SIZE = 100000;
-
             /// <summary>
             /// The points of a box query in batches, from the first: each batch placed by the manager's point
             /// transform, in the box's bounds.
             /// </summary>
             public static IRO CreateInputMethod(PointSetManager.I iManager)
             {
-                return new InputMethod(iManager);
+                var bounds = new BoundingBox(new List<Point3D>(MELROZOMath.GetCornersOfBoxInFrame(iManager.Box, Matrix3D.Identity)));
+                return new Batches(bounds, iManager.PointTransform, iManager.Reset,
+                                   (maxNumberOfPoints, locations, colors, normals) => iManager.GetDataWithinBox(maxNumberOfPoints, locations, colors, new List<float>(), normals));
             }
 
             /// <summary>A source of the points inside a box, in the source's own frame.</summary>
@@ -65,43 +64,6 @@ namespace ValneZa
                     protected abstract void vGetDataWithinBox(int maxNumberOfPoints, List<Point3D> locationsToFill, List<Color> colorsToFill, List<float> intensitiesToFill, List<Vector3D> normalsToFill);
 
                     protected abstract void vReset();
-                }
-            }
-
-            private class InputMethod : IRO
-            {
-                private readonly PointSetManager.I mManager;
-                private readonly BoundingBox mBounds;
-                private bool mStarted;
-
-                public InputMethod(PointSetManager.I iManager)
-                {
-                    mManager = iManager;
-                    mBounds = new BoundingBox(new List<Point3D>(MELROZOMath.GetCornersOfBoxInFrame(iManager.Box, Matrix3D.Identity)));
-                }
-
-                public PointSetLoaded TryGetNext()
-                {
-                    if (!mStarted)
-                    {
-                        mManager.Reset();
-                        mStarted = true;
-                    }
-                    var locations = new List<Point3D>();
-                    var colors = new List<Color>();
-                    var normals = new List<Vector3D>();
-                    mManager.GetDataWithinBox(BATCH_SIZE, locations, colors, new List<float>(), normals);
-                    if (locations.Count == 0)
-                    {
-                        return null;
-                    }
-                    var builder = new Builder(mBounds);
-                    builder.SetTransformationMatrix(mManager.PointTransform);
-                    for (int i = 0; i < locations.Count; i++)
-                    {
-                        builder.AddPoint(locations[i], colors[i], normals[i]);
-                    }
-                    return builder.Create();
                 }
             }
         }

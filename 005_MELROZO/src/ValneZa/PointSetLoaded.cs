@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Windows.Media.Media3D;
@@ -88,6 +89,53 @@ namespace ValneZa
                     PointSetLoaded next = mPointSet;
                     mPointSet = null;
                     return next;
+                }
+            }
+
+            /// <summary>The most points asked of a source at once.</summary>
+            private const int BATCH_SIZE = 100000;
+
+            /// <summary>
+            /// The points a source appends to (empty) lists, at most BATCH_SIZE per batch, placed by the
+            /// transform, in the bounds; the start runs before the first batch.
+            /// </summary>
+            internal class Batches : IRO
+            {
+                private readonly BoundingBox mBounds;
+                private readonly Matrix3D mTransform;
+                private readonly Action<int, List<Point3D>, List<Color>, List<Vector3D>> mGetData;
+                private Action mStart;
+
+                public Batches(BoundingBox iBounds, Matrix3D iTransform, Action iStart, Action<int, List<Point3D>, List<Color>, List<Vector3D>> iGetData)
+                {
+                    mBounds = iBounds;
+                    mTransform = iTransform;
+                    mStart = iStart;
+                    mGetData = iGetData;
+                }
+
+                public PointSetLoaded TryGetNext()
+                {
+                    if (mStart != null)
+                    {
+                        mStart();
+                        mStart = null;
+                    }
+                    var locations = new List<Point3D>();
+                    var colors = new List<Color>();
+                    var normals = new List<Vector3D>();
+                    mGetData(BATCH_SIZE, locations, colors, normals);
+                    if (locations.Count == 0)
+                    {
+                        return null;
+                    }
+                    var builder = new Builder(mBounds);
+                    builder.SetTransformationMatrix(mTransform);
+                    for (int i = 0; i < locations.Count; i++)
+                    {
+                        builder.AddPoint(locations[i], colors[i], normals[i]);
+                    }
+                    return builder.Create();
                 }
             }
         }

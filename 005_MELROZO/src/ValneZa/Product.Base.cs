@@ -45,6 +45,25 @@ namespace ValneZa
                 return mDocument;
             }
 
+            /// <summary>
+            /// Hands out the product (iGetSingleton's when ioProduct is null) with the running application
+            /// controller bound to it; true when the controller was bound to no or another product and was
+            /// made anew.
+            /// </summary>
+            protected static bool BindApplicationController(ref I ioProduct, Func<I> iGetSingleton, HostPluginQueries.IRO iHostPluginQueries)
+            {
+                if (ioProduct == null)
+                {
+                    ioProduct = iGetSingleton();
+                }
+                if (ApplicationController.SingletonInstance.GetProduct() == ioProduct)
+                {
+                    return false;
+                }
+                ApplicationController.CreateSingleton(ioProduct, iHostPluginQueries);
+                return true;
+            }
+
             public string GetApplicationName()
             {
                 return vGetApplicationName();

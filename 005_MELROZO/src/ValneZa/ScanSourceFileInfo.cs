@@ -3,15 +3,9 @@ namespace ValneZa
     /// <summary>Where a scan comes from: its file, the file-to-host transform and the host instance.</summary>
     public static partial class ScanSourceFileInfo
     {
+        /// <summary>Nothing in this build reads the values back: the object keeps them.</summary>
         public interface I
         {
-            /// <summary>Null when not known.</summary>
-            string GetSourceFileName();
-
-            /// <summary>Null when not known.</summary>
-            FrameTransform.I GetTransformFromFileToHost();
-
-            string GetInstanceGuid();
         }
 
         public static I Create(string iSourceFileName, FrameTransform.I iTransformFromFileToHost, string iInstanceGuid)
@@ -30,21 +24,6 @@ namespace ValneZa
                 mSourceFileName = iSourceFileName;
                 mTransform = iTransform;
                 mInstanceGuid = iInstanceGuid;
-            }
-
-            public string GetSourceFileName()
-            {
-                return mSourceFileName;
-            }
-
-            public FrameTransform.I GetTransformFromFileToHost()
-            {
-                return mTransform;
-            }
-
-            public string GetInstanceGuid()
-            {
-                return mInstanceGuid;
             }
         }
     }

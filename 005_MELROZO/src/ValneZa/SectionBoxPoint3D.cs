@@ -14,26 +14,12 @@ namespace ValneZa
     {
         public static IPoint3D Create(Point3D iPoint)
         {
-            return new Concrete(iPoint.X, iPoint.Y, iPoint.Z);
+            return new Point(iPoint.X, iPoint.Y, iPoint.Z);
         }
 
         public static IPoint3D Create(double iX, double iY, double iZ)
         {
-            return new Concrete(iX, iY, iZ);
-        }
-
-        private class Concrete : IPoint3D
-        {
-            public Concrete(double iX, double iY, double iZ)
-            {
-                X = iX;
-                Y = iY;
-                Z = iZ;
-            }
-
-            public double X { get; }
-            public double Y { get; }
-            public double Z { get; }
+            return new Point(iX, iY, iZ);
         }
     }
 }

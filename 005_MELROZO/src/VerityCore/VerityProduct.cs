@@ -29,32 +29,17 @@ namespace VerityCore
             mLicenseInfo = LicenseInfoVerity.CreateVerity(Registrationstrings.ApplicationStrings.VerityApplicationName);
         }
 
-        public static Product.I SingletonInstance
-        {
-            get
-            {
-                if (sSingletonInstance == null)
-                {
-                    sSingletonInstance = new VerityProduct();
-                }
-                return sSingletonInstance;
-            }
-        }
+        public static Product.I SingletonInstance => sSingletonInstance ??= new VerityProduct();
 
         /// <summary>
         /// Hands out the product (the singleton when ioProduct is null) with the running application
-        /// controller bound to it. When the controller is bound to no or another product, it is made
-        /// anew and the product's services start: the licence flags, phone home, the script commands.
+        /// controller bound to it. When the controller is made anew, the product's services start:
+        /// the licence flags, phone home, the script commands.
         /// </summary>
         public static void CreateOrGetApplicationControllerSingleton(ref Product.I ioProduct, bool iIsScripterActive, ValneZa.HostPluginQueries.IRO iHostPluginQueries, bool iIsClassGeneratorActive)
         {
-            if (ioProduct == null)
+            if (BindApplicationController(ref ioProduct, () => SingletonInstance, iHostPluginQueries))
             {
-                ioProduct = SingletonInstance;
-            }
-            if (ApplicationController.SingletonInstance.GetProduct() != ioProduct)
-            {
-                ApplicationController.CreateSingleton(ioProduct, iHostPluginQueries);
                 (ioProduct as VerityProduct)?.StartServices(iIsScripterActive, iIsClassGeneratorActive);
             }
         }

@@ -27,8 +27,6 @@ namespace ValneZa.Issue
         /// </summary>
         bool AddViewPointAttachment(Attachment.IRO iViewPointAttachment, FileInfo iFileInfo, View3DInfo.I iCameraInfo, bool iAddSectionBox);
 
-        bool TurnOffSectionBoxForScannerView();
-
         bool Commit();
     }
 
@@ -75,16 +73,11 @@ namespace ValneZa.Issue
 
         public bool AddViewPointAttachment(Attachment.IRO iViewPointAttachment, FileInfo iFileInfo, View3DInfo.I iCameraInfo, bool iAddSectionBox)
         {
-            if (iViewPointAttachment is Attachment.ViewPoint viewPoint && viewPoint.IsScannerView() && TurnOffSectionBoxForScannerView())
+            if (iViewPointAttachment is Attachment.ViewPoint viewPoint && viewPoint.IsScannerView() && vTurnOffSectionBoxForScannerView())
             {
                 iAddSectionBox = false;
             }
             return vAddViewPointAttachment(iViewPointAttachment, iFileInfo, iCameraInfo, iAddSectionBox);
-        }
-
-        public bool TurnOffSectionBoxForScannerView()
-        {
-            return vTurnOffSectionBoxForScannerView();
         }
 
         public bool Commit()

@@ -60,40 +60,33 @@ namespace ValneZa
                     WriteVector((Vector3D)position);
                 }
 
+                private void WriteList<T>(IList<T> iItems, Action<T> iWriteItem)
+                {
+                    WriteInt(iItems.Count);
+                    foreach (T item in iItems)
+                    {
+                        iWriteItem(item);
+                    }
+                }
+
                 public void WriteListOfLocations(IList<Point3D> positions)
                 {
-                    WriteInt(positions.Count);
-                    foreach (Point3D position in positions)
-                    {
-                        WriteLocation(position);
-                    }
+                    WriteList(positions, WriteLocation);
                 }
 
                 public void WriteListOfVectors(IList<Vector3D> vectors)
                 {
-                    WriteInt(vectors.Count);
-                    foreach (Vector3D vector in vectors)
-                    {
-                        WriteVector(vector);
-                    }
+                    WriteList(vectors, WriteVector);
                 }
 
                 public void WriteListOfIntegers(IList<int> integers)
                 {
-                    WriteInt(integers.Count);
-                    foreach (int integer in integers)
-                    {
-                        WriteInt(integer);
-                    }
+                    WriteList(integers, WriteInt);
                 }
 
                 public void WriteListOfDoubles(IList<double> listOfDoubles)
                 {
-                    WriteInt(listOfDoubles.Count);
-                    foreach (double value in listOfDoubles)
-                    {
-                        WriteDouble(value);
-                    }
+                    WriteList(listOfDoubles, WriteDouble);
                 }
 
                 public void WriteInt64(long value)

@@ -6,7 +6,7 @@ namespace ValneZa.Issue.TrackingSystem
 {
     /// <summary>
     /// Where the bridges register their tracking systems (a factory each, called when the product
-    /// asks for the tracking systems) and name the public object over their implementation.
+    /// asks for the tracking systems) and hand out the public object over their implementation.
     /// </summary>
     public static class FactoryTrackingSystemInterface
     {
@@ -23,10 +23,12 @@ namespace ValneZa.Issue.TrackingSystem
             return sFactories.Select(factory => factory()).ToList();
         }
 
-        /// <summary>The tracking system iAPI, shown as iDisplayName; iAlwaysCreateMenu gives its menus even before a session.</summary>
+        /// <summary>
+        /// The tracking system iAPI. Its display name and whether its menus come before a session are
+        /// for the product's tracker menus, which this build does not hold.
+        /// </summary>
         public static I Create(string iDisplayName, APIBase iAPI, bool iAlwaysCreateMenu)
         {
-            iAPI.SetDisplayName(iDisplayName, iAlwaysCreateMenu);
             return iAPI;
         }
     }

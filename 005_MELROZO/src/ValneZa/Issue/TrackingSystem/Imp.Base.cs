@@ -8,12 +8,11 @@ namespace ValneZa.Issue.TrackingSystem.Imp
     /// <summary>
     /// What every tracking system shares: the session token (kept here; the bridges read and write
     /// it through GetAccessToken and SetTokenAccessInformation), the active project group and
-    /// project, and the lists and menus built from them. Each bridge supplies the v… hooks.
+    /// project, and the lists of projects built from them. Each bridge supplies the v… hooks.
     /// </summary>
     public abstract class Base
     {
         private const string PROJECT_ITEM_LOGGING_NAME = "IssueTrackingSystemProject";
-        private const string PROJECT_GROUP_ITEM_LOGGING_NAME = "IssueTrackingSystemProjectGroup";
 
         private TokenAccessInformation mTokenAccessInformation = new TokenAccessInformation();
         private ProjectGroup.I mActiveProjectGroup;
@@ -24,22 +23,24 @@ namespace ValneZa.Issue.TrackingSystem.Imp
         }
 
         protected abstract void vFillFirstListAfterLoginSuccessful();
-        protected abstract string vGetCreateIssueToolTip();
-        protected abstract string vGetObservationToolTip();
         protected abstract bool vLogin(bool isFirstAttempt);
         protected abstract bool vLogout();
         protected abstract bool vNeedsLogoutButton();
         protected abstract IEnumerable<Project.I> vGetProjects();
-        protected abstract bool vIsInternalOnly();
-        protected abstract MenuViewModel.I vGetProjectsMenu(DialogViewModel.I iDialogVM);
         protected abstract List<Project.I> vGetListOfProjectsFromIssueTrackingSystem();
         protected abstract List<ExecutableItem.I> vCreateListOfProjects();
-        protected abstract bool vNeedsCreateIssueButton(Product.I iProduct);
-        protected abstract bool vNeedsCreateObservationButton();
         protected abstract bool vIsProjectGroupLevelNeeded();
         protected abstract void vRefreshAccessToken(TokenAccessInformation tokenInfo);
         protected abstract string vGetScriptingName();
         protected abstract List<ProjectGroup.I> vGetProjectGroupList();
+
+        // Every bridge answers these too; the product's tracker menus and buttons that ask them are not in this build.
+        protected abstract string vGetCreateIssueToolTip();
+        protected abstract string vGetObservationToolTip();
+        protected abstract bool vIsInternalOnly();
+        protected abstract MenuViewModel.I vGetProjectsMenu(DialogViewModel.I iDialogVM);
+        protected abstract bool vNeedsCreateIssueButton(Product.I iProduct);
+        protected abstract bool vNeedsCreateObservationButton();
         protected abstract string vGetProjectsGroupMenuLoggingName();
         protected abstract string vGetProjectsGroupMenuName();
         protected abstract string vGetSystemSpecificMessageToAppend();
@@ -50,14 +51,7 @@ namespace ValneZa.Issue.TrackingSystem.Imp
         }
 
         public string GetScriptingName() { return vGetScriptingName(); }
-        public string GetCreateIssueToolTip() { return vGetCreateIssueToolTip(); }
-        public string GetObservationToolTip() { return vGetObservationToolTip(); }
-        public string GetSystemSpecificMessageToAppend() { return vGetSystemSpecificMessageToAppend(); }
-        public bool IsInternalOnly() { return vIsInternalOnly(); }
         public bool NeedsLogoutButton() { return vNeedsLogoutButton(); }
-        public bool NeedsCreateIssueButton(Product.I iProduct) { return vNeedsCreateIssueButton(iProduct); }
-        public bool NeedsCreateObservationButton() { return vNeedsCreateObservationButton(); }
-        public bool IsProjectGroupLevelNeeded() { return vIsProjectGroupLevelNeeded(); }
 
         /// <summary>Signs in; on success the bridge fills its first list (projects, or clears the group).</summary>
         public bool Login()
@@ -119,11 +113,6 @@ namespace ValneZa.Issue.TrackingSystem.Imp
             return !string.IsNullOrEmpty(GetAccessToken());
         }
 
-        public void RefreshAccessToken()
-        {
-            vRefreshAccessToken(mTokenAccessInformation);
-        }
-
         public List<ProjectGroup.I> GetProjectGroups()
         {
             return vGetProjectGroupList();
@@ -172,25 +161,6 @@ namespace ValneZa.Issue.TrackingSystem.Imp
             return IsSessionActive() && (!vIsProjectGroupLevelNeeded() || mActiveProjectGroup != null);
         }
 
-        public MenuViewModel.I GetProjectsMenu(DialogViewModel.I iDialogVM)
-        {
-            return vGetProjectsMenu(iDialogVM);
-        }
-
-        /// <summary>The menu of project groups (null where there are none); choosing one makes it active.</summary>
-        public MenuViewModel.I GetProjectGroupsMenu(DialogViewModel.I iDialogVM)
-        {
-            MenuViewModel.I menu = null;
-            if (vIsProjectGroupLevelNeeded())
-            {
-                string name = vGetProjectsGroupMenuName();
-                menu = MenuViewModel.Create(ControlInfo.Create(name, name, vGetProjectsGroupMenuLoggingName()), CreateListOfProjectGroups(), iDialogVM, true);
-                menu.Add(CreateListOfProjectGroups);
-                menu.SetIsEnabledMethod(IsSessionActive);
-            }
-            return menu;
-        }
-
         public List<ExecutableItem.I> CreateListOfProjects()
         {
             return vCreateListOfProjects();
@@ -203,19 +173,6 @@ namespace ValneZa.Issue.TrackingSystem.Imp
             foreach (Project.I project in vGetListOfProjectsFromIssueTrackingSystem() ?? new List<Project.I>())
             {
                 items.Add(ExecutableItem.Create(ControlInfo.Create(project.Name, project.Name, PROJECT_ITEM_LOGGING_NAME), () => SetActiveProject(project)));
-            }
-            return items;
-        }
-
-        private List<ExecutableItem.I> CreateListOfProjectGroups()
-        {
-            var items = new List<ExecutableItem.I>();
-            if (IsSessionActive())
-            {
-                foreach (ProjectGroup.I group in vGetProjectGroupList() ?? new List<ProjectGroup.I>())
-                {
-                    items.Add(ExecutableItem.Create(ControlInfo.Create(group.Name, group.Name, PROJECT_GROUP_ITEM_LOGGING_NAME), () => SetActiveProjectGroup(group)));
-                }
             }
             return items;
         }
