@@ -13,9 +13,8 @@ namespace ManagedLeicaBridge
     public class ManagedPointCloud
     {
         private readonly CwPointCloud mCloud;
-        /// <summary>The side of the engine's query cells; the engine reads the sets in file order and needs none.</summary>
-        private readonly double mQueryBoxSide;
 
+        /// <summary>iQueryBoxSideInStoredUnits is the side of the engine's query cells; this engine reads the sets in file order and needs none.</summary>
         public ManagedPointCloud(string iCloudWorxFile, double iQueryBoxSideInStoredUnits)
         {
             mCloud = CwPointCloud.Open(iCloudWorxFile);
@@ -23,7 +22,6 @@ namespace ManagedLeicaBridge
             {
                 throw new ArgumentException("CloudWorx could not open the point cloud " + iCloudWorxFile);
             }
-            mQueryBoxSide = iQueryBoxSideInStoredUnits;
         }
 
         public List<ManagedPointSet> GetPointSets()
