@@ -159,22 +159,14 @@ public class FieldBridgeTests : IClassFixture<TrackerServerFixture>, IDisposable
     private void WithWindowsAnswered(Action iTest)
     {
         var answered = new HashSet<Form>();
-        using (var timer = new Timer { Interval = 50 })
+        TestSupport.AnswerWindows(iTest, window =>
         {
-            timer.Tick += (s, e) =>
+            if (window.Visible && answered.Add(window))
             {
-                foreach (Form window in Application.OpenForms.Cast<Form>().ToList())
-                {
-                    if (window.Visible && answered.Add(window))
-                    {
-                        window.VisibleChanged += (o, a) => { if (!window.Visible) answered.Remove(window); };
-                        (mAnswer ?? (unexpected => { mUnexpectedWindows.Add(unexpected.GetType().Name + ": " + unexpected.Text); unexpected.DialogResult = DialogResult.Cancel; }))(window);
-                    }
-                }
-            };
-            timer.Start();
-            iTest();
-        }
+                window.VisibleChanged += (o, a) => { if (!window.Visible) answered.Remove(window); };
+                (mAnswer ?? (unexpected => { mUnexpectedWindows.Add(unexpected.GetType().Name + ": " + unexpected.Text); unexpected.DialogResult = DialogResult.Cancel; }))(window);
+            }
+        });
         Assert.Empty(mUnexpectedWindows);
     }
 

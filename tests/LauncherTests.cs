@@ -64,25 +64,18 @@ public class LauncherTests
         // The failed start is reported, then (no registered file association) the user is asked:
         // the test answers each dialog as it appears, Cancel for the question.
         var buttonsOfEachDialog = new List<string>();
-        var timer = new Timer { Interval = 200 };
-        timer.Tick += (s, e) =>
+        try
         {
-            foreach (Form dialog in Application.OpenForms.Cast<Form>().ToList())
+            TestSupport.AnswerWindows(() => Program.GetMethod("Main", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static)
+                .Invoke(null, new object[] { new string[0] }), dialog =>
             {
                 var buttons = dialog.Controls.OfType<Button>().Select(b => b.Text).OrderBy(t => t).ToList();
                 buttonsOfEachDialog.Add(string.Join("+", buttons));
                 dialog.DialogResult = buttons.Contains("Cancel") ? DialogResult.Cancel : DialogResult.OK;
-            }
-        };
-        timer.Start();
-        try
-        {
-            Program.GetMethod("Main", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static)
-                .Invoke(null, new object[] { new string[0] });
+            });
         }
         finally
         {
-            timer.Dispose();
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", oldConfig);
         }
 

@@ -4,7 +4,6 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Reflection.Emit;
-using System.Windows.Forms;
 using System.Windows.Media.Media3D;
 using NavisWorksServices;
 using ValneZa;
@@ -41,20 +40,12 @@ public class LeicaBridgeTests : IDisposable
         public List<string> Go(string iDir)
         {
             var log = new List<string>();
-            using (var timer = new Timer { Interval = 50 })
+            TestSupport.AnswerWindows(LeicaBridge.DllMain.Initialize, dialog =>
             {
-                timer.Tick += (s, e) =>
-                {
-                    foreach (Form dialog in Application.OpenForms.Cast<Form>().ToList())
-                    {
-                        FieldInfo text = dialog.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance);
-                        log.Add("dialog " + dialog.Text + (text == null ? "" : ": " + text.GetValue(dialog)));
-                        dialog.Close();
-                    }
-                };
-                timer.Start();
-                LeicaBridge.DllMain.Initialize();
-            }
+                string text = TestSupport.MessageText(dialog);
+                log.Add("dialog " + dialog.Text + (text == null ? "" : ": " + text));
+                dialog.Close();
+            });
             Nw.Application.Automation.OpenFile(Path.Combine(iDir, "site.json"));
             Nw.Application.Automation.AppendFile(Path.Combine(iDir, "cloud.cwprj"));
             using (var document = new NavisworksDocument(Nw.Application.ActiveDocument, VerityCore.VerityProduct.SingletonInstance))
@@ -73,24 +64,13 @@ public class LeicaBridgeTests : IDisposable
 
         private static string Points(PointSetLoaded.Iterator.IRO iPoints)
         {
-            var points = new List<string>();
-            for (PointSetLoaded batch = iPoints.TryGetNext(); batch != null; batch = iPoints.TryGetNext())
-                points.AddRange(batch.GetLocations().Select(p => string.Format(System.Globalization.CultureInfo.InvariantCulture, "{0:0.###},{1:0.###},{2:0.###}", p.X, p.Y, p.Z)));
-            return string.Join(" ", points);
+            return string.Join(" ", TestSupport.Points(iPoints).Select(p => string.Format(System.Globalization.CultureInfo.InvariantCulture, "{0:0.###},{1:0.###},{2:0.###}", p.X, p.Y, p.Z)));
         }
     }
 
     private List<string> RunIn(string iApplicationBase)
     {
-        AppDomain domain = AppDomain.CreateDomain("LeicaBridge", null, new AppDomainSetup { ApplicationBase = iApplicationBase });
-        try
-        {
-            return ((Run)domain.CreateInstanceAndUnwrap(typeof(Run).Assembly.FullName, typeof(Run).FullName)).Go(mDir);
-        }
-        finally
-        {
-            AppDomain.Unload(domain);
-        }
+        return TestSupport.InOwnDomain<Run, List<string>>(iApplicationBase, run => run.Go(mDir));
     }
 
     /// <summary>A copy of the test folder at iName/bin, with iName/CwControls2015u.dll of this version when given.</summary>

@@ -2,9 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
-using System.Linq;
 using System.Reflection;
-using System.Windows.Forms;
 using Verity_License_Installer;
 using Xunit;
 
@@ -55,26 +53,12 @@ public class LicenseInstallerTests
     public void WithTheKeyRefusedTheInstallerReportsTheLicenceInvalidAndEnds()
     {
         var shown = new List<string>();
-        var timer = new Timer { Interval = 200 };
-        timer.Tick += (s, e) =>
+        TestSupport.AnswerWindows(() => typeof(openVerityForm).Assembly.GetType("Verity_License_Installer.Program")
+            .GetMethod("Main", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null), dialog =>
         {
-            foreach (Form dialog in Application.OpenForms.Cast<Form>().ToList())
-            {
-                var message = dialog.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance);
-                shown.Add(message != null ? (string)message.GetValue(dialog) : dialog.GetType().Name);
-                dialog.Close();
-            }
-        };
-        timer.Start();
-        try
-        {
-            typeof(openVerityForm).Assembly.GetType("Verity_License_Installer.Program")
-                .GetMethod("Main", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
-        }
-        finally
-        {
-            timer.Dispose();
-        }
+            shown.Add(TestSupport.MessageText(dialog) ?? dialog.GetType().Name);
+            dialog.Close();
+        });
 
         Assert.Equal(new[] { "This license is invalid." }, shown);
     }

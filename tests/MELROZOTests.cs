@@ -14,40 +14,13 @@ using Xunit;
 // only to a licensed user), by calling the code the check guards.
 public class MELROZOTests
 {
-    // Answers each message box as it appears (modal: never waited on), recording its caption and text.
-    static List<string> CloseMessageBoxesWhile(Action iAction)
-    {
-        var shown = new List<string>();
-        var timer = new Timer { Interval = 200 };
-        timer.Tick += (s, e) =>
-        {
-            foreach (Form dialog in Application.OpenForms.Cast<Form>().ToList())
-            {
-                var message = dialog.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance);
-                if (message == null) continue;
-                shown.Add(dialog.Text + ": " + (string)message.GetValue(dialog));
-                dialog.Close();
-            }
-        };
-        timer.Start();
-        try
-        {
-            iAction();
-        }
-        finally
-        {
-            timer.Dispose();
-        }
-        return shown;
-    }
-
     [Fact]
     public void WithTheStandInsTheGateRefusesWarnsOnceAndShowsTheLicenceError()
     {
         typeof(LicenseDialogs).GetField("sHasUnencryptWarningBeenShownBefore", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
         bool isUnencrypted = true, isInitialized = true;
 
-        var shown = CloseMessageBoxesWhile(() =>
+        var shown = TestSupport.MessageBoxes(() =>
         {
             isUnencrypted = new DllTryLoader().IsUnencrypted();
             isInitialized = new DllTryLoader().TryInitializeVeritycore();
@@ -60,7 +33,7 @@ public class MELROZOTests
         Assert.Contains("No license installer tool installed.", warning);
 
         Assert.Equal("Verity is not active.", LicenseInfoVerity.CreateVerity("Verity").GetExpirationDate());
-        shown = CloseMessageBoxesWhile(() => LicenseDialogs.ShowVerityLicenseMessage("Verity"));
+        shown = TestSupport.MessageBoxes(() => LicenseDialogs.ShowVerityLicenseMessage("Verity"));
         Assert.Equal(new[] { "Verity: There was no key found." }, shown);
     }
 
@@ -74,11 +47,13 @@ public class MELROZOTests
             Assert.Null(ServerAddressManager.Load());
             var entries = new Queue<string[]>(new[] { new[] { "", "5093" }, new[] { "127.0.0.1", "99999" }, new[] { " 127.0.0.1 ", "5093" } });
             var messages = new List<string>();
-            var timer = new Timer { Interval = 200 };
-            timer.Tick += (s, e) =>
+            TestSupport.AnswerWindows(() =>
             {
-                Form form = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Text == "License server");
-                if (form == null) return;
+                ServerAddressManager.ShowDialog();
+                ServerAddressManager.ShowDialog();
+            }, form =>
+            {
+                if (form.Text != "License server") return;
                 messages.Add(form.Controls["Message"].Text);
                 if (entries.Count == 0)
                 {
@@ -90,17 +65,7 @@ public class MELROZOTests
                 form.Controls["Address"].Text = entry[0];
                 form.Controls["Port"].Text = entry[1];
                 form.Controls.OfType<Button>().First(b => b.Text == "OK").PerformClick();
-            };
-            timer.Start();
-            try
-            {
-                ServerAddressManager.ShowDialog();
-                ServerAddressManager.ShowDialog();
-            }
-            finally
-            {
-                timer.Dispose();
-            }
+            });
 
             // The empty address and the port out of range are refused and the dialog stays; the
             // stored address is shown the next time.

@@ -39,28 +39,6 @@ public class NavisWorksPluginTests : IDisposable
         Directory.Delete(mDir, true);
     }
 
-    /// <summary>Answers each message box as it appears (never waited on): its caption and text.</summary>
-    private static List<string> Dialogs(Action iAction)
-    {
-        var shown = new List<string>();
-        using (var timer = new Timer { Interval = 100 })
-        {
-            timer.Tick += (s, e) =>
-            {
-                foreach (Form dialog in Application.OpenForms.Cast<Form>().ToList())
-                {
-                    FieldInfo text = dialog.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance);
-                    if (text == null) continue;
-                    shown.Add(dialog.Text + ": " + text.GetValue(dialog));
-                    dialog.Close();
-                }
-            };
-            timer.Start();
-            iAction();
-        }
-        return shown;
-    }
-
     /// <summary>The product as the plug-in makes it: its controller bound to it and the host's queries.</summary>
     private static Product.I MakeProduct()
     {
@@ -97,7 +75,7 @@ public class NavisWorksPluginTests : IDisposable
 
         // The executioner finds the command and loads the host document, then the product's own gate
         // refuses: its licence message, and the command is not executed.
-        Assert.Equal(new[] { LicenceMessage, "Verity: Command was not executed." }, Dialogs(() => NavisworksButtonPressExecutioner.Create(ValneZa.Registrationstrings.ApplicationStrings.OpenVerity).Execute(product)));
+        Assert.Equal(new[] { LicenceMessage, "Verity: Command was not executed." }, TestSupport.MessageBoxes(() => NavisworksButtonPressExecutioner.Create(ValneZa.Registrationstrings.ApplicationStrings.OpenVerity).Execute(product)));
         Assert.DoesNotContain(Application.OpenForms.OfType<FormView>(), console => console.Visible);
 
         Press(product, "OpenVerity");
@@ -119,7 +97,7 @@ public class NavisWorksPluginTests : IDisposable
         Assert.Same(opened, Assert.Single(Application.OpenForms.OfType<FormView>()));
 
         Assert.Equal(new[] { "Verity: " + string.Join(Environment.NewLine, "Verity", "Version 2021.1", "Build 2021.1.0.0", "Verity is not active.") },
-                     Dialogs(() => Press(product, "c2_Concrete")));
+                     TestSupport.MessageBoxes(() => Press(product, "c2_Concrete")));
         Assert.DoesNotContain(product.GetHostViewModels().Values, button => button.ViewModel.CreateBinding(HostExecutionBinderFactory.Create()).IsNameValid("OpenRithm"));
     }
 
@@ -138,34 +116,26 @@ public class NavisWorksPluginTests : IDisposable
 
         // Before a command ran, its check passes without the licence: help shows the command's text
         // (after the licensing warning, once per process).
-        List<string> shown = Dialogs(() => handler.TryShowCommandHelp("OpenVerity"));
+        List<string> shown = TestSupport.MessageBoxes(() => handler.TryShowCommandHelp("OpenVerity"));
         Assert.Equal(2, shown.Count);
         Assert.StartsWith("Verity powered by JetStream: LICENSING ENVIRONMENT ERROR", shown[0]);
         Assert.StartsWith(": Open Verity\n\nOpens the Verity Inspector console", shown[1]);
         foreach (var title in titles.Skip(1))
-            Assert.StartsWith(": " + title.Value + "\n", Assert.Single(Dialogs(() => Assert.True(handler.TryShowCommandHelp(title.Key)))));
+            Assert.StartsWith(": " + title.Value + "\n", Assert.Single(TestSupport.MessageBoxes(() => Assert.True(handler.TryShowCommandHelp(title.Key)))));
 
         // The add-in the launcher starts, then every ribbon button: the licence message, nothing runs.
         int status = 1;
-        Assert.Equal(new[] { LicenceMessage }, Dialogs(() => status = new OpenVerityPlugin().Execute()));
+        Assert.Equal(new[] { LicenceMessage }, TestSupport.MessageBoxes(() => status = new OpenVerityPlugin().Execute()));
         Assert.Equal(0, status);
-        Assert.Equal(Enumerable.Repeat(LicenceMessage, 6), Dialogs(() => Assert.All(commands, command => Assert.Equal(0, handler.ExecuteCommand(command)))));
+        Assert.Equal(Enumerable.Repeat(LicenceMessage, 6), TestSupport.MessageBoxes(() => Assert.All(commands, command => Assert.Equal(0, handler.ExecuteCommand(command)))));
         // Help for a command that ran is refused: the message from the check and once more.
-        Assert.Equal(new[] { LicenceMessage, LicenceMessage }, Dialogs(() => handler.TryShowCommandHelp("c2_Concrete")));
+        Assert.Equal(new[] { LicenceMessage, LicenceMessage }, TestSupport.MessageBoxes(() => handler.TryShowCommandHelp("c2_Concrete")));
         // A name with no case (so "OpenRithm", which the starter sends for "rithm") runs nothing and shows nothing.
-        Assert.Empty(Dialogs(() => { handler.ExecuteCommand("Bogus"); new OpenVerityPlugin().Execute("OpenRithm"); }));
+        Assert.Empty(TestSupport.MessageBoxes(() => { handler.ExecuteCommand("Bogus"); new OpenVerityPlugin().Execute("OpenRithm"); }));
         Assert.Empty(Application.OpenForms.OfType<FormView>());
 
         // Without the handler (another plug-in class holds its id) the add-in returns 1.
-        AppDomain domain = AppDomain.CreateDomain("plugin", null, new AppDomainSetup { ApplicationBase = AppDomain.CurrentDomain.BaseDirectory });
-        try
-        {
-            Assert.Equal(1, ((WithoutTheHandler)domain.CreateInstanceAndUnwrap(typeof(WithoutTheHandler).Assembly.FullName, typeof(WithoutTheHandler).FullName)).Go(MakeOtherPlugin()));
-        }
-        finally
-        {
-            AppDomain.Unload(domain);
-        }
+        Assert.Equal(1, TestSupport.InOwnDomain<WithoutTheHandler, int>(AppDomain.CurrentDomain.BaseDirectory, run => run.Go(MakeOtherPlugin())));
     }
 
     /// <summary>An assembly with a plug-in class that is not the handler, under the handler's id.</summary>

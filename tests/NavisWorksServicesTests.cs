@@ -219,7 +219,7 @@ public class NavisWorksServicesTests : IDisposable
         Assert.Equal(new[] { "a", "b" }, scans.Select(s => s.Name));
         Assert.Equal(new Point3D(1, 2, 0), scans[0].GetScannerLocation());
         Assert.Equal(PathOf("scans.rcs"), scans[0].GetSourceFileName());
-        Assert.Equal(new[] { new Point3D(0, 0, 0), new Point3D(1, 0, 0) }, Points(scans[0].GetPointSets().Single().GetPointSetLoaded()));
+        Assert.Equal(new[] { new Point3D(0, 0, 0), new Point3D(1, 0, 0) }, TestSupport.Points(scans[0].GetPointSets().Single().GetPointSetLoaded()));
         Assert.Null(scans[0].TryGetPointQueryWithIn(new OrientedBoundingBox(new BoundingBox(new Point3D(-1, -1, -1), new Point3D(1, 1, 1)), Matrix3D.Identity)));
 
         // A section box around scan b: only b comes back.
@@ -246,14 +246,14 @@ public class NavisWorksServicesTests : IDisposable
         Assert.True(scan.IsStructuredScan);
         IHostPointSet pointSet = scan.GetPointSets().Single();
         AssertNear(new Point3D(2, 2, 0), pointSet.BoundingBox.Max);
-        Assert.Equal(new[] { new Point3D(0, 0, 0), new Point3D(2, 0, 0), new Point3D(2, 2, 0) }, Points(pointSet.GetPointSetLoaded()));
+        Assert.Equal(new[] { new Point3D(0, 0, 0), new Point3D(2, 0, 0), new Point3D(2, 2, 0) }, TestSupport.Points(pointSet.GetPointSetLoaded()));
 
         // A box query (a box turned 45 degrees about z) keeps the points inside.
         Matrix3D turned = Matrix3D.Identity;
         turned.Rotate(new Quaternion(new Vector3D(0, 0, 1), 45));
         turned.Translate(new Vector3D(2, 0, 0));
         var box = new OrientedBoundingBox(new BoundingBox(new Point3D(-0.5, -0.5, -0.5), new Point3D(0.5, 0.5, 0.5)), turned);
-        Assert.Equal(new[] { new Point3D(2, 0, 0) }, Points(scan.TryGetPointQueryWithIn(box)));
+        Assert.Equal(new[] { new Point3D(2, 0, 0) }, TestSupport.Points(scan.TryGetPointQueryWithIn(box)));
 
         // A scan file that is gone gives a scan without points.
         File.Delete(PathOf("recap.rcs"));
@@ -442,28 +442,12 @@ public class NavisWorksServicesTests : IDisposable
     private static int Answering(WinForms.DialogResult iAnswer, Action iCall)
     {
         var shown = new HashSet<WinForms.Form>();
-        using (var timer = new WinForms.Timer { Interval = 100 })
+        TestSupport.AnswerWindows(iCall, dialog =>
         {
-            timer.Tick += (s, e) =>
-            {
-                foreach (WinForms.Form dialog in WinForms.Application.OpenForms.Cast<WinForms.Form>().ToList())
-                {
-                    shown.Add(dialog);
-                    dialog.DialogResult = iAnswer;
-                }
-            };
-            timer.Start();
-            iCall();
-        }
+            shown.Add(dialog);
+            dialog.DialogResult = iAnswer;
+        });
         return shown.Count;
-    }
-
-    private static Point3D[] Points(PointSetLoaded.Iterator.IRO iPoints)
-    {
-        var points = new List<Point3D>();
-        for (PointSetLoaded batch = iPoints.TryGetNext(); batch != null; batch = iPoints.TryGetNext())
-            points.AddRange(batch.GetLocations().Select(p => new Point3D(Math.Round(p.X, 6), Math.Round(p.Y, 6), Math.Round(p.Z, 6))));
-        return points.ToArray();
     }
 
     private static void AssertNear(Point3D iExpected, Point3D iActual)
