@@ -96,6 +96,8 @@ public class LeicaBridgeTests : IDisposable
     {
         // The build put the stand-in's CwControls2015u.dll (2020.0, build 820) above the test folder.
         List<string> log = RunIn(AppDomain.CurrentDomain.BaseDirectory);
+        // And above the host stand-in's Plugins/NavisWorksPlugin/, where the plug-in's LeicaBridge.dll lies.
+        Assert.Equal("2020.0.0.820", System.Diagnostics.FileVersionInfo.GetVersionInfo(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../stubs/Navisworks/Roamer/bin/Debug/net48/Plugins/CwControls2015u.dll")).FileVersion);
 
         // One scan per scan item of the model, each over all point sets of the file (one per scan id), in metres.
         string sets = "1,2,0 1.6,2.6,0 1.6,2,0 | 3,2,0 -0.5,0,1";

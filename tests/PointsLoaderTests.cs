@@ -101,6 +101,10 @@ public class PointsLoaderTests : IDisposable
         Assert.Equal(new[] { 2, 1 }, index.OrderBy(k => k.Key).Select(k => k.Value));
         Assert.Contains("Run Time", File.ReadAllText(Out("log.txt")));
         Assert.False(File.Exists(Out("status.json")));
+
+        Directory.Delete(Out(""), true);
+        Run(Scan("units Millimeters\nscan a\n0 0 0\n1000 0 0\n2000 500 0\n"), "cloud.c3VoxDef", true, ",\"Transform\":[1,0,0,0,0,1,0,0,0,0,1,0,10,0,0,1]");
+        Assert.Equal(new[] { 10.0, 11, 12 }, ReadAllPoints().Select(p => p.X).OrderBy(x => x));
     }
 
     [Fact]

@@ -99,6 +99,21 @@ public class SelriLiaTests
     }
 
     [Fact]
+    public void TheYesNoCancelMessageAnswersDoNotShowAgainForATickedBox()
+    {
+        foreach (bool ticked in new[] { true, false })
+        {
+            bool canceled = true, yes = !ticked, doNotShowAgain = !ticked;
+            TestSupport.AnswerWindows(() => PopupMessenger.ShowDialogWithYesNoCancelButtons("Keep?", "Verity", "Do not show this again", out canceled, out yes, out doNotShowAgain), dialog =>
+            {
+                dialog.Controls.OfType<System.Windows.Forms.CheckBox>().Single().Checked = ticked;
+                dialog.DialogResult = ticked ? System.Windows.Forms.DialogResult.Yes : System.Windows.Forms.DialogResult.No;
+            });
+            Assert.Equal(new[] { false, ticked, ticked }, new[] { canceled, yes, doNotShowAgain });
+        }
+    }
+
+    [Fact]
     public void PhoneHomeDataKeepsTheFirstValueOfAKeyAndComparesNestedData()
     {
         PhoneHomeData.I features = PhoneHomeData.Create();

@@ -31,10 +31,10 @@ namespace SelriLia
             Controls.Add(new Button { Text = text, DialogResult = result, Location = new Point(x, 108), Size = new Size(108, 38) });
         }
 
-        /// <summary>Read after ShowDialog returns.</summary>
+        /// <summary>Read after ShowDialog returns: true while the do-not-show-again box is not ticked.</summary>
         public bool IsShowAgainBoxChecked()
         {
-            return mCheckBox.Checked;
+            return !mCheckBox.Checked;
         }
     }
 }

@@ -63,14 +63,15 @@ namespace PointsLoader
             StatusMessageBuilder.WriteStatusMessagesToFile(request.StatusFile);
         }
 
-        /// <summary>The Voxelizer (over the request's voxel box, else the scan's bounds) or the plain Writer (with the request's oriented box).</summary>
+        /// <summary>The Voxelizer (over the request's voxel box, else the box of the scan's bounds as its points reach it: in output units, moved by the request's Transform) or the plain Writer (with the request's oriented box).</summary>
         private static PointNodeHandler.I CreateHandler(ScanConversionRequest iRequest, BoundingBox iScanBounds, Units iInputUnits, Units iOutputUnits)
         {
             if (iRequest.Voxelize)
             {
                 RequestBox box = iRequest.VoxelBox;
                 return box == null
-                    ? Verity.Writer.Voxelizer.Create(iRequest.OutputPath, iRequest.OutputFileName, iOutputUnits, iScanBounds, iInputUnits)
+                    ? Verity.Writer.Voxelizer.Create(iRequest.OutputPath, iRequest.OutputFileName, iOutputUnits, new BoundingBox(iScanBounds.GetCornerPoints()
+                        .ConvertAll(p => ToMatrix(iRequest.Transform).Transform(p.GetValueIn(iOutputUnits, null, iInputUnits)))), iOutputUnits)
                     : Verity.Writer.Voxelizer.Create(iRequest.OutputPath, iRequest.OutputFileName, iOutputUnits, new BoundingBox(ToPoint(box.Min), ToPoint(box.Max)), iOutputUnits);
             }
 

@@ -24,7 +24,7 @@ namespace ValneZa.PointsLoaderJsonDefinitions.PointsLoader
         public List<double> Transform { get; set; }
         /// <summary>Keeps only the scan points p with Min &lt;= FilterBox.Transform(p) &lt;= Max (scan units, as the scan stores them).</summary>
         public RequestBox FilterBox { get; set; }
-        /// <summary>Voxelize: the box cut into voxels, in output units; default the scan's bounds in its own units.</summary>
+        /// <summary>Voxelize: the box cut into voxels, in output units; default the box holding the scan's bounds taken through the unit conversion and Transform.</summary>
         public RequestBox VoxelBox { get; set; }
         /// <summary>Plain write: keeps only the points inside this box placed by its Transform (output units).</summary>
         public RequestBox OrientedBox { get; set; }
