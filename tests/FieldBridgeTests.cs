@@ -337,6 +337,11 @@ public class FieldBridgeTests : IClassFixture<TrackerServerFixture>, IDisposable
             Assert.Equal(2, bimTrack.GetProjectGroups().Count);
             Assert.Contains(bimTrack.GetTokenAccessInformation().access_token, ((object[])State("bimtrack", "tokens")).Select(t => (string)At(t, "access_token")));
 
+            // 401 on the project list: the sign-in window again, and no projects for this call.
+            bimTrack.SetTokenAccessInformation(new TokenAccessInformation { access_token = new string('y', 64) });
+            Assert.Empty(Answering(bimTrack.GetProjects, window => Navigated(window, RedirectOf(mServer.Base + "/connect/authorize?redirect_uri=" + Uri.EscapeDataString("http://127.0.0.1") + "&state=s2"))));
+            Assert.Equal(2, bimTrack.GetProjects().Count);
+
             // Sign out: the window reaches the end of the session and the token is dropped.
             Assert.True(bimTrack.NeedsLogoutButton());
             Assert.True(Answering(bimTrack.Logout, window => Navigated(window, RedirectOf(mServer.Base + "/connect/endsession"))));
@@ -398,6 +403,17 @@ public class FieldBridgeTests : IClassFixture<TrackerServerFixture>, IDisposable
             Answering(() => procore.CreateNewObservation(source), window => { messages.Add(window.Text); window.DialogResult = DialogResult.OK; });
             Assert.Equal(new[] { "\nSorry there's been a problem with Procore's servers" }, messages);
             Assert.Empty((object[])State("procore", "companies", 0, "projects", 1, "observations"));
+
+            // 401: a token the service does not know opens the sign-in window again, and its new token lists the companies.
+            procore.SetTokenAccessInformation(new TokenAccessInformation { access_token = "unknown-token", refresh_token = "unknown-refresh", created_at = Now(), expires_in = 3600 });
+            var signIns = new List<string>();
+            Assert.Empty(Answering(procore.GetProjects, window =>
+            {
+                signIns.Add(window.GetType().Name);
+                Navigated(window, RedirectOf(mServer.Base + "/oauth/authorize?redirect_uri=" + Uri.EscapeDataString("http://localhost")));
+            }));
+            Assert.Equal(new[] { "WebBrowserLogin" }, signIns);
+            Assert.Equal(new[] { "Acme Builders" }, procore.GetProjectGroups().Select(company => company.Name));
         });
     }
 }

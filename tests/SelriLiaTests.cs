@@ -1,6 +1,9 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using System.Text;
+using System.Threading;
 using System.Windows.Media.Media3D;
 using SelriLia;
 using Xunit;
@@ -52,6 +55,37 @@ public class SelriLiaTests
         }
     }
 
+    public class LogWriter : MarshalByRefObject
+    {
+        /// <summary>With debug logging keyed on and Log.txt a folder: whether another thread's write returns after a failed one.</summary>
+        public bool AnotherWriteReturnsAfterAFailedOne(string iConfig)
+        {
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", iConfig);
+            Directory.CreateDirectory(Path.Combine(iConfig, "IxlaTor", "Log.txt"));
+            File.WriteAllText(Path.Combine(iConfig, "IxlaTor", ".logging.c3dkey"), "<DEBUG_LOGGING_KEY>", Encoding.Unicode);
+            Assert.ThrowsAny<Exception>(() => DebugLogger.WriteTo("first"));
+            var other = new Thread(() => { try { DebugLogger.WriteTo("second"); } catch (Exception) { } });
+            other.Start();
+            return other.Join(5000);
+        }
+    }
+
+    [Fact]
+    public void AFailedDebugLogWriteReleasesTheLogLock()
+    {
+        string oldConfig = Environment.GetEnvironmentVariable("XDG_CONFIG_HOME");
+        string config = Path.Combine(Path.GetTempPath(), "debuglog-" + Guid.NewGuid());
+        try
+        {
+            Assert.True(TestSupport.InOwnDomain<LogWriter, bool>(AppDomain.CurrentDomain.BaseDirectory, writer => writer.AnotherWriteReturnsAfterAFailedOne(config)));
+        }
+        finally
+        {
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", oldConfig);
+            Directory.Delete(config, true);
+        }
+    }
+
     [Fact]
     public void TheContractLoggerStopsRepeatingAMessageAfterAHundredCopies()
     {
@@ -96,6 +130,61 @@ public class SelriLiaTests
         try { Assert.Null(withDefault.Execute().ReturnValue); }
         finally { GreetCommand.Licensed = true; }
         Assert.Equal("hi Bo;", withDefault.Execute().ReturnValue);
+    }
+
+    class ScaleCommand : Command.Base
+    {
+        public ScaleCommand() : base("Scale") { }
+        [Command.PropertyAttribute(true)] public double Factor { get; private set; }
+        [System.ComponentModel.Description("a preset's name")] [Command.PropertyAttribute(true)] public string Preset { get; private set; }
+        protected override void vInitialize() { CreateSignature().AddArg("Factor"); CreateSignature().AddArg("Preset"); }
+        protected override void vExecute() { SetReturnValue(Preset ?? Factor.ToString()); }
+        protected override bool vIsLicensedToExecute() { return true; }
+    }
+
+    [Fact]
+    public void AnArgumentThatIsNoNumberFallsThroughToTheNextSignatureAndOtherAttributesAreSkipped()
+    {
+        Command.I command = new ScaleCommand();
+        Assert.True(command.TrySetArgs(new[] { WeakValue.Create("wide") }));
+        Assert.Equal("wide", command.Execute().ReturnValue);
+    }
+
+    [Fact]
+    public void ZeroConvertsBetweenDegreesAndRadiansWithoutAContractFailure()
+    {
+        var logger = new RecordingLogger();
+        CONTRACTS.RegisterContractsLogger(logger);
+        try
+        {
+            Assert.Equal(0, new Angle(0, Angle.Unit.DEGREES).GetValueIn(Angle.Unit.RADIANS));
+            Assert.Equal(0, new Angle(0, Angle.Unit.RADIANS).GetValueIn(Angle.Unit.DEGREES));
+            Assert.Empty(logger.Messages);
+        }
+        finally
+        {
+            CONTRACTS.RegisterContractsLogger(null);
+        }
+    }
+
+    [Fact]
+    public void AViewModelCallsItsChangeCallbackOnlyWhenItsStateChanges()
+    {
+        bool enabled = true;
+        int changes = 0;
+        ValneZa.ExecutableItem.I item = ValneZa.ExecutableItem.Create(ControlInfo.Create("ID_ITEM", "Item", "Item"), () => { });
+        item.SetIsEnabledMethod(() => enabled);
+        item.SetOnChangedMethod(() => changes++);
+        item.SetIsEnabled(true);
+        Assert.False(item.RefreshFromModel());
+        Assert.Equal(0, changes);
+        enabled = false;
+        Assert.True(item.RefreshFromModel());
+        Assert.Equal(1, changes);
+
+        // A swappable wrapper answers defaults before its first refresh.
+        var swappable = DialogItemViewModel.Swappable<ValneZa.ExecutableItem.I>.Create(() => item);
+        Assert.False(swappable.IsToolTipNecessary);
     }
 
     [Fact]

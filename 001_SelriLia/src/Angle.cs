@@ -166,16 +166,15 @@ namespace SelriLia
                 {
                     CONTRACTS.Assert(outputUnits == Unit.RADIANS, "must be different");
                     outputValue = mValue * sConversionFactorFromDegreesToRadians;
-                    // This check also fails for a zero angle, because 0 < 0 is false, so
-                    // converting 0 degrees logs a contract failure.
-                    CONTRACTS.Assert(Math.Abs(outputValue) < Math.Abs(mValue), "If internal units are degrees, then the magnitude of the output angle (in radians) should be less than the magnitude of the internal angle (in degrees).");
+                    // A zero angle stays zero, so the magnitudes may be equal.
+                    CONTRACTS.Assert(Math.Abs(outputValue) <= Math.Abs(mValue), "If internal units are degrees, then the magnitude of the output angle (in radians) should be less than the magnitude of the internal angle (in degrees).");
                     return outputValue;
                 }
                 else if (mUnit == Unit.RADIANS)
                 {
                     CONTRACTS.Assert(outputUnits == Unit.DEGREES, "must be different");
                     outputValue = mValue / sConversionFactorFromDegreesToRadians;
-                    CONTRACTS.Assert(Math.Abs(outputValue) > Math.Abs(mValue), "If internal units are radians, then the magnitude of the output angle (in degrees) should be greater than the magnitude of the internal angle (in radians).");
+                    CONTRACTS.Assert(Math.Abs(outputValue) >= Math.Abs(mValue), "If internal units are radians, then the magnitude of the output angle (in degrees) should be greater than the magnitude of the internal angle (in radians).");
                     return outputValue;
                 }
                 else

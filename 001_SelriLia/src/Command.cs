@@ -246,9 +246,8 @@ ProcessAttribute(
     )
 {
     bool foundOne = false;
-    // Every custom attribute on the property, inherited ones included, is cast to
-    // PropertyAttribute.I by this loop.
-    foreach( Command.PropertyAttribute.I attrib in prop.GetCustomAttributes(true) )
+    // Only the command attributes on the property, inherited ones included, are taken by this loop.
+    foreach( Command.PropertyAttribute.I attrib in prop.GetCustomAttributes(true).OfType<Command.PropertyAttribute.I>() )
     {
         // At most one command attribute is allowed per property. A second one reports a failure
         // but is still registered.
@@ -948,10 +947,9 @@ Concrete(
         // need to cast or interpret
         ret = argValue.TryConvertTo(ref d);
         // If the direct conversion fails, the value is read as an int and widened, for example 3
-        // becomes 3.0. This branch always reports success.
-        if(!ret)
+        // becomes 3.0. A value that is no int either fails, so other signatures are tried.
+        if(!ret && argValue.AsA(typeof(int)) is int id)
         {
-            int id = ((int)argValue.AsA(typeof(int)));
             d = (double)id;
             ret = true;
         }

@@ -58,14 +58,19 @@ namespace SelriLia
 
         public static void WriteTo(string iMessage)
         {
-            // No try/finally, so an exception while writing leaves the mutex held until the thread
-            // exits.
+            // The finally releases the mutex even when writing throws.
             DebugLogger.sMutexLock.WaitOne();
-            if (DebugLogger.ENABLE_USER_DEBUG_LOGGING)
+            try
             {
-                WriteToDebugLogger(iMessage);
+                if (DebugLogger.ENABLE_USER_DEBUG_LOGGING)
+                {
+                    WriteToDebugLogger(iMessage);
+                }
             }
-            DebugLogger.sMutexLock.ReleaseMutex();
+            finally
+            {
+                DebugLogger.sMutexLock.ReleaseMutex();
+            }
         }
 
         private static void WriteToDebugLogger(string iMessage)

@@ -194,7 +194,7 @@ namespace SelriLia
                 }
                 mIsEnabled = isEnabled;
 
-                // Raises the change callback; the next refresh may override this value from the
+                // Raises the change callback if the value changed; the next refresh may override this value from the
                 // method and vIsEnabled.
                 CallChangedEventIf(lOriginalState);
             }

@@ -117,7 +117,11 @@ namespace SelriLia
 
                 protected override bool vIsToolTipNecessary()
                 {
-                    return mCurrentViewModel.IsToolTipNecessary;
+                    if (mCurrentViewModel != null)
+                    {
+                        return mCurrentViewModel.IsToolTipNecessary;
+                    }
+                    return false;
                 }
 
                 /// <summary>

@@ -78,7 +78,10 @@ namespace SelriLia
                 protected void CallChangedEventIf(bool hasChanged)
                 {
                     // The null-conditional call makes a missing callback a no-op.
-                    mOnChangedCallBack?.Invoke();
+                    if (hasChanged)
+                    {
+                        mOnChangedCallBack?.Invoke();
+                    }
                 }
 
                 public void OnFocus()

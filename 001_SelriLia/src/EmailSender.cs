@@ -53,17 +53,19 @@ namespace SelriLia
                     if (iEmailAddressString.Contains('@'))
                     {
                         combinedEmailString.Append("mailto:" + iEmailAddressString);
+						// The first part present follows a '?', each later one a '&'.
+						string lSeparator = "?";
 						if (iEmailSubject != null)
 						{
 							// The subject, body and cc values are appended without URL escaping,
 							// so spaces or '&' inside them go into the link as they stand.
 							combinedEmailString.Append("?subject=" + iEmailSubject);
+							lSeparator = "&";
 						}
 						if (iEmailBody != null)
 						{
-							// With a null subject the body is joined with '&' and no '?', which
-							// gives "mailto:a@b&body=...".
-							combinedEmailString.Append("&body=" + iEmailBody);
+							combinedEmailString.Append(lSeparator + "body=" + iEmailBody);
+							lSeparator = "&";
 
 							// this is only appended if the body isn't null.
 							if (iExpirationDateForFeature != null)
@@ -79,7 +81,7 @@ namespace SelriLia
 							// address fails the contract.
 							if(iCCEmailAddress.Contains("@"))
 							{
-								combinedEmailString.Append("&cc=" + iCCEmailAddress);
+								combinedEmailString.Append(lSeparator + "cc=" + iCCEmailAddress);
 							}
 						}
                         

@@ -122,12 +122,15 @@ namespace FieldBridge
                 if (lActiveHub != null)
                 {
                     var lBIMTrackProjectList = mBimTrackLink.GetListOfProjects(lActiveHub.Id);
-                    foreach (BIMTrackLink.BIMTrackProject lBIMTrackProject in lBIMTrackProjectList)
+                    if (lBIMTrackProjectList != null)
                     {
-                        var lProject = BIMTrack.Project.Create(lBIMTrackProject, this) as Issue.TrackingSystem.Project.I;
-                        if (lProject != null)
+                        foreach (BIMTrackLink.BIMTrackProject lBIMTrackProject in lBIMTrackProjectList)
                         {
-                            lProjectList.Add(lProject);
+                            var lProject = BIMTrack.Project.Create(lBIMTrackProject, this) as Issue.TrackingSystem.Project.I;
+                            if (lProject != null)
+                            {
+                                lProjectList.Add(lProject);
+                            }
                         }
                     }
                 }

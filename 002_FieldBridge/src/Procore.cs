@@ -1050,7 +1050,7 @@ namespace FieldBridge
                         // page asks for them again rather than reusing the rejected session.
                         mBrowser.Browser.Document.ExecCommand("ClearAuthenticationCache", false, null);
                     }
-                    mBrowser.Visible = true;
+                    mBrowser.Browser.Visible = true;
                     gotoProcoreLogin();
                 }
 
