@@ -25,6 +25,7 @@ public class LeicaBridgeTests : IDisposable
     {
         Directory.CreateDirectory(mDir);
         File.WriteAllText(Path.Combine(mDir, "site.json"), @"{ ""units"": ""Meters"", ""name"": ""Site"" }");
+        File.WriteAllText(Path.Combine(mDir, "feet.json"), @"{ ""units"": ""Feet"", ""name"": ""Site"" }");
         // Millimetres in a metre document: the host places the model scaled by 0.001.
         File.WriteAllText(Path.Combine(mDir, "cloud.cwprj"), "units Millimeters\nscan s\n1000 2000 0 255 0 0\n1600 2600 0\n1600 2000 0\nscan t\n3000 2000 0\n-500 0 1000\n");
     }
@@ -58,6 +59,17 @@ public class LeicaBridgeTests : IDisposable
                     var box = new OrientedBoundingBox(new BoundingBox(new Point3D(-1, -0.1, -1), new Point3D(1, 0.1, 1)), new Matrix3D(c, c, 0, 0, -c, c, 0, 0, 0, 0, 1, 0, 1, 2, 0, 1));
                     log.Add("box: " + Points(scan.TryGetPointQueryWithIn(box)));
                 }
+            }
+
+            // In a feet document with the scan model moved 10 ft along x, the points come in metres, moved.
+            Nw.Application.Automation.OpenFile(Path.Combine(iDir, "feet.json"));
+            Nw.Application.Automation.AppendFile(Path.Combine(iDir, "cloud.cwprj"));
+            Nw.Application.ActiveDocument.Models.OverridePermanentTransform(new[] { Nw.Application.ActiveDocument.Models.ElementAt(1).RootItem },
+                new Nw.Transform3D(new Nw.Matrix3(1, 0, 0, 0, 1, 0, 0, 0, 1), new Nw.Vector3D(10, 0, 0)), true);
+            using (var document = new NavisworksDocument(Nw.Application.ActiveDocument, VerityCore.VerityProduct.SingletonInstance))
+            {
+                foreach (IHostScanCloud scan in document.GetScanClouds(null, false).Take(1))
+                    log.Add("moved: " + Points(scan.GetPointSets().First().GetPointSetLoaded()));
             }
             return log;
         }
@@ -102,7 +114,7 @@ public class LeicaBridgeTests : IDisposable
         // One scan per scan item of the model, each over all point sets of the file (one per scan id), in metres.
         string sets = "1,2,0 1.6,2.6,0 1.6,2,0 | 3,2,0 -0.5,0,1";
         string box = "box: 1,2,0 1.6,2.6,0";
-        Assert.Equal(new[] { "scan s: " + sets, box, "scan t: " + sets, box }, log);
+        Assert.Equal(new[] { "scan s: " + sets, box, "scan t: " + sets, box, "moved: 4.048,2,0 4.648,2.6,0 4.648,2,0" }, log);
     }
 
     [Fact]

@@ -158,6 +158,12 @@ public class NavisWorksServicesTests : IDisposable
         document.PushPropertiesToHost(wall, new HashSet<Property.Key.I> { status, note },
             new Dictionary<Property.Key.I, Property.Value.IReadOnly> { { status, Property.Value.CreateFrom("Rejected", status) } }, null);
         Assert.Equal("Rejected", wall.GetPropertyValue(status).ToString());
+
+        // A length goes to the host as a number in metres with its unit in the shown name, and reads back.
+        var width = new TestKey("Width");
+        document.PushPropertiesToHost(wall, null, new Dictionary<Property.Key.I, Property.Value.IReadOnly> { { width, new LengthValue(new Length(250, Units.Centimeters())) } }, null);
+        Assert.Equal("2.5", wall.GetPropertyValue(width).ToString());
+        document.PushPropertiesToHost(wall, new HashSet<Property.Key.I> { width }, null, null);
         Assert.Null(VerityProperty(Item(0, "Wall 1"), "Note"));
         document.PushPropertiesToHost(wall, new HashSet<Property.Key.I> { status }, null, null);
         Assert.Equal(string.Empty, wall.GetPropertyValue(status).ToString());
@@ -198,6 +204,21 @@ public class NavisWorksServicesTests : IDisposable
         Assert.Equal(new[] { "b" }, SelectedNames());
         Assert.Equal(scanGuid.ToString(), VerityProperty(Item(1, "b"), "GUID"));
         Assert.Null(VerityProperty(Item(0, "Wall 1"), "GUID"));
+        document.Dispose();
+
+        // The file's own item has no geometry: the CloudWorx binder makes no scan of it.
+        var cloudWorx = ModelManager.Create().GetBinders().OfType<HostElementImporterBindingToNavisworks.I>()
+            .First(b => b.GetType().DeclaringType == typeof(HostElementImporterBinderCloudworx));
+        Assert.Null(cloudWorx.CreateFrom(Item(1), null, null));
+        document.Dispose();
+
+        // A model loaded twice: both copies carry the same GUID, and the first is found.
+        Guid tagged = Guid.NewGuid();
+        File.WriteAllText(PathOf("tagged.json"), @"{ ""name"": ""Tagged"", ""children"": [ { ""name"": ""Box"", ""triangles"": [ [0,0,0, 1,0,0, 0,1,0] ],
+            ""properties"": [ { ""category"": ""Verity"", ""categoryId"": ""VerityProperties"", ""name"": ""GUID"", ""value"": """ + tagged + @""", ""user"": true } ] } ] }");
+        document = Open("tagged.json", "tagged.json");
+        document.SelectItems(new HashSet<Guid> { tagged });
+        Assert.Same(Item(0, "Box"), Nw.Application.ActiveDocument.CurrentSelection.SelectedItems.Single());
         document.Dispose();
 
         // Another scan file at the same place does not match.
@@ -288,6 +309,11 @@ public class NavisWorksServicesTests : IDisposable
         Assert.Equal(3, camera.GetSizeOfViewAtFocalDistance(SelriLia.View3DInfo.ViewMode.Perspective).Width.Value, 9);
         Assert.Equal(3, camera.GetSizeOfViewAtFocalDistance(SelriLia.View3DInfo.ViewMode.Perspective).Height.Value, 9);
         Assert.Equal(0, moved);
+
+        // Without the COM camera the earlier info's look and up directions are used.
+        SelriLia.View3DInfo.I withoutCamera = View3DInfoNavisworks.Create(Nw.Application.ActiveDocument.ActiveView.CreateViewpointCopy(), null, camera);
+        AssertNear(new Point3D(4, 6, 1), withoutCamera.GetFocalPoint());
+        AssertNear(new Point3D(0, 0, 1), (Point3D)withoutCamera.GetUpDirection());
 
         // A camera move by the user afterwards is reported.
         Nw.View view = Nw.Application.ActiveDocument.ActiveView;
@@ -464,6 +490,19 @@ public class NavisWorksServicesTests : IDisposable
 
         public string DisplayName => Id.Name;
         public Identifier Id { get; }
+    }
+
+    private class LengthValue : Property.Value.IReadOnly
+    {
+        private readonly Length mLength;
+        public LengthValue(Length iLength) { mLength = iLength; }
+        public bool IsA<T>() => typeof(T) == typeof(Length);
+        public Length? AsALength() => mLength;
+        public Area? AsAnArea() => null;
+        public double? AsADouble() => null;
+        public int? AsAnInteger() => null;
+        public bool? AsABoolean() => null;
+        public SelriLia.Angle? AsAAngle() => null;
     }
 
     /// <summary>A CloudWorx importer as a bridge registers one (its points are not read here).</summary>

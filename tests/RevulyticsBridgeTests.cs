@@ -66,4 +66,27 @@ public class RevulyticsBridgeTests
             Environment.SetEnvironmentVariable("VERITY_RUISDK_EVENT_LOG", null);
         }
     }
+
+    [Fact]
+    public void TheSdkTracksNullExceptionFieldsAndNullPairValuesAsEmptyText()
+    {
+        string log = Path.Combine(Path.GetTempPath(), "rui-events-" + Guid.NewGuid() + ".tsv");
+        Environment.SetEnvironmentVariable("VERITY_RUISDK_EVENT_LOG", log);
+        try
+        {
+            using (var sdk = new RUISDK_5_5_1.RUISDK(false, Path.GetDirectoryName(typeof(RevulyticsBridge.DllMain).Assembly.Location)))
+            {
+                Assert.Equal(RUISDK_5_5_1.RUIResult.result_ok, sdk.CreateConfig(Path.ChangeExtension(log, ".xml"), "product", "Verity", "127.0.0.1", 1, "", false, false));
+                Assert.Equal(RUISDK_5_5_1.RUIResult.result_ok, sdk.StartSDK());
+                Assert.Equal(RUISDK_5_5_1.RUIResult.result_ok, sdk.TrackException(new RUISDK_5_5_1.RUIExceptionEvent("Scan", "Load", "failed", null)));
+                Assert.Equal(RUISDK_5_5_1.RUIResult.result_ok, sdk.TrackEventCustom("Scan", "Loaded", new List<RUISDK_5_5_1.RUINameValuePair> { new RUISDK_5_5_1.RUINameValuePair("Points", null) }));
+            }
+            Assert.Equal(new[] { "Exception\tScan\tmethodName\tLoad\texceptionMessage\tfailed\tstackTrace\t", "Scan\tLoaded\tPoints\t" }, File.ReadAllLines(log));
+        }
+        finally
+        {
+            Environment.SetEnvironmentVariable("VERITY_RUISDK_EVENT_LOG", null);
+            File.Delete(log);
+        }
+    }
 }

@@ -452,14 +452,26 @@ namespace RUISDK_5_5_1
             if (IntPtr.Size == 8)   { dllPath += ".x64.dll"; }
             else                    { dllPath += ".x86.dll"; }
 
-            LoadDLLAndDelegates(dllPath);
+            try
+            {
+                LoadDLLAndDelegates(dllPath);
+            }
+            catch (RUISDKCreationException)
+            {
+                // A library loaded before a missing export was found is released again.
+                if (dllHandle != IntPtr.Zero) { FreeLibrary(dllHandle); }
+                throw;
+            }
 
             // The first argument is a shim type identifier passed through to the native factory
             // unchanged. A zero result means the native instance could not be created.
             sdk           = ruiCreateInstanceI(2, registerDefaultGraphicalReachOutHandler);
             
             if (sdk.ToInt64() == 0) 
+            {
+                FreeLibrary(dllHandle);
                 throw new RUISDKCreationException("Create instance failed.");
+            }
 
             // The adapter delegates are stored in fields so they stay reachable for as long as
             // this object lives. Native code holds function pointers obtained from them, and a
@@ -612,12 +624,16 @@ namespace RUISDK_5_5_1
             var pServer      = new StringToPtrUtf8(serverURL);
 
             // productID and aesKeyHex go through default string marshalling, while the other
-            // strings are passed as UTF-8 pointers. The wrappers created above stay reachable
-            // until this call has returned.
-            return (RUIResult)ruiCreateConfigI(sdk, pConfigFile.GetPtrUtf8(), productID, 
+            // strings are passed as UTF-8 pointers. The wrappers created above are kept alive
+            // until this call has returned, so their finalizers cannot free the buffers first.
+            var result = (RUIResult)ruiCreateConfigI(sdk, pConfigFile.GetPtrUtf8(), productID, 
                                                 pAppName.GetPtrUtf8(), pServer.GetPtrUtf8(),
                                                 protocol, aesKeyHex, multiSessionEnabled,
                                                 reachOutOnAutoSync);
+            GC.KeepAlive(pConfigFile);
+            GC.KeepAlive(pAppName);
+            GC.KeepAlive(pServer);
+            return result;
         }
 
         /* Sets the SDK to use the given proxy to connect with the server.
@@ -634,11 +650,18 @@ namespace RUISDK_5_5_1
             if (username == null) { username = ""; }
             if (password == null) { password = ""; }
 
-            // Each wrapper is referenced only by its GetPtrUtf8 result, so its pointer is valid
-            // only for the duration of this call.
-            return (RUIResult)ruiSetProxyI(sdk, new StringToPtrUtf8(address).GetPtrUtf8(),
-                                                port, new StringToPtrUtf8(username).GetPtrUtf8(),
-                                                    new StringToPtrUtf8(password).GetPtrUtf8());
+            // Each wrapper is kept alive until the call has returned, so its finalizer cannot
+            // free the buffer while the native side reads it.
+            var pAddress  = new StringToPtrUtf8(address);
+            var pUsername = new StringToPtrUtf8(username);
+            var pPassword = new StringToPtrUtf8(password);
+            var result = (RUIResult)ruiSetProxyI(sdk, pAddress.GetPtrUtf8(),
+                                                port, pUsername.GetPtrUtf8(),
+                                                    pPassword.GetPtrUtf8());
+            GC.KeepAlive(pAddress);
+            GC.KeepAlive(pUsername);
+            GC.KeepAlive(pPassword);
+            return result;
         }
 
         /* Sets the flag to request Reach Outs during auto-syncs, overriding
@@ -661,10 +684,19 @@ namespace RUISDK_5_5_1
             if (productVersion == null)  { productVersion = ""; }
             if (productBuildNum == null) { productBuildNum = ""; }
 
-            return (RUIResult)ruiSetProductDataI(sdk, new StringToPtrUtf8(productEdition).GetPtrUtf8(),
-                                                      new StringToPtrUtf8(productLanguage).GetPtrUtf8(),
-                                                      new StringToPtrUtf8(productVersion).GetPtrUtf8(),
-                                                      new StringToPtrUtf8(productBuildNum).GetPtrUtf8());
+            var pProductEdition  = new StringToPtrUtf8(productEdition);
+            var pProductLanguage = new StringToPtrUtf8(productLanguage);
+            var pProductVersion  = new StringToPtrUtf8(productVersion);
+            var pProductBuildNum = new StringToPtrUtf8(productBuildNum);
+            var result = (RUIResult)ruiSetProductDataI(sdk, pProductEdition.GetPtrUtf8(),
+                                                      pProductLanguage.GetPtrUtf8(),
+                                                      pProductVersion.GetPtrUtf8(),
+                                                      pProductBuildNum.GetPtrUtf8());
+            GC.KeepAlive(pProductEdition);
+            GC.KeepAlive(pProductLanguage);
+            GC.KeepAlive(pProductVersion);
+            GC.KeepAlive(pProductBuildNum);
+            return result;
         }
 
         /* Sets the product edition string */
@@ -672,7 +704,10 @@ namespace RUISDK_5_5_1
         {
             if (productEdition == null)  { productEdition = ""; }
 
-            return (RUIResult)ruiSetProductEditionI(sdk, new StringToPtrUtf8(productEdition).GetPtrUtf8());
+            var pProductEdition = new StringToPtrUtf8(productEdition);
+            var result = (RUIResult)ruiSetProductEditionI(sdk, pProductEdition.GetPtrUtf8());
+            GC.KeepAlive(pProductEdition);
+            return result;
         }
 
         /* Sets the product language string */
@@ -680,7 +715,10 @@ namespace RUISDK_5_5_1
         {
             if (productLanguage == null) { productLanguage = ""; }
 
-            return (RUIResult)ruiSetProductLanguageI(sdk, new StringToPtrUtf8(productLanguage).GetPtrUtf8());
+            var pProductLanguage = new StringToPtrUtf8(productLanguage);
+            var result = (RUIResult)ruiSetProductLanguageI(sdk, pProductLanguage.GetPtrUtf8());
+            GC.KeepAlive(pProductLanguage);
+            return result;
         }
 
         /* Sets the product version string */
@@ -688,7 +726,10 @@ namespace RUISDK_5_5_1
         {
             if (productVersion == null)  { productVersion = ""; }
 
-            return (RUIResult)ruiSetProductVersionI(sdk, new StringToPtrUtf8(productVersion).GetPtrUtf8());
+            var pProductVersion = new StringToPtrUtf8(productVersion);
+            var result = (RUIResult)ruiSetProductVersionI(sdk, pProductVersion.GetPtrUtf8());
+            GC.KeepAlive(pProductVersion);
+            return result;
         }
 
         /* Sets the product build number string */
@@ -696,7 +737,10 @@ namespace RUISDK_5_5_1
         {
             if (productBuildNum == null) { productBuildNum = ""; }
 
-            return (RUIResult)ruiSetProductBuildNumberI(sdk, new StringToPtrUtf8(productBuildNum).GetPtrUtf8());
+            var pProductBuildNum = new StringToPtrUtf8(productBuildNum);
+            var result = (RUIResult)ruiSetProductBuildNumberI(sdk, pProductBuildNum.GetPtrUtf8());
+            GC.KeepAlive(pProductBuildNum);
+            return result;
         }
 
         /* Sets the license data for the product */
@@ -705,8 +749,11 @@ namespace RUISDK_5_5_1
         {
             if (sessionID == null)  { sessionID = ""; }
 
-            return (RUIResult)ruiSetLicenseDataI(sdk, keyType, keyExpired, keyActivated, keyBlacklisted, 
-                                                       keyWhitelisted, new StringToPtrUtf8(sessionID).GetPtrUtf8());
+            var pSessionID = new StringToPtrUtf8(sessionID);
+            var result = (RUIResult)ruiSetLicenseDataI(sdk, keyType, keyExpired, keyActivated, keyBlacklisted, 
+                                                       keyWhitelisted, pSessionID.GetPtrUtf8());
+            GC.KeepAlive(pSessionID);
+            return result;
         }
 
         /* Sets a custom property for the SDK */
@@ -715,8 +762,11 @@ namespace RUISDK_5_5_1
         {
             if (customValue == null) { customValue = ""; }
 
-            return (RUIResult)ruiSetCustomPropertyI(sdk, customPropertyID,
-                                                     new StringToPtrUtf8(customValue).GetPtrUtf8());
+            var pCustomValue = new StringToPtrUtf8(customValue);
+            var result = (RUIResult)ruiSetCustomPropertyI(sdk, customPropertyID,
+                                                     pCustomValue.GetPtrUtf8());
+            GC.KeepAlive(pCustomValue);
+            return result;
         }
 
         /* Starts the SDK.
@@ -777,7 +827,10 @@ namespace RUISDK_5_5_1
         public RUIResult StartSession(String sessionID)
         {
             if (sessionID == null)  { sessionID = ""; }
-            return (RUIResult)ruiStartSessionI(sdk, new StringToPtrUtf8(sessionID).GetPtrUtf8());
+            var pSessionID = new StringToPtrUtf8(sessionID);
+            var result = (RUIResult)ruiStartSessionI(sdk, pSessionID.GetPtrUtf8());
+            GC.KeepAlive(pSessionID);
+            return result;
         }
 
         /* Stop the session for the given session ID when the session is ended
@@ -799,7 +852,10 @@ namespace RUISDK_5_5_1
         {
             if (sessionID == null)  { sessionID = ""; }
 
-            return (RUIResult)ruiStopSessionI(sdk, new StringToPtrUtf8(sessionID).GetPtrUtf8());
+            var pSessionID = new StringToPtrUtf8(sessionID);
+            var result = (RUIResult)ruiStopSessionI(sdk, pSessionID.GetPtrUtf8());
+            GC.KeepAlive(pSessionID);
+            return result;
         }
 
         /* Tracks an exception generated by the SDK. Do not call if Start() has not
@@ -809,18 +865,32 @@ namespace RUISDK_5_5_1
         {
             if (sessionID == null)  { sessionID = ""; }
 
+            if (exceptionData.className == null)        { exceptionData.className = ""; }
+            if (exceptionData.methodName == null)       { exceptionData.methodName = ""; }
+            if (exceptionData.exceptionMessage == null) { exceptionData.exceptionMessage = ""; }
+            if (exceptionData.stackTrace == null)       { exceptionData.stackTrace = ""; }
+
             RUIExceptionEventPrivate objPrivate;
-            // Fields of exceptionData are not replaced with empty strings when null, so a null
-            // field reaches the UTF-8 wrapper as it is.
-            objPrivate.className        = new StringToPtrUtf8(exceptionData.className).GetPtrUtf8();
-            objPrivate.methodName       = new StringToPtrUtf8(exceptionData.methodName).GetPtrUtf8();
-            objPrivate.exceptionMessage = new StringToPtrUtf8(exceptionData.exceptionMessage).GetPtrUtf8();
-            objPrivate.stackTrace       = new StringToPtrUtf8(exceptionData.stackTrace).GetPtrUtf8();
+            var pClassName        = new StringToPtrUtf8(exceptionData.className);
+            var pMethodName       = new StringToPtrUtf8(exceptionData.methodName);
+            var pExceptionMessage = new StringToPtrUtf8(exceptionData.exceptionMessage);
+            var pStackTrace       = new StringToPtrUtf8(exceptionData.stackTrace);
+            var pSessionID        = new StringToPtrUtf8(sessionID);
+            objPrivate.className        = pClassName.GetPtrUtf8();
+            objPrivate.methodName       = pMethodName.GetPtrUtf8();
+            objPrivate.exceptionMessage = pExceptionMessage.GetPtrUtf8();
+            objPrivate.stackTrace       = pStackTrace.GetPtrUtf8();
 
 
             // The struct is passed by value, so the native side receives its four string pointers
-            // directly.
-            return (RUIResult)ruiTrackExceptionI(sdk, objPrivate, new StringToPtrUtf8(sessionID).GetPtrUtf8());
+            // directly. The wrappers are kept alive until the call has returned.
+            var result = (RUIResult)ruiTrackExceptionI(sdk, objPrivate, pSessionID.GetPtrUtf8());
+            GC.KeepAlive(pClassName);
+            GC.KeepAlive(pMethodName);
+            GC.KeepAlive(pExceptionMessage);
+            GC.KeepAlive(pStackTrace);
+            GC.KeepAlive(pSessionID);
+            return result;
         }
 
         /* Tracks an event generated by the SDK. Do not call if Start() has not
@@ -832,9 +902,16 @@ namespace RUISDK_5_5_1
             if (eventName == null) { eventName = ""; }
             if (sessionID == null) { sessionID = ""; }
 
-            return (RUIResult)ruiTrackEventI(sdk, new StringToPtrUtf8(eventCategory).GetPtrUtf8(),
-                                            new StringToPtrUtf8(eventName).GetPtrUtf8(),
-                                            new StringToPtrUtf8(sessionID).GetPtrUtf8());
+            var pEventCategory = new StringToPtrUtf8(eventCategory);
+            var pEventName     = new StringToPtrUtf8(eventName);
+            var pSessionID     = new StringToPtrUtf8(sessionID);
+            var result = (RUIResult)ruiTrackEventI(sdk, pEventCategory.GetPtrUtf8(),
+                                            pEventName.GetPtrUtf8(),
+                                            pSessionID.GetPtrUtf8());
+            GC.KeepAlive(pEventCategory);
+            GC.KeepAlive(pEventName);
+            GC.KeepAlive(pSessionID);
+            return result;
         }
 
         /* Tracks an event generated by the SDK, with custom numeric data. Do
@@ -849,10 +926,17 @@ namespace RUISDK_5_5_1
             if (eventName == null) { eventName = ""; }
             if (sessionID == null) { sessionID = ""; }
 
-            return (RUIResult)ruiTrackEventNumericI(sdk, new StringToPtrUtf8(eventCategory).GetPtrUtf8(),
-                                                    new StringToPtrUtf8(eventName).GetPtrUtf8(), 
+            var pEventCategory = new StringToPtrUtf8(eventCategory);
+            var pEventName     = new StringToPtrUtf8(eventName);
+            var pSessionID     = new StringToPtrUtf8(sessionID);
+            var result = (RUIResult)ruiTrackEventNumericI(sdk, pEventCategory.GetPtrUtf8(),
+                                                    pEventName.GetPtrUtf8(), 
                                                     customValue,
-                                                     new StringToPtrUtf8(sessionID).GetPtrUtf8());
+                                                     pSessionID.GetPtrUtf8());
+            GC.KeepAlive(pEventCategory);
+            GC.KeepAlive(pEventName);
+            GC.KeepAlive(pSessionID);
+            return result;
         }
 
         /* Tracks an event generated by the SDK, with custom string data. Do
@@ -868,10 +952,19 @@ namespace RUISDK_5_5_1
             if (sessionID == null) { sessionID = ""; }
             if (customValue == null) { customValue = ""; }
 
-            return (RUIResult)ruiTrackEventTextI(sdk, new StringToPtrUtf8(eventCategory).GetPtrUtf8(),
-                                                 new StringToPtrUtf8(eventName).GetPtrUtf8(),
-                                                 new StringToPtrUtf8(customValue).GetPtrUtf8(),
-                                                 new StringToPtrUtf8(sessionID).GetPtrUtf8());
+            var pEventCategory = new StringToPtrUtf8(eventCategory);
+            var pEventName     = new StringToPtrUtf8(eventName);
+            var pCustomValue   = new StringToPtrUtf8(customValue);
+            var pSessionID     = new StringToPtrUtf8(sessionID);
+            var result = (RUIResult)ruiTrackEventTextI(sdk, pEventCategory.GetPtrUtf8(),
+                                                 pEventName.GetPtrUtf8(),
+                                                 pCustomValue.GetPtrUtf8(),
+                                                 pSessionID.GetPtrUtf8());
+            GC.KeepAlive(pEventCategory);
+            GC.KeepAlive(pEventName);
+            GC.KeepAlive(pCustomValue);
+            GC.KeepAlive(pSessionID);
+            return result;
         }
 
         /* Tracks an event generated by the SDK, with custom generic multi-row data.
@@ -890,14 +983,17 @@ namespace RUISDK_5_5_1
             // customValues is used without a null check. An empty list yields a zero-length array
             // with a count of 0.
             RUINameValuePairPrivate[] customValuesPriv = new RUINameValuePairPrivate[customValues.Count];
+            // The pairs' wrappers are held here until the call has returned.
+            StringToPtrUtf8[] customValueWrappers = new StringToPtrUtf8[2 * customValues.Count];
 
             for (int i = 0; i < customValues.Count; i++)
             {
                 RUINameValuePairPrivate nvpp;
-                // As with the exception fields, a null name or value is not replaced before
-                // encoding.
-                nvpp.name = new StringToPtrUtf8(customValues[i].name).GetPtrUtf8();
-                nvpp.value = new StringToPtrUtf8(customValues[i].value).GetPtrUtf8();
+                // As with the other strings, a null name or value becomes an empty string.
+                customValueWrappers[2 * i] = new StringToPtrUtf8(customValues[i].name ?? "");
+                customValueWrappers[2 * i + 1] = new StringToPtrUtf8(customValues[i].value ?? "");
+                nvpp.name = customValueWrappers[2 * i].GetPtrUtf8();
+                nvpp.value = customValueWrappers[2 * i + 1].GetPtrUtf8();
 
                 customValuesPriv[i] = nvpp;
             }
@@ -905,9 +1001,17 @@ namespace RUISDK_5_5_1
             // The count passed must match the array length, because the native side sizes its
             // reading from numValues.
             uint numValues = (uint)customValues.Count;
-            return (RUIResult)ruiTrackEventCustomI(sdk, new StringToPtrUtf8(eventCategory).GetPtrUtf8(),
-                                                 new StringToPtrUtf8(eventName).GetPtrUtf8(),
-                                                 customValuesPriv, numValues, new StringToPtrUtf8(sessionID).GetPtrUtf8());
+            var pEventCategory = new StringToPtrUtf8(eventCategory);
+            var pEventName     = new StringToPtrUtf8(eventName);
+            var pSessionID     = new StringToPtrUtf8(sessionID);
+            var result = (RUIResult)ruiTrackEventCustomI(sdk, pEventCategory.GetPtrUtf8(),
+                                                 pEventName.GetPtrUtf8(),
+                                                 customValuesPriv, numValues, pSessionID.GetPtrUtf8());
+            GC.KeepAlive(customValueWrappers);
+            GC.KeepAlive(pEventCategory);
+            GC.KeepAlive(pEventName);
+            GC.KeepAlive(pSessionID);
+            return result;
         }
 
         /* Sends test info to the middleware. Do not call if Start() has not

@@ -104,10 +104,10 @@ namespace LeicaBridge
                 for (int i = 0; i < locations.Count; i++)
                 {
 
-                    // Each point is converted to the load-option units before the transform, so
-                    // the transform applies in those units.
-                    Point3D transformedPointInUnits = locations[i].GetValueIn(loadOptionUnits, null, mUnitsPointsAreStoredIn); // Need to make sure the data is in the form we want.
-                    locations[i] = mPointTransform.Transform(transformedPointInUnits);
+                    // Each point is transformed first, as the bounding box is, which places it in
+                    // the units it is stored in, and is then converted to the load-option units.
+                    Point3D transformedPoint = mPointTransform.Transform(locations[i]);
+                    locations[i] = transformedPoint.GetValueIn(loadOptionUnits, null, mUnitsPointsAreStoredIn); // Need to make sure the data is in the form we want.
                 }
             }
 

@@ -87,8 +87,8 @@ namespace NavisWorksServices
             }
 
             /// <summary>
-            /// Returns null when no source file name can be found or no creator is set, so callers
-            /// must handle a missing scan.
+            /// Returns null when no source file name can be found, no creator is set or the item has
+            /// no geometry, so callers must handle a missing scan.
             /// </summary>
             private NavisworksScanCloud.I CreateCloudWorxScan(ModelItem item,
                 Action<Guid, IHostElement, ValneZa.HostElement.GeometryType, bool> iNotifyFirstTimeElementSeenThisSession)
@@ -110,8 +110,12 @@ namespace NavisWorksServices
                     CONTRACTS.Fail("creator is null");
                     return null;
                 }
-                // Unlike the Recap binder, Geometry and ActiveTransform are used without a null
-                // check here.
+                // A file or group node has no geometry of its own and is no scan. Unlike the Recap
+                // binder, ActiveTransform is used without a null check here.
+                if (item.Geometry == null)
+                {
+                    return null;
+                }
                 System.Windows.Media.Media3D.Matrix3D matrix = NavisworksUtilities.Transform3DtoMatrix3D(item.Geometry.ActiveTransform);
 
                 // The point-set getter and the scan element both get the active document's units,

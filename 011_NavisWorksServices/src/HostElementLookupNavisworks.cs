@@ -76,8 +76,11 @@ namespace NavisWorksServices
                         foreach (KeyValuePair<Guid, ModelItem> _guidItemKeyValueP in items)
                         {
                             IHostElement _element = doc.CreateElement(_guidItemKeyValueP.Value, null);
-                            // Dictionary.Add throws if two items report the same identifier.
-                            _dictionary.Add(_guidItemKeyValueP.Key, _element);
+                            // Two items that report the same identifier keep the first one's element.
+                            if (!_dictionary.ContainsKey(_guidItemKeyValueP.Key))
+                            {
+                                _dictionary.Add(_guidItemKeyValueP.Key, _element);
+                            }
                         }
                     }
                 }

@@ -411,9 +411,8 @@ namespace NavisWorksServices
             Document document;
             if (!TryGetHostDocuement(out document))
             {
-                // Without a usable document this gives default(Units), a value and not null, even
-                // though the return type is nullable.
-                return default(ValneZa.Units);
+                // Without a usable document there are no units.
+                return null;
             }
 
             return NavisworksUtilities.Convert(document.Units);
@@ -824,8 +823,7 @@ namespace NavisWorksServices
         }
 
         /// <summary>
-        /// A missing document or document info is only reported; the next line would then
-        /// dereference null.
+        /// A missing document or document info is reported and gives an empty string.
         /// </summary>
         public string GetFileUUID()
         {
@@ -834,10 +832,12 @@ namespace NavisWorksServices
             if (!TryGetHostDocuement(out document))
             {
                 CONTRACTS.Fail("Unable to get host Document.");
+                return retVal;
             }
             if (document.DocumentInfo.Value is null)
             {
                 CONTRACTS.Fail("Document info for host document is null.");
+                return retVal;
             }
             return document.DocumentInfo.Value.SourceGuid.ToString();
         }
@@ -1231,6 +1231,11 @@ namespace NavisWorksServices
                     }
                     path += ".nwf";
                     renderFileName = MELROZOFormsPopupDialogs.ShowSaveAsDialog("Save", "Navisworks File Set (*.nwf)| *.nwf", path, out wasCanceled);
+                    if (wasCanceled)
+                    {
+                        mProcessFileNameChangedEvents = true;
+                        return;
+                    }
 
                     fileSaved = mDocument.TrySaveFile(renderFileName);
                 }
@@ -1648,7 +1653,11 @@ namespace NavisWorksServices
                 mDocument.FileSaved -= DocumentSaved;
             }
 
-            sCurrentNavisworksDocument = null;
+            // Only this document stops being the current one; a newer one stays current.
+            if (GetCurrentNavisworksDocument() == this)
+            {
+                sCurrentNavisworksDocument = null;
+            }
 
         }
 

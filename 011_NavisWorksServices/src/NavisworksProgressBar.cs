@@ -219,12 +219,11 @@ namespace NavisWorksServices
 
         #region private methods
         /// <summary>
-        /// Gives NaN or infinity when mTotalSteps is 0. Update() guards against that before calling
-        /// here.
+        /// Gives 0 when mTotalSteps is 0, as no fraction can be computed then.
         /// </summary>
         private double GetCurrentFraction()
         {
-            double v = ((double)mCurrentStep) / ((double)mTotalSteps);
+            double v = 0 == mTotalSteps ? 0 : ((double)mCurrentStep) / ((double)mTotalSteps);
             CONTRACTS.Assert(v <= 1.0, "Progress is more than 100%");
             return v;
         }

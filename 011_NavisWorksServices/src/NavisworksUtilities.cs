@@ -388,10 +388,12 @@ namespace NavisWorksServices
                                                       Property.Key.I property)
     {
       string value = null;
+      // Found by its internal name, as removal and replacement find it: a value with units has the
+      // unit in its display name.
       DataProperty dataProperty =
-        iNavisObject.GetUserFilteredPropertyCategories().FindPropertyByDisplayName(
-          "Verity",
-          property.DisplayName);
+        iNavisObject.GetUserFilteredPropertyCategories().FindPropertyByName(
+          "VerityProperties",
+          property.Id.Name);
       if (dataProperty != null) {
         VariantData propertyValue = dataProperty.Value;
         if (propertyValue.IsDisplayString) {
@@ -399,6 +401,12 @@ namespace NavisWorksServices
           if (string.IsNullOrWhiteSpace(value)) {
             value = null;
           }
+        } else if (propertyValue.IsAnyDouble) {
+          value = propertyValue.ToAnyDouble().ToString(System.Globalization.CultureInfo.InvariantCulture);
+        } else if (propertyValue.IsInt32) {
+          value = propertyValue.ToInt32().ToString(System.Globalization.CultureInfo.InvariantCulture);
+        } else if (propertyValue.IsBoolean) {
+          value = propertyValue.ToBoolean().ToString();
         } else {
           value = null;
         }

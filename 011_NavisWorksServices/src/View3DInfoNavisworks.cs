@@ -40,9 +40,20 @@ namespace NavisWorksServices
             // Used only when the viewpoint has no focal distance and there is no earlier info
             // either.
             double distance = 2;
-            // Called before any null check, so a null camera fails here, before the up-direction
-            // fallback is reached.
-            Autodesk.Navisworks.Api.Interop.ComApi.InwLVec3f dirLoc3D = (cam.GetViewDir());
+            // Without a camera the view direction falls back, as the up direction does, to the
+            // earlier info's look direction, and without that to the global Y axis, square to the
+            // global Z up direction.
+            Vector3D viewDirection = Frame.Global.YAxis;
+            if (cam != null)
+            {
+                Autodesk.Navisworks.Api.Interop.ComApi.InwLVec3f dirLoc3D = (cam.GetViewDir());
+                viewDirection = new Vector3D(dirLoc3D.data1, dirLoc3D.data2, dirLoc3D.data3);
+            }
+            else if (iLastSetInfo != null)
+            {
+                viewDirection = iLastSetInfo.GetLookDirection();
+                viewDirection.Normalize();
+            }
 
             if (viewPoint.HasFocalDistance)
             {
@@ -64,9 +75,9 @@ namespace NavisWorksServices
 
             // Focal point = position + distance * view direction, e.g. (1,2,3) + 5 * (0,0,-1) =
             // (1,2,-2); the view direction is taken to be unit length.
-            outFocalPointPoint.X = workingPos.X + distance * dirLoc3D.data1;
-            outFocalPointPoint.Y = workingPos.Y + distance * dirLoc3D.data2;
-            outFocalPointPoint.Z = workingPos.Z + distance * dirLoc3D.data3;
+            outFocalPointPoint.X = workingPos.X + distance * viewDirection.X;
+            outFocalPointPoint.Y = workingPos.Y + distance * viewDirection.Y;
+            outFocalPointPoint.Z = workingPos.Z + distance * viewDirection.Z;
 
             return outFocalPointPoint;
         }

@@ -54,7 +54,8 @@ namespace PointsLoader
 
 
         /// <summary>
-        /// Process-wide singleton, so the counts add up across all reads within one run.
+        /// Process-wide singleton; the count is reset after each read's report, so each read is
+        /// measured on its own.
         /// </summary>
         public static class ErrorManager
         {
@@ -111,8 +112,6 @@ namespace PointsLoader
                     if (0 < numberOfPoints)
                     {
                         ErrorManager.GetSingleton();
-                        // The count is never reset, so a second read in the same process adds to
-                        // the earlier total.
                         double ratio = ((double)mNumberOfPointsOutsideBoundingBox / (double)numberOfPoints);
                         if (.1 <= ratio)
                         {
@@ -131,6 +130,7 @@ namespace PointsLoader
                           
                         }
                     }
+                    mNumberOfPointsOutsideBoundingBox = 0;
                 }
 
                 public void IncreasePointsOutsideBoundingBoxCount()

@@ -65,8 +65,9 @@ namespace ManagedValneZa
 
         public unsafe void AddIntArray(NativeIntArray* iArray)
         {
-            // Replaces the held pointer with the caller's. That array is then freed by this
-            // wrapper's release.
+            // Releases the array held so far, then holds the caller's. That array is then freed
+            // by this wrapper's release.
+            ReleaseNativeArray();
             this.mUnManagedIntArray = iArray;
         }
 
