@@ -210,7 +210,6 @@ public class NavisWorksServicesTests : IDisposable
         var cloudWorx = ModelManager.Create().GetBinders().OfType<HostElementImporterBindingToNavisworks.I>()
             .First(b => b.GetType().DeclaringType == typeof(HostElementImporterBinderCloudworx));
         Assert.Null(cloudWorx.CreateFrom(Item(1), null, null));
-        document.Dispose();
 
         // A model loaded twice: both copies carry the same GUID, and the first is found.
         Guid tagged = Guid.NewGuid();
