@@ -238,7 +238,7 @@ public class FieldBridgeTests : IClassFixture<TrackerServerFixture>, IDisposable
             List<ValneZa.Issue.TrackingSystem.Project.I> projects = field.GetProjects();
             Assert.Equal(new[] { "Field Tower", "Field Annex" }, projects.Select(project => project.Name));
             field.SetActiveProject(projects[0]);
-            var source = Source.Create("Deviation 7", new[] { "Wall A is 12 mm off.", "Check the scan." }, "tower.nwd", "host-file-uuid-1", new TestProduct(Units.Feet()));
+            var source = Source.Create("Deviation 7", new[] { "Wall A is 12 mm off.", "Check the scan:\r\n\tlevel 2." }, "tower.nwd", "host-file-uuid-1", new TestProduct(Units.Feet()));
             ValneZa.Issue.I issue = field.CreateNewIssue(source);
             Assert.True(issue.AddPlainTextAttachment(Attachments.Create(source), mText));
             Assert.True(issue.AddHTMLAttachment(Attachments.Create(source), mHtml));
@@ -247,7 +247,7 @@ public class FieldBridgeTests : IClassFixture<TrackerServerFixture>, IDisposable
 
             object stored = State("field", "projects", 0, "issues", 0);
             var fields = ((object[])At(stored, "fields")).ToDictionary(f => (string)At(f, "id"), f => (string)At(f, "value"));
-            Assert.Equal("Wall A is 12 mm off.\\r\\nCheck the scan.", fields["f--description"]);
+            Assert.Equal("Wall A is 12 mm off.\\r\\nCheck the scan:\r\n\tlevel 2.", fields["f--description"]);
             Assert.Equal("ft-1", fields["f--issue_type_id"]);
             Assert.Equal("Draft", fields["f--status"]);
             var attachments = (object[])At(stored, "attachments");
@@ -331,6 +331,7 @@ public class FieldBridgeTests : IClassFixture<TrackerServerFixture>, IDisposable
             Answering(bimTrack.GetProjectGroups, window =>
             {
                 signIns.Add(window.GetType().Name);
+                Navigated(window, mServer.Base + "/login?remember&tab=1&tab=2");
                 Navigated(window, RedirectOf(mServer.Base + "/connect/authorize?redirect_uri=" + Uri.EscapeDataString("http://127.0.0.1") + "&state=s1"));
             });
             Assert.Equal(new[] { "WebBrowserLogin" }, signIns);
@@ -355,7 +356,12 @@ public class FieldBridgeTests : IClassFixture<TrackerServerFixture>, IDisposable
         WithWindowsAnswered(() =>
         {
             var procore = Tracker("Procore");
-            Assert.True(Answering(procore.Login, window => Navigated(window, RedirectOf(mServer.Base + "/oauth/authorize?redirect_uri=" + Uri.EscapeDataString("http://localhost")))));
+            // A page on the way whose query holds an item without '=' and a repeated key is passed over.
+            Assert.True(Answering(procore.Login, window =>
+            {
+                Navigated(window, mServer.Base + "/login?remember&tab=1&tab=2");
+                Navigated(window, RedirectOf(mServer.Base + "/oauth/authorize?redirect_uri=" + Uri.EscapeDataString("http://localhost")));
+            }));
             Assert.Equal(new[] { procore.GetTokenAccessInformation().access_token }, ((object[])State("procore", "tokens")).Select(t => At(t, "access_token")));
 
             List<ValneZa.Issue.TrackingSystem.ProjectGroup.I> companies = procore.GetProjectGroups();
@@ -392,6 +398,11 @@ public class FieldBridgeTests : IClassFixture<TrackerServerFixture>, IDisposable
             Assert.Equal(false, At(sections, "Enabled"));
             Assert.Equal(new[] { 0.0, 0, 0, 2, 4, 6 }, ((object[])At(sections, "OrientedBox", "Box")).SelectMany(corner => ((object[])corner).Select(Convert.ToDouble)));
 
+            // Core Annex has no "Non-Conformance" type: no type is kept and nothing is sent, so Core Tower's types are fetched next.
+            procore.SetActiveProject(projects[1]);
+            procore.CreateNewObservation(source);
+            Assert.Empty((object[])State("procore", "companies", 0, "projects", 1, "observations"));
+            procore.SetActiveProject(projects[0]);
             ValneZa.Issue.I observation = procore.CreateNewObservation(source);
             Assert.True(observation.AddImageAttachment(Attachments.Create(source), mImage));
             object storedObservation = State("procore", "companies", 0, "projects", 0, "observations", 0);

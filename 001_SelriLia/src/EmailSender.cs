@@ -57,14 +57,14 @@ namespace SelriLia
 						string lSeparator = "?";
 						if (iEmailSubject != null)
 						{
-							// The subject, body and cc values are appended without URL escaping,
-							// so spaces or '&' inside them go into the link as they stand.
-							combinedEmailString.Append("?subject=" + iEmailSubject);
+							// The subject and body are URL-escaped, so spaces, '&', '#' or '?'
+							// inside them stay part of their own field; the cc value is not.
+							combinedEmailString.Append("?subject=" + Uri.EscapeDataString(iEmailSubject));
 							lSeparator = "&";
 						}
 						if (iEmailBody != null)
 						{
-							combinedEmailString.Append(lSeparator + "body=" + iEmailBody);
+							combinedEmailString.Append(lSeparator + "body=" + Uri.EscapeDataString(iEmailBody));
 							lSeparator = "&";
 
 							// this is only appended if the body isn't null.
@@ -72,7 +72,7 @@ namespace SelriLia
 							{
 								// The expiration text is glued straight onto the end of the body
 								// with a trailing period and no separator.
-								combinedEmailString.Append(iExpirationDateForFeature + ".");
+								combinedEmailString.Append(Uri.EscapeDataString(iExpirationDateForFeature + "."));
 							}
 						}
 						if(iCCEmailAddress != null)

@@ -19,10 +19,14 @@ namespace SelriLia
             public delegate void LogSpeakHandler(I log, System.EventArgs e);
 
             /// <summary>
-            /// Passing null stops logging. Any earlier writer is replaced without being closed.
+            /// Passing null stops logging. Any earlier writer is closed first.
             /// </summary>
             public void SetLogfile(string logPath)
             {
+                if (mLogfile != null)
+                {
+                    mLogfile.Close();
+                }
                 if (logPath == null)
                 {
                     mLogfile = null;

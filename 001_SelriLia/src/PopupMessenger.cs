@@ -54,6 +54,7 @@ namespace SelriLia
             new MessageBoxWithCheckBoxYesNoCancel(applicationName, messageText, doNotShowAgainText);
         DialogResult res = dialog.ShowDialog();
         bool showAgain = dialog.IsShowAgainBoxChecked();
+        dialog.Dispose();
         wasCanceled    = false;
         // Every path below assigns all three out values, as the language requires before
         // returning.
@@ -108,6 +109,7 @@ namespace SelriLia
         MessageBoxWithContactButton dialog =
             MessageBoxWithContactButton.Create(message, applicationName, iAction, iContactButtonText);        
         dialog.ShowDialog();
+        dialog.Dispose();
     }
 
 //-----------------------------------------------------------------ShowOkCancelDialog
@@ -242,6 +244,7 @@ namespace SelriLia
         // The checkbox is read even when the answer was not Yes, so the preference is kept either
         // way.
         bool dontShowMessageAgain = dialog.IsDoNotShowMessageAgainCheckboxChecked();
+        dialog.Dispose();
         showMessageAgain = !dontShowMessageAgain;
     }
 

@@ -868,6 +868,7 @@ namespace FieldBridge
 
                 public void OAuthLogin()
                 {
+                    mLoginSuccessful = false;
                     // A new random state value is made for each login request.
                     String lState = RandomDataBase64url(32);
                     String lCodeChallengeMethod = "S256";
@@ -893,7 +894,9 @@ namespace FieldBridge
                         // Opens browser with the URL.
                         mBrowser.Browser.Navigate(lAuthorizationRequest);
                         // Browser_Navigated picks the authorization code or the end-session id out
-                        // of each navigated URL's query.
+                        // of each navigated URL's query. It is attached once per browser, however
+                        // often the login runs again on it.
+                        mBrowser.Browser.Navigated -= Browser_Navigated;
                         mBrowser.Browser.Navigated += Browser_Navigated;
                         mBrowser.ShowDialog();
                     }
@@ -1022,6 +1025,7 @@ namespace FieldBridge
                                 lAccessTokenInformation.created_at = GetUNIXEpochTimestamp();
                             }
                             mSetAccessTokenInformation(lAccessTokenInformation);
+                            mLoginSuccessful = lAccessTokenInformation.access_token != null;
                         }
 
                     }
@@ -1048,11 +1052,10 @@ namespace FieldBridge
                     foreach (var segment in parts)
                     {
                         var param = segment.Split('=');
-                        // A segment without '=' makes param[1] throw IndexOutOfRangeException. A
-                        // repeated key makes Add throw ArgumentException. In "a=b=c" only "b" is
-                        // kept. Values stay URL-encoded, which is why error_description is decoded
-                        // by the caller.
-                        result.Add(param[0], param[1]);
+                        // A segment without '=' gives an empty value and a repeated key keeps its
+                        // last value. In "a=b=c" only "b" is kept. Values stay URL-encoded, which
+                        // is why error_description is decoded by the caller.
+                        result[param[0]] = param.Length > 1 ? param[1] : "";
                     }
 
                     return result;

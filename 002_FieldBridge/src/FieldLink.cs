@@ -627,8 +627,9 @@ namespace FieldBridge
             string strToJsonEscape = null;
 
             // Backslashes must be escaped before quotes; in the other order the backslashes added
-            // for quotes would be doubled. Control characters such as newlines are not escaped.
+            // for quotes would be doubled. Control characters such as newlines become \u escapes.
             issueDescription = issueDescription.Replace("\\", "\\\\").Replace("\"", "\\\"");//for \ and ""
+            issueDescription = string.Concat(issueDescription.Select(c => c < ' ' ? "\\u" + ((int)c).ToString("x4") : c.ToString()));
 
 
             strToJsonEscape = "{\"id\":\"f--description\",\"value\":\"" + issueDescription + "\"},";

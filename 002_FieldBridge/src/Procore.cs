@@ -1160,7 +1160,7 @@ namespace FieldBridge
                     foreach (string queryItem in queryComponents)
                     {
                         var queryItemComponents = queryItem.Split('=');
-                        dict.Add(queryItemComponents[0], queryItemComponents[1]);
+                        dict[queryItemComponents[0]] = queryItemComponents.Length > 1 ? queryItemComponents[1] : "";
                     }
                     return dict;
                 }
@@ -1286,6 +1286,9 @@ namespace FieldBridge
                     request.AddParameter("company_id", iProjectGroupID);
                     var response = MakeRestRequest(client, request);
                     handleResponseStatusCode(response);
+                    // The previous company's projects are dropped first, so a failed or
+                    // unparsable answer leaves no projects rather than the old ones.
+                    clearProjects();
 
                     if (response.StatusCode == HttpStatusCode.OK)
                     {
@@ -1295,16 +1298,16 @@ namespace FieldBridge
                             var projects = deserializer.Deserialize<List<ProcoreProject>>(response);
                             if (projects != null)
                             {
-                                // The cached projects are replaced only when the new list parses;
-                                // otherwise the previous company's projects remain.
-                                clearProjects();
                                 foreach (var procProject in projects)
                                 {
                                     mProcoreSettings.projects.Add(procProject);
                                 }
                             }
                         }
-                        catch { }
+                        catch (Exception ex)
+                        {
+                            CONTRACTS.Fail(ex.Message);
+                        }
                     }
                 }
 
@@ -1402,7 +1405,7 @@ namespace FieldBridge
                 private void clearObservationTypes()
                 {
                     mProcoreSettings.observation_types.Clear();
-                    mProcoreSettings.current_observation_type_id = 0;
+                    mProcoreSettings.current_observation_type_id = null;
                 }
 
                 private static ObservationSubItem CreateObservationSubItem(string iTitle, long value, string iDescription)
@@ -1655,10 +1658,16 @@ namespace FieldBridge
                         {
                             CONTRACTS.Fail("Failed to create coordination issue file.");
                         }
+                        response.Dispose();
                     }
                     catch (Exception)
                     {
                         CONTRACTS.Fail("Sending file to AWS failed.");
+                    }
+                    finally
+                    {
+                        httpRequestMessage.Dispose();
+                        httpClient.Dispose();
                     }
                     return bentleyHostFileID;
                 }
@@ -1859,10 +1868,16 @@ namespace FieldBridge
                         {
                             isFileUploadedSuccessfully = true;
                         }
+                        response.Dispose();
                     }
                     catch (Exception)
                     {
                         CONTRACTS.Fail("Sending file to AWS failed.");
+                    }
+                    finally
+                    {
+                        httpRequestMessage.Dispose();
+                        httpClient.Dispose();
                     }
                     return isFileUploadedSuccessfully;
                 }

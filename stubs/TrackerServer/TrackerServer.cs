@@ -189,6 +189,9 @@ namespace TrackerServer
         {
             try
             {
+                // JSON allows no raw control character inside a string; the serializer here would take one.
+                if (json != null && Regex.Matches(json, "\"(?:[^\"\\\\]|\\\\.)*\"").Cast<Match>().Any(m => m.Value.Any(ch => ch < ' ')))
+                    throw Fail(400, "malformed JSON: control character in a string");
                 return json == null ? throw Fail(400, "JSON missing") : Json.Deserialize<T>(json);
             }
             catch (Reply) { throw; }
