@@ -8,129 +8,266 @@ namespace SelriLia
     public static partial class DialogItemViewModel
     {
         /// <summary>
-        /// Used to swap out view model implementations on the fly.
+        /// A view model whose state lives in a ControlInfo. The enabled flag, label, display name
+        /// and tooltip can each come from a stored value or from a method that is read on refresh.
         /// </summary>
-        public static partial class Swappable<T> where T : class, DialogItemViewModel.I //use in cases where you want to get a certain implementation on the fly.Ig. treeposition in postinsertion
+        public abstract class Base : View.Base, I
         {
+            private Action mOnChangedCallBack;
+
             /// <summary>
-            /// iGetCurrentViewModelMethod is called on every refresh to pick the view model to
-            /// forward to.
+            /// Starts enabled; SetIsEnabled can change it, but the next refresh recomputes it.
             /// </summary>
-            public static Swappable<T>.I Create(Func<T> iGetCurrentViewModelMethod)
+            bool mIsEnabled = true;
+            Func<bool> mIsEnabledMethod = null;
+
+            string mLabelText = null;
+            System.Func<string> mLabelTextMethod = null;
+
+            private Func<string> mDisplayNameGetter = null;
+
+            System.Func<MELROZOToolTip> mCreateToolTipMethod = null;
+
+            protected abstract ViewViewModelBinder.I vCreateBinding(ViewViewModelBindingFactory.I factory);
+
+            protected abstract Boolean vIsEnabled();
+
+            public ViewViewModelBinder.I CreateBinding(ViewViewModelBindingFactory.I factory)
             {
-                return new Concrete(iGetCurrentViewModelMethod);
+                // SetViewModel wires the binding's refresh to this model's change callback and
+                // refreshes it once before it is returned.
+                ViewViewModelBinder.I binding = vCreateBinding(factory);
+                binding.SetViewModel(this);
+                return binding;
             }
 
-            class Concrete : View.Base, Swappable<T>.I, ISwappable
+            ControlInfo.I mControlInfo = null;
+            /// <summary>
+            /// iControlInfo must not be null, because it is used at once and backs the Id, names,
+            /// image and tooltip.
+            /// </summary>
+            protected Base(ControlInfo.I iControlInfo, String iDialogIdentifier)
             {
-                readonly System.Func<T> mGetCurrentViewModelMethod = null;
-                /// <summary>
-                /// Stays null until the first RefreshFromModel, so the getters return empty, null
-                /// or false before then.
-                /// </summary>
-                T mCurrentViewModel = null;
+                mControlInfo = iControlInfo;
+                mControlInfo.SetDialogName(iDialogIdentifier);
+            }
 
-                public Concrete(Func<T> iGetCurrentViewModelMethod)
-                {
-                    mGetCurrentViewModelMethod = iGetCurrentViewModelMethod;
-                }
+            public string Id
+            {
+                get { return mControlInfo.Id; }
+                set { mControlInfo.SetId(value); }
+            }
 
-                protected override string vGetDisplayName()
+            public String LoggingName
+            {
+                get { return mControlInfo.LoggingName; }
+            }
+
+            /// <summary>
+            /// tells whether the logger needs to log the information from this dialog.
+            /// </summary>
+            public bool IsLoggingAllowed { get { return mControlInfo.IsLoggingAllowed; } }
+
+            /// <summary>
+            /// return the keeper of the ControlInformation
+            /// </summary>
+            /// <returns></returns>
+            protected ControlInfo.I GetControlInfo()
+            {
+                return mControlInfo;
+            }
+            public string ImageFileName
+            {
+                get { return mControlInfo.ImageFileName; }
+                set { mControlInfo.SetImageFileName(value); }
+            }
+
+            protected override string vGetDisplayName()
+            {
+                return mControlInfo.DisplayName;
+            }
+            protected sealed override bool vGetIsEnabled()
+            {
+                return mIsEnabled;
+            }
+            protected sealed override MELROZOToolTip vGetToolTip()
+            {
+                return mControlInfo.ToolTip;
+            }
+
+            protected sealed override Boolean vIsToolTipNecessary()
+            {
+                return mControlInfo.IsToolTipNecessary;
+            }
+
+            public void SetToolTip(MELROZOToolTip iToolTip)
+            {
+                mControlInfo.SetToolTip(iToolTip);
+            }
+
+            protected override string vGetTextBoxDisplayString()
+            {
+                return String.Empty;
+            }
+            /// <summary>
+            /// The order is enabled, label, display name, tooltip, then the derived vRefresh. All
+            /// steps share one flag, so any step that sets it makes the whole refresh report a
+            /// change.
+            /// </summary>
+            protected sealed override void vRefreshState(ref bool hasChangeOccured)
+            {
+                RefreshIsEnabled(ref hasChangeOccured);
+                RefreshLabelName(ref hasChangeOccured);
+                RefreshDisplayName(ref hasChangeOccured);
+                RefreshToolTip(ref hasChangeOccured);
+                vRefresh(ref hasChangeOccured);
+            }
+            protected abstract void vRefresh(ref bool hasChangeOccured);
+
+            void RefreshToolTip(ref bool hasChangeOccured)
+            {
+                if (mCreateToolTipMethod == null)
+                    return;
+                MELROZOToolTip lNewTooltip = mCreateToolTipMethod.Invoke();
+
+                // Tooltips are compared by text, so a new object with the same text is neither
+                // stored nor reported.
+                if (lNewTooltip != null)
                 {
-                    if (mCurrentViewModel != null)
+                    if (mControlInfo.ToolTip != null)
                     {
-                        return mCurrentViewModel.DisplayName;
+                        if (lNewTooltip.GetText() != mControlInfo.ToolTip.GetText())
+                        {
+                            hasChangeOccured = true;
+                            mControlInfo.SetToolTip(lNewTooltip);
+                        }
                     }
                     else
                     {
-                        return String.Empty;
+                        mControlInfo.SetToolTip(lNewTooltip);
+                        hasChangeOccured = true;
                     }
                 }
-                protected override void vRefreshState(ref bool hasChangeOccured)
+                else
                 {
-                    // Without a getter the contract fails and the current view model is left as it
-                    // was.
-                    if (mGetCurrentViewModelMethod == null)
+                    // A tooltip method that returns null fails the contract and leaves the current
+                    // tooltip in place.
+                    CONTRACTS.Fail("newtooltip is null");
+                }
+            }
+
+            void RefreshDisplayName(ref bool hasChangeOccured)
+            {
+                if (mDisplayNameGetter == null)
+                    return;
+                string lNew = mDisplayNameGetter.Invoke();
+                if (lNew != mControlInfo.DisplayName)
+                {
+                    hasChangeOccured = true;
+                }
+                // Stored even when unchanged; only a differing value, compared by string contents,
+                // sets the flag.
+                mControlInfo.SetDisplayName(lNew);
+            }
+
+            void RefreshLabelName(ref bool hasChangeOccured)
+            {
+                if (mLabelTextMethod == null)
+                    return;
+                string lOld = mLabelText;
+                // Compared with the last cached text. When a method is set, its result wins over
+                // SetLabelText.
+                string lNew = GetLabelText();
+                if (lOld != lNew)
+                {
+                    hasChangeOccured = true;
+                }
+                mLabelText = lNew;
+            }
+
+            public void SetIsEnabled(bool isEnabled)
+            {
+                Boolean lOriginalState = false;
+                if (mIsEnabled != isEnabled)
+                {
+                    lOriginalState = true;
+                }
+                mIsEnabled = isEnabled;
+
+                // Raises the change callback if the value changed; the next refresh may override this value from the
+                // method and vIsEnabled.
+                CallChangedEventIf(lOriginalState);
+            }
+
+            void RefreshIsEnabled(ref bool hasChangeOccured)
+            {
+                bool lOldIsEnabled = mIsEnabled;
+                bool? currentState = null;
+                if (mIsEnabledMethod != null)
+                {
+                    // A false from the method disables the item without calling vIsEnabled;
+                    // otherwise vIsEnabled decides, so enabled equals method() && vIsEnabled().
+                    // With no method set, vIsEnabled alone decides.
+                    if (mIsEnabledMethod.Invoke() == false)
                     {
-                        CONTRACTS.Fail("method is null");
+                        currentState = false;
                     }
-                    else
-                    {
-                        T lCurrentVmFromTheMethod = mGetCurrentViewModelMethod.Invoke();
-                        // This is a reference comparison, so swapping in a different instance
-                        // counts as a change even if it shows the same values.
-                        if (lCurrentVmFromTheMethod != mCurrentViewModel)
-                        {
-                            hasChangeOccured = true;
-                        }
-                        mCurrentViewModel = lCurrentVmFromTheMethod;
-                        // The inner view model's own refresh result is folded into this wrapper's
-                        // result, so content changes are reported as well as swaps.
-                        bool hasRefrechChanged = mCurrentViewModel.RefreshFromModel(); //Should ensure internal consistency
-                        if (hasRefrechChanged == true)
-                        {
-                            hasChangeOccured = true;
-                        }
-                    }
+                }
+                if (currentState == null || currentState == true)
+                {
+                    currentState = vIsEnabled();
+                }
+                bool newIsEnabled = true;
+                if (currentState.HasValue)
+                {
+                    newIsEnabled = currentState.Value;
+                }
+                else
+                {
+                    CONTRACTS.Fail("value was not set");
                 }
 
-                protected override MELROZOToolTip vGetToolTip()
+                if (lOldIsEnabled != newIsEnabled)
                 {
-                    if (mCurrentViewModel != null)
-                    {
-                        return mCurrentViewModel.ToolTip;
-                    }
-                    return null;
+                    hasChangeOccured = true;
                 }
+                mIsEnabled = newIsEnabled;
+            }
+            public void SetIsEnabledMethod(System.Func<bool> isEnabled)
+            {
+                mIsEnabledMethod = isEnabled;
+            }
+            public string GetLabelText()
+            {
+                // A label method takes precedence over stored text; with neither, null is
+                // returned.
+                if (mLabelTextMethod != null)
+                {
+                    return mLabelTextMethod.Invoke();
+                }
+                else if (mLabelText != null)
+                {
+                    return mLabelText;
+                }
+                else return null;
+            }
+            public void SetLabelText(string text)
+            {
+                mLabelText = text;
+            }
 
-                /// <summary>
-                /// An item with no current view model is shown disabled.
-                /// </summary>
-                protected override bool vGetIsEnabled()
-                {
-                    if (mCurrentViewModel != null)
-                    {
-                        return mCurrentViewModel.IsEnabled;
-                    }
-                    return false;
-                }
-                protected override string vGetTextBoxDisplayString()
-                {
-                    if (mCurrentViewModel != null)
-                    {
-                        return mCurrentViewModel.TextBoxDisplayString;
-                    }
-                    return String.Empty;
+            public void SetLabelTextMethod(Func<string> method)
+            {
+                mLabelTextMethod = method;
+            }
 
-                }
-
-                protected override void vLostFocus()
-                {
-                    if (mCurrentViewModel != null)
-                        mCurrentViewModel.LostFocus();
-                }
-                protected override void vOnFocus()
-                {
-                    if (mCurrentViewModel != null)
-                        mCurrentViewModel.OnFocus();
-                }
-
-                protected override bool vIsToolTipNecessary()
-                {
-                    if (mCurrentViewModel != null)
-                    {
-                        return mCurrentViewModel.IsToolTipNecessary;
-                    }
-                    return false;
-                }
-
-                /// <summary>
-                /// Returns null before the first refresh.
-                /// </summary>
-                public DialogItemViewModel.I GetInternalViewModel()
-                {
-                    return mCurrentViewModel;
-                }
+            public void SetDisplayNameGetterMethod(Func<string> method)
+            {
+                mDisplayNameGetter = method;
+            }
+            public void SetToolTipMethod(Func<MELROZOToolTip> iCreateToolTipMethod)
+            {
+                mCreateToolTipMethod = iCreateToolTipMethod;
             }
         }
     }
