@@ -131,8 +131,8 @@ namespace SelriLia
 
             CONTRACTS.Assert(unit.HasValue, "must be assigned");
             double parsedDoubleValue;
-            bool doubleParseScuessful = double.TryParse(internalValue, out parsedDoubleValue);
-            if (doubleParseScuessful)
+            bool doubleParseSuccessful = double.TryParse(internalValue, out parsedDoubleValue);
+            if (doubleParseSuccessful)
             {
                 oValue = new Angle(parsedDoubleValue, unit.Value);
                 return true;

@@ -102,7 +102,7 @@ namespace SelriLia
             this.mNavisworksYear = iNavisworksApiMajor + 2003;
         }
 
-        public int GetNavisworksYeaer()
+        public int GetNavisworksYear()
         {
             return mNavisworksYear;
         }

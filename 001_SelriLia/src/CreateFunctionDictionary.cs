@@ -99,11 +99,11 @@ namespace SelriLia
             public T InvokeCreate(string createFunctionKey)
             {
                 T command = default(T);
-                CreateFunction createFuncion;
-                bool found = mCreateFuncs.TryGetValue(createFunctionKey, out createFuncion);
+                CreateFunction createFunction;
+                bool found = mCreateFuncs.TryGetValue(createFunctionKey, out createFunction);
                 if (found)
                 {
-                    command = createFuncion();
+                    command = createFunction();
                 }
                 else
                 {

@@ -14,9 +14,9 @@ namespace SelriLia
         /// </summary>
         public static readonly bool ENABLE_USER_DEBUG_LOGGING;
         private const double MAXIMUM_SIZE_OF_UNIQUE_STRING_DICTIONARY_IN_MEGABYTES = 10;
-        private static string ENVIROMENT_FILE;
-        private static string ENVIROMENT_FILE_INNER_STRING;
-        private static bool FIRST_TIME_OPENING_OVERRIDE_LOGGFILE;
+        private static string ENVIRONMENT_FILE;
+        private static string ENVIRONMENT_FILE_INNER_STRING;
+        private static bool FIRST_TIME_OPENING_OVERRIDE_LOGFILE;
 
         private static Mutex sMutexLock;
 
@@ -24,9 +24,9 @@ namespace SelriLia
 
         static DebugLogger()
         {
-            DebugLogger.ENVIROMENT_FILE = ".logging.c3dkey";
-            DebugLogger.ENVIROMENT_FILE_INNER_STRING = "<DEBUG_LOGGING_KEY>";
-            DebugLogger.FIRST_TIME_OPENING_OVERRIDE_LOGGFILE = true;
+            DebugLogger.ENVIRONMENT_FILE = ".logging.c3dkey";
+            DebugLogger.ENVIRONMENT_FILE_INNER_STRING = "<DEBUG_LOGGING_KEY>";
+            DebugLogger.FIRST_TIME_OPENING_OVERRIDE_LOGFILE = true;
             DebugLogger.ENABLE_USER_DEBUG_LOGGING = false;
             // A named system mutex, so writers in other processes using the same name are
             // serialized too.
@@ -36,11 +36,11 @@ namespace SelriLia
             //Logging
             bool? result = null;
 
-            string envFilePath = Path.Combine(path, ENVIROMENT_FILE);
+            string envFilePath = Path.Combine(path, ENVIRONMENT_FILE);
             if (File.Exists(envFilePath))
             {
                 string text = File.ReadAllText(envFilePath, Encoding.Unicode);
-                if (text == ENVIROMENT_FILE_INNER_STRING)
+                if (text == ENVIRONMENT_FILE_INNER_STRING)
                 {
                     result = true;
                 }
@@ -81,9 +81,9 @@ namespace SelriLia
             string messageToWrite = iMessage;
             // The first write in each process overwrites Log.txt and adds a local creation time.
             // Later writes append.
-            if (DebugLogger.FIRST_TIME_OPENING_OVERRIDE_LOGGFILE)
+            if (DebugLogger.FIRST_TIME_OPENING_OVERRIDE_LOGFILE)
             {
-                DebugLogger.FIRST_TIME_OPENING_OVERRIDE_LOGGFILE = false;
+                DebugLogger.FIRST_TIME_OPENING_OVERRIDE_LOGFILE = false;
                 append = false;
                 messageToWrite = "Created on : " + ToDisplayString(DateTime.Now.ToLocalTime()) + " Local " + Environment.NewLine + iMessage;
             }

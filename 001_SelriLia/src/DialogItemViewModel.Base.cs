@@ -187,16 +187,16 @@ namespace SelriLia
 
             public void SetIsEnabled(bool isEnabled)
             {
-                Boolean lOriginalState = false;
+                Boolean lHasChanged = false;
                 if (mIsEnabled != isEnabled)
                 {
-                    lOriginalState = true;
+                    lHasChanged = true;
                 }
                 mIsEnabled = isEnabled;
 
                 // Raises the change callback if the value changed; the next refresh may override this value from the
                 // method and vIsEnabled.
-                CallChangedEventIf(lOriginalState);
+                CallChangedEventIf(lHasChanged);
             }
 
             void RefreshIsEnabled(ref bool hasChangeOccured)

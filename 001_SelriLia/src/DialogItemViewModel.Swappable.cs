@@ -66,8 +66,8 @@ namespace SelriLia
                         mCurrentViewModel = lCurrentVmFromTheMethod;
                         // The inner view model's own refresh result is folded into this wrapper's
                         // result, so content changes are reported as well as swaps.
-                        bool hasRefrechChanged = mCurrentViewModel.RefreshFromModel(); //Should ensure internal consistency
-                        if (hasRefrechChanged == true)
+                        bool hasRefreshChanged = mCurrentViewModel.RefreshFromModel(); //Should ensure internal consistency
+                        if (hasRefreshChanged == true)
                         {
                             hasChangeOccured = true;
                         }

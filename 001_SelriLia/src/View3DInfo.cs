@@ -458,7 +458,7 @@ namespace SelriLia {
 
         private Point3D mFocalPoint;
 
-        private Vector3D mGetUpDirection;
+        private Vector3D mUpDirection;
 
         private bool mIsCurrentModeOrthoGraphic;
 
@@ -478,7 +478,7 @@ namespace SelriLia {
           this.mSizeOfViewAtFocalDistanceInPerspectiveMode =
               iToCopyFrom.GetSizeOfViewAtFocalDistance(ViewMode.Perspective);
           this.mCurrentViewType = iToCopyFrom.GetCurrentViewMode();
-          this.mGetUpDirection = iToCopyFrom.GetUpDirection();
+          this.mUpDirection = iToCopyFrom.GetUpDirection();
           this.mNearClippingRange = iToCopyFrom.GetCameraNearClippingRange();
           this.mFarClippingRange = iToCopyFrom.GetCameraFarClippingRange();
           
@@ -503,7 +503,7 @@ namespace SelriLia {
 
           this.mCurrentViewType = iCurrentViewType;
           this.mFocalPoint = iFocalPoint;
-          this.mGetUpDirection = iUpDirection;
+          this.mUpDirection = iUpDirection;
           this.mIsCurrentModeOrthoGraphic = iIsCurrentModeOrthoGraphic;
           this.mPosition = iPosition;
           this.mSizeOfViewAtFocalDistanceInOrthographicMode = iSizeOfViewAtFocalDistanceInOrthographicMode;
@@ -545,7 +545,7 @@ namespace SelriLia {
         }
 
         protected override Vector3D vGetUpDirection() {
-          return this.mGetUpDirection;
+          return this.mUpDirection;
         }
 
         protected override bool vIsTheCurrentViewInOrthographicMode() {

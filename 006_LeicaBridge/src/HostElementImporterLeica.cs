@@ -160,7 +160,7 @@ namespace LeicaBridge
                 var tools = ApplicationTools.SingletonInstance;
                 // The install path has one folder per host year, so the year picks which plugin
                 // copy is checked.
-                var navisYear = tools.GetNavisworksYeaer();
+                var navisYear = tools.GetNavisworksYear();
                 var cloudWorxInstalledDllLocation = Path.Combine(@"C:\ProgramData\Autodesk\ApplicationPlugins\CloudWorxNavis.bundle\" + navisYear, @"CwControls2015u.dll");
 
                 string cloudworxToCheck = "";
