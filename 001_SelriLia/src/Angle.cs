@@ -98,11 +98,11 @@ namespace SelriLia
 
         public static string ConvertToDisplayStringDefault(Angle arg, MELROZOToStringOptions options)
         {
-            bool should = options.AppendAngularUnits;
+            bool addUnitSymbol = options.AppendAngularUnits;
             Unit whichUnits = options.AngularUnits;
             string precision = options.DoubleStringOptions;
 
-            return arg.ToString(precision, whichUnits, should);
+            return arg.ToString(precision, whichUnits, addUnitSymbol);
         }
 
         /// <summary>

@@ -113,10 +113,9 @@ namespace SelriLia
 
         private static void SignalFailure(string iMessage)
         {
-            string stackTrace = iMessage;
             if (sDoThrow)
             {
-                throw new System.InvalidOperationException(stackTrace);
+                throw new System.InvalidOperationException(iMessage);
             }
         }
 

@@ -397,8 +397,7 @@ Create(
     )
 {    
     // This builds a command from delegates, with no attribute processing and no licence check.
-    ConcreteDynamic cc = new ConcreteDynamic(iScriptingName, iCommandFunc, iTrySetArgsFunc);
-    return(cc);
+    return(new ConcreteDynamic(iScriptingName, iCommandFunc, iTrySetArgsFunc));
 }
     
 //-------------------interface I
@@ -627,12 +626,12 @@ UseCallBackToRegisterCreateFunction(
 {
     // Registration is quietly skipped when no callback has been set, so commands added before
     // SetOnNewCommandRegistered are never announced.
-    if(null != (object)mOnNewCommandRegisteredCallBack)
+    if(null != mOnNewCommandRegisteredCallBack)
     {
-        if(null != (object)cf)
+        if(null != cf)
         {
             Command.I newCommand = cf.Invoke();
-            if(null != (object)newCommand)
+            if(null != newCommand)
             {
                 // register it with the app dynamically
                 mOnNewCommandRegisteredCallBack.Invoke(newCommand.Name);
@@ -950,7 +949,7 @@ Concrete(
         // becomes 3.0. A value that is no int either fails, so other signatures are tried.
         if(!ret && argValue.AsA(typeof(int)) is int id)
         {
-            d = (double)id;
+            d = id;
             ret = true;
         }
         obA[0] = d;

@@ -53,7 +53,7 @@ namespace SelriLia
         {
             private const int NUMBER_OF_INTS_IN_ARRAY = 4;
             public Concrete(int major, int minor, int third, int forth)
-                : base(4, new int[] { major, minor, third, forth })
+                : base(NUMBER_OF_INTS_IN_ARRAY, new int[] { major, minor, third, forth })
             {
 			}
 			/// <summary>

@@ -1,7 +1,5 @@
 namespace SelriLia
 {
-    // The nested interfaces the partial classes of this library name and that had no declaration.
-
     public static partial class MELROZOStream
     {
         public static partial class Output

@@ -14,12 +14,12 @@ namespace SelriLia
         public interface IRO
         {
             /// <summary>
-            /// Generates a string to best represent mValue.
+            /// Generates a string to best represent iValue.
             /// </summary>
             /// <typeparam name="T"></typeparam>
-            /// <param name="mValue"></param>
+            /// <param name="iValue"></param>
             /// <returns></returns>
-            string ToString<T>(T mValue);
+            string ToString<T>(T iValue);
 
             /// <summary>
             /// A registered stringer takes the value plus options and returns its text, and it is

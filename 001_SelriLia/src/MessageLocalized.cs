@@ -137,8 +137,7 @@ namespace SelriLia {
           /// display.
           /// </summary>
           internal override string vGetDisplayMessage() {
-            string s = mCurrentValue.ToString();
-            return s;
+            return mCurrentValue.ToString();
           }
 
           internal override bool vIsEmpty() {

@@ -37,8 +37,7 @@ namespace SelriLia
 			}
 			else
 			{
-				I retVal = new ServerAddress.Concrete(iIPAddress, iPortNumber);
-				return retVal;
+				return new ServerAddress.Concrete(iIPAddress, iPortNumber);
 			}
 		}
 

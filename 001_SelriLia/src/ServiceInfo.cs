@@ -15,19 +15,17 @@ namespace SelriLia {
     /// </summary>
     public static ServiceInfo.I CreateSelteVoServiceInfo(
         System.DateTime? iExpirationDateToUse, string iKeyId) {
-      System.Text.StringBuilder emailBody = new System.Text.StringBuilder();
-      // This becomes the subject: the argument order to Concrete puts this builder in the subject
-      // slot, not the body slot.
-      emailBody.Append(
+      System.Text.StringBuilder emailSubject = new System.Text.StringBuilder();
+      emailSubject.Append(
           "Verity%20License%20Expiration" +
           "%20-%20Key%20ID:%20");
-      emailBody.Append(iKeyId);
+      emailSubject.Append(iKeyId);
 
       return new ServiceInfo.Concrete(
           "licensing@vendor.example",
           SELTEVO_SUPPORT_EMAIL,
           "sales@vendor.example",
-          emailBody.ToString(),
+          emailSubject.ToString(),
           "%0A%0A%0A*******************************************%0AThe%20" +
           "associated%20Verity%20license%20expires%20on%20",
           iExpirationDateToUse);

@@ -212,8 +212,7 @@ namespace SelriLia {
       /// to orient things to the user's 3D world view.
       /// </summary>
       public Vector3D GetUpDirection() {
-        Vector3D up = this.vGetUpDirection();
-        return up;
+        return this.vGetUpDirection();
       }
       #endregion
 
@@ -345,8 +344,7 @@ namespace SelriLia {
         // The copy reads values through the public getters, so the focal point and position keep
         // any offset applied, and the copy itself starts with no offset. The copy's current type
         // comes from the flag, not the stored mode.
-        View3DInfo.I theMirrorImage = View3DInfo.Simple.Create(this);
-        return theMirrorImage;
+        return View3DInfo.Simple.Create(this);
       }
 
       #endregion
