@@ -14,7 +14,7 @@ namespace VerityLauncher
         private static List<string> mDefaultProductBase = new List<string>() { "Navisworks Manage ", "Navisworks Simulate " };
         private const string mDefaultPath = @"C:\Program Files\Autodesk\";
         private const string mExecutableName = "Roamer.exe";
-        private const int mBeginingYear = 2016;
+        private const int mBeginningYear = 2016;
         private const int mEndingYear = 2021;
 
         private const string LAST_FILE_OPENED_REPO_FILENAME = "VerityLauncher.txt";
@@ -26,16 +26,16 @@ namespace VerityLauncher
         [STAThread]
         static void Main(string[] args)
         {
-            bool anExecuatbleHasBeenStarted = false;
+            bool anExecutableHasBeenStarted = false;
             string pathToTheExecutableWhichWasStarted = null;
             // The order sets priority. Each lookup does nothing once the flag is true, so a later
             // source is tried only when every earlier one failed to start a process.
-            CheckInDefaultLocations(ref pathToTheExecutableWhichWasStarted, ref anExecuatbleHasBeenStarted, args);
-            OpenFileInTextFile(ref anExecuatbleHasBeenStarted, ref pathToTheExecutableWhichWasStarted, args);
-            AskRegistryForApplication(ref anExecuatbleHasBeenStarted, ref pathToTheExecutableWhichWasStarted, args);
-            AskUserWhereAppIs(ref anExecuatbleHasBeenStarted, ref pathToTheExecutableWhichWasStarted, args);
+            CheckInDefaultLocations(ref pathToTheExecutableWhichWasStarted, ref anExecutableHasBeenStarted, args);
+            OpenFileInTextFile(ref anExecutableHasBeenStarted, ref pathToTheExecutableWhichWasStarted, args);
+            AskRegistryForApplication(ref anExecutableHasBeenStarted, ref pathToTheExecutableWhichWasStarted, args);
+            AskUserWhereAppIs(ref anExecutableHasBeenStarted, ref pathToTheExecutableWhichWasStarted, args);
             //should be last action, to save executable full path
-            SaveExecutableLocationIfHasStarted(pathToTheExecutableWhichWasStarted, anExecuatbleHasBeenStarted);
+            SaveExecutableLocationIfHasStarted(pathToTheExecutableWhichWasStarted, anExecutableHasBeenStarted);
         }
 
         private static void AskRegistryForApplication(ref bool ioHasStarted, ref string oExecutableStarted, string[] args)
@@ -77,7 +77,7 @@ namespace VerityLauncher
 
         private static void SaveExecutableLocationIfHasStarted(string iExecutableStarted, bool iAnExecutableHasBeenStarted)
         {
-            // if an execuatble has been started
+            // if an executable has been started
             // and the executable local path is set
             // save it in appdataworking directory
             if (iAnExecutableHasBeenStarted && !string.IsNullOrWhiteSpace(iExecutableStarted))
@@ -91,10 +91,10 @@ namespace VerityLauncher
             }
         }
 
-        private static void AskUserWhereAppIs(ref bool ioAnExecuatbleHasBeenStarted, ref string oPathToTheExecutableWhichWasStarted, string[] args)
+        private static void AskUserWhereAppIs(ref bool ioAnExecutableHasBeenStarted, ref string oPathToTheExecutableWhichWasStarted, string[] args)
         {
             //this code is executed only if navisworks was not found in default installation folder
-            if (!ioAnExecuatbleHasBeenStarted)
+            if (!ioAnExecutableHasBeenStarted)
             {
                 StringBuilder sb = new StringBuilder();
                 sb.AppendLine("A Navisworks application was not found in the default installation location.");
@@ -116,7 +116,7 @@ namespace VerityLauncher
                         string filename = openFileDlg.FileName;
                         if (!string.IsNullOrWhiteSpace(filename))
                         {
-                            OpenFile(filename, ref ioAnExecuatbleHasBeenStarted, ref oPathToTheExecutableWhichWasStarted, args);
+                            OpenFile(filename, ref ioAnExecutableHasBeenStarted, ref oPathToTheExecutableWhichWasStarted, args);
                             return;
                         }
                         throw new ArgumentException("filename to open");
@@ -125,9 +125,9 @@ namespace VerityLauncher
             }
         }
 
-        private static void OpenFileInTextFile(ref bool ioAnExecuatbleHasBeenStarted, ref string oPathToTheExecutableWhichWasStarted, string[] args)
+        private static void OpenFileInTextFile(ref bool ioAnExecutableHasBeenStarted, ref string oPathToTheExecutableWhichWasStarted, string[] args)
         {
-            if (!ioAnExecuatbleHasBeenStarted)
+            if (!ioAnExecutableHasBeenStarted)
             {
                 string textFileNameFullPath = GetFullPathTextFileName();
                 if (File.Exists(textFileNameFullPath))
@@ -139,33 +139,33 @@ namespace VerityLauncher
                         // run.
                         lastFileOpened = sr.ReadLine();
                     }
-                    OpenFile(lastFileOpened, ref ioAnExecuatbleHasBeenStarted, ref oPathToTheExecutableWhichWasStarted, args);
+                    OpenFile(lastFileOpened, ref ioAnExecutableHasBeenStarted, ref oPathToTheExecutableWhichWasStarted, args);
                 }
             }
         }
 
-        private static void CheckInDefaultLocations(ref string oPathToTheExecutableWhichWasStarted, ref bool ioAnExecuatbleHasBeenStarted, string[] args)
+        private static void CheckInDefaultLocations(ref string oPathToTheExecutableWhichWasStarted, ref bool ioAnExecutableHasBeenStarted, string[] args)
         {
             // loop over all known Autodesk products
             // then loop on all supported years
             // open a known location
-            if (!ioAnExecuatbleHasBeenStarted)
+            if (!ioAnExecutableHasBeenStarted)
             {
                 foreach (var item in mDefaultProductBase)
                 {
                     // Years are walked from newest to oldest, so the newest installed version
                     // wins. The flag check below stops more starts, but the loops still run to the
                     // end.
-                    for (int year = mEndingYear; year >= mBeginingYear; year--)
+                    for (int year = mEndingYear; year >= mBeginningYear; year--)
                     {
-                        if (!ioAnExecuatbleHasBeenStarted)
+                        if (!ioAnExecutableHasBeenStarted)
                         {
                             // The path is mDefaultPath, then the product name with its trailing
                             // space, then the year, a separator and mExecutableName.
                             string pathToApplication = mDefaultPath + item + year + System.IO.Path.DirectorySeparatorChar + mExecutableName;
                             if (File.Exists(pathToApplication))
                             {
-                                OpenFile(pathToApplication, ref ioAnExecuatbleHasBeenStarted, ref oPathToTheExecutableWhichWasStarted, args);
+                                OpenFile(pathToApplication, ref ioAnExecutableHasBeenStarted, ref oPathToTheExecutableWhichWasStarted, args);
                             }
                         }                        
                     }
