@@ -205,8 +205,7 @@ namespace VerityLauncher
             // Adds a separator only when one is missing, so joining never doubles or drops it.
             if (!appDataFolder.EndsWith(System.IO.Path.DirectorySeparatorChar.ToString())) { appDataFolder += System.IO.Path.DirectorySeparatorChar; }
             appDataFolder += @"IxlaTor" + System.IO.Path.DirectorySeparatorChar;
-            string workingDirectory = @"Verity";
-            appDataFolder += workingDirectory + System.IO.Path.DirectorySeparatorChar;
+            appDataFolder += @"Verity" + System.IO.Path.DirectorySeparatorChar;
             // Creating the folder here lets both the reader and the writer use this path without
             // failing on a first run.
             if (!Directory.Exists(appDataFolder))
