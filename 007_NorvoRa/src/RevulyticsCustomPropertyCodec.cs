@@ -133,7 +133,7 @@ namespace NorvoRa
 		/// <summary>
 		/// Create key/value pair from string, where key can be parsed into enum value
 		/// </summary>
-		private static bool TryParseSerializedKeyValuePair(string iSerializedPair, string iDelimiter, out KeyValuePair<DataId, string> iDeserializedPair)
+		private static bool TryParseSerializedKeyValuePair(string iSerializedPair, string iDelimiter, out KeyValuePair<DataId, string> oDeserializedPair)
 		{
 			bool result = false;
 			//we have "key:value" where key is enum defined in SelriLia.PhoneHomeData.DataId
@@ -148,17 +148,17 @@ namespace NorvoRa
 				DataId key;
 				if (Enum.TryParse(keyStr, out key))
 				{
-					iDeserializedPair = new KeyValuePair<DataId, string>(key, value);
+					oDeserializedPair = new KeyValuePair<DataId, string>(key, value);
 					result = true;
 				}
 				else
 				{
-					iDeserializedPair = default(KeyValuePair<DataId, string>);
+					oDeserializedPair = default(KeyValuePair<DataId, string>);
 				}
 			}
 			else
 			{
-				iDeserializedPair = default(KeyValuePair<DataId, string>);
+				oDeserializedPair = default(KeyValuePair<DataId, string>);
 			}
 			return result;
 		}
