@@ -163,7 +163,7 @@ namespace LeicaBridge
                 public Concrete(ManagedPointCloudQuery query, OrientedBoundingBox obb, Matrix3D iPointTransform)
                     : base(obb, iPointTransform)
                 {
-                    mPointCloud = query;
+                    mPointCloudQuery = query;
                 }
                 #endregion
 
@@ -178,7 +178,7 @@ namespace LeicaBridge
                     DebugLogger.WriteTo("Asking for " + maxNumberOfPoints.ToString() + " from Leica");
                     // The native call appends to the lists, so the count logged below includes
                     // anything that was already there.
-                    mPointCloud.GetDataWithinBox(maxNumberOfPoints, locationsToFill, colorsToFill, intensitiesToFill, normalsToFill);
+                    mPointCloudQuery.GetDataWithinBox(maxNumberOfPoints, locationsToFill, colorsToFill, intensitiesToFill, normalsToFill);
                     DebugLogger.WriteTo("Recieved for " + locationsToFill.Count.ToString() + " from Leica");
                 }
 
@@ -186,7 +186,7 @@ namespace LeicaBridge
                 {
                     DebugLogger.WriteTo("Reset Leica");
                     // This rewinds the native query so the next call reads again from the start.
-                    mPointCloud.Reset();
+                    mPointCloudQuery.Reset();
                     DebugLogger.WriteTo("Finished Reset Leica");
                 }
 
@@ -199,7 +199,7 @@ namespace LeicaBridge
                 //------------------------------------------------------------------------------
                 #region PRIVATE DATA
 
-                private ManagedPointCloudQuery mPointCloud;
+                private ManagedPointCloudQuery mPointCloudQuery;
                 #endregion
             }
         }
