@@ -99,15 +99,15 @@ namespace LeicaBridge
             public ICwProject OpenProject(String iFilename)
             {
                 SelriLia.CONTRACTS.Assert(String.IsNullOrWhiteSpace(iFilename) == false, "invalid string");
-                ICwFactoryCreator isamUcp = mSession.GetFactoryCreator("");
-                if (isamUcp == null)
+                ICwFactoryCreator projectCreator = mSession.GetFactoryCreator("");
+                if (projectCreator == null)
                 {
                     SelriLia.CONTRACTS.Fail("creator is null");
                     return null;
                 }
 
                 string lFactoryName = "Project";
-                var lProjectFactory = (ICwProjectFactory)isamUcp.GetFactory(lFactoryName);
+                var lProjectFactory = (ICwProjectFactory)projectCreator.GetFactory(lFactoryName);
 
                 if (lProjectFactory == null)
                 {
