@@ -161,7 +161,7 @@ namespace LeicaBridge
         ///////////////////////////////////////////////////////////////////////////////
         public interface I : IRO
         {
-            ICwClipping CreateClippingConstraint(BoundingBox mCWBoundingBox);
+            ICwClipping CreateClippingConstraint(BoundingBox iBoundingBox);
             ICwProject OpenProject(String iFilename);
         }
         
