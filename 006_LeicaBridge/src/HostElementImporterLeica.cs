@@ -88,9 +88,7 @@ namespace LeicaBridge
             {
                 DebugLogger.WriteTo("binder created");
                 // Point sets are built on demand through this data source.
-                var lDataSrc = new Creator();
-
-                return iFactory.CreateLeicaScan(lDataSrc);
+                return iFactory.CreateLeicaScan(new Creator());
             }
             #endregion
 

@@ -12,8 +12,7 @@ namespace LeicaBridge
             Point3D minPt = LeicaUtilities.ConvertCwDouble3DToPoint3D(iBoundingBox.Min);
             Point3D maxPt = LeicaUtilities.ConvertCwDouble3DToPoint3D(iBoundingBox.Max);
 
-            var value = new BoundingBox(minPt, maxPt);
-            return value;
+            return new BoundingBox(minPt, maxPt);
         }
     }
 }

@@ -18,9 +18,7 @@ namespace LeicaBridge
         {
             // Opens the native cloud straight away, so a bad ID string fails here and not on the
             // first query.
-            var product = new Concrete(iFilenameStringFromCloudWorx, iUnitsStoredIn, iPointTransform);
-
-            return product;
+            return new Concrete(iFilenameStringFromCloudWorx, iUnitsStoredIn, iPointTransform);
         }
 
         /// <summary>

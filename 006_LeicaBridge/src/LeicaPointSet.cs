@@ -45,8 +45,7 @@ namespace LeicaBridge
                 listToSend.Add(iPointTransform.Transform(iList[i]));
             }
 
-            var value = new BoundingBox(listToSend);
-            return value;
+            return new BoundingBox(listToSend);
         }
 
 

@@ -6,8 +6,7 @@ namespace LeicaBridge
     {
         public static Point3D ConvertCwDouble3DToPoint3D(LeicaGeosystems.CloudWorx.Interface.CwDouble3D iLeicaPoint)
         {
-            var value = new Point3D(iLeicaPoint.X, iLeicaPoint.Y, iLeicaPoint.Z);
-            return value;
+            return new Point3D(iLeicaPoint.X, iLeicaPoint.Y, iLeicaPoint.Z);
         }
     }
 }

@@ -106,8 +106,7 @@ namespace LeicaBridge
                     return null;
                 }
 
-                string lFactoryName = "Project";
-                var lProjectFactory = (ICwProjectFactory)projectCreator.GetFactory(lFactoryName);
+                var lProjectFactory = (ICwProjectFactory)projectCreator.GetFactory("Project");
 
                 if (lProjectFactory == null)
                 {
