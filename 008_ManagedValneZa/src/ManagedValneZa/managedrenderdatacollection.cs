@@ -15,16 +15,12 @@ namespace ManagedValneZa
         /// </summary>
         public unsafe ManagedRenderDataCollection(NativeRenderDataCollection* iDataToRender)
         {
-            NativeRenderDataCollection* data;
-            data = iDataToRender;
-            this.mDataToRender = data;
+            this.mDataToRender = iDataToRender;
         }
 
         public unsafe ManagedRenderDataCollection()
         {
-            NativeRenderDataCollection* data;
-            data = null;
-            this.mDataToRender = data;
+            this.mDataToRender = null;
         }
 
         private unsafe void ReleaseNativeData()
