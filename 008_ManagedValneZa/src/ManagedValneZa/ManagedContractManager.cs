@@ -22,12 +22,12 @@ namespace ManagedValneZa
 
         public static unsafe void SetNativeContractsAreOn([MarshalAs(UnmanagedType.U1)] bool iAreOn)
         {
-            *((bool*) Module1.__imp_gContractChecksOn) = iAreOn;
+            *Module1.__imp_gContractChecksOn = iAreOn;
         }
 
         public static unsafe void SetNativeContractWarningsAreOn([MarshalAs(UnmanagedType.U1)] bool iAreOn)
         {
-            *((bool*) Module1.__imp_gContractWarningChecksOn) = iAreOn;
+            *Module1.__imp_gContractWarningChecksOn = iAreOn;
         }
 
         public static void SetContractAction(Action<string> iAction)
