@@ -99,15 +99,14 @@ namespace LeicaBridge
             public ICwProject OpenProject(String iFilename)
             {
                 SelriLia.CONTRACTS.Assert(String.IsNullOrWhiteSpace(iFilename) == false, "invalid string");
-                ICwFactoryCreator isamUcp = mSession.GetFactoryCreator("");
-                if (isamUcp == null)
+                ICwFactoryCreator projectCreator = mSession.GetFactoryCreator("");
+                if (projectCreator == null)
                 {
                     SelriLia.CONTRACTS.Fail("creator is null");
                     return null;
                 }
 
-                string lFactoryName = "Project";
-                var lProjectFactory = (ICwProjectFactory)isamUcp.GetFactory(lFactoryName);
+                var lProjectFactory = (ICwProjectFactory)projectCreator.GetFactory("Project");
 
                 if (lProjectFactory == null)
                 {
@@ -161,7 +160,7 @@ namespace LeicaBridge
         ///////////////////////////////////////////////////////////////////////////////
         public interface I : IRO
         {
-            ICwClipping CreateClippingConstraint(BoundingBox mCWBoundingBox);
+            ICwClipping CreateClippingConstraint(BoundingBox iBoundingBox);
             ICwProject OpenProject(String iFilename);
         }
         
