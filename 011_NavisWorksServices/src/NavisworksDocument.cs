@@ -352,7 +352,7 @@ namespace NavisWorksServices
         /// </summary>
         public IList<IHostScanCloud> GetScanClouds(InvalidHostElementHandler.I iInvalidHostElementHandler, bool iWithinSectionBox)
         {
-            mModelManager.SetInvalidHostElementhandler(iInvalidHostElementHandler);
+            mModelManager.SetInvalidHostElementHandler(iInvalidHostElementHandler);
 
             List<IHostScanCloud> retVal = new List<IHostScanCloud>();
 
@@ -534,7 +534,7 @@ namespace NavisWorksServices
         /// </summary>
         public IList<IHostElement> GetSelection(bool fixSelectionAccordingToOriginalVerityRules, InvalidHostElementHandler.I iInvalidHostElementHandler, bool iTraverseTreeToFindItemGuidsInSet, ISet<Guid> iGuidsToFilterFor)
         {
-            mModelManager.SetInvalidHostElementhandler(iInvalidHostElementHandler);
+            mModelManager.SetInvalidHostElementHandler(iInvalidHostElementHandler);
 
             if (fixSelectionAccordingToOriginalVerityRules)
             {

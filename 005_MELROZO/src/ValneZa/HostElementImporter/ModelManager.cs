@@ -13,7 +13,7 @@ namespace ValneZa.HostElementImporter
         public interface I : IRO
         {
             /// <summary>Told the name of each host object no binder could turn into an element.</summary>
-            void SetInvalidHostElementhandler(InvalidHostElementHandler.I iHandler);
+            void SetInvalidHostElementHandler(InvalidHostElementHandler.I iHandler);
         }
 
         public abstract class Base : I
@@ -27,7 +27,7 @@ namespace ValneZa.HostElementImporter
                 return mBinders;
             }
 
-            public void SetInvalidHostElementhandler(InvalidHostElementHandler.I iHandler)
+            public void SetInvalidHostElementHandler(InvalidHostElementHandler.I iHandler)
             {
                 mInvalidHostElementHandler = iHandler;
             }
