@@ -501,7 +501,7 @@ public class NavisWorksServicesTests : IDisposable
         public double? AsADouble() => null;
         public int? AsAnInteger() => null;
         public bool? AsABoolean() => null;
-        public SelriLia.Angle? AsAAngle() => null;
+        public SelriLia.Angle? AsAnAngle() => null;
     }
 
     /// <summary>A CloudWorx importer as a bridge registers one (its points are not read here).</summary>

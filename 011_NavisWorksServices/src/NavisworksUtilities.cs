@@ -727,7 +727,7 @@ namespace NavisWorksServices
             CONTRACTS.Fail("is not an area");
           }
         } else if (value.IsA<Angle>()) {
-          Angle? angle = value.AsAAngle();
+          Angle? angle = value.AsAnAngle();
           if (angle != null) {
             propertyName += " (deg)";
             variantData = VariantData.FromDouble(angle.Value.GetValueIn(Angle.Unit.DEGREES));

@@ -53,7 +53,7 @@ namespace ValneZa
 
                 bool? AsABoolean();
 
-                Angle? AsAAngle();
+                Angle? AsAnAngle();
             }
 
             /// <summary>A value holding the text (an absent text gives an empty value).</summary>
@@ -101,7 +101,7 @@ namespace ValneZa
                     return mValue as bool?;
                 }
 
-                public Angle? AsAAngle()
+                public Angle? AsAnAngle()
                 {
                     return mValue as Angle?;
                 }
