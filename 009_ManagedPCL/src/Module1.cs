@@ -36,17 +36,17 @@ internal static unsafe class Module1
     }
 
     /// <summary>MELROZOVector3D::~MELROZOVector3D (three doubles, nothing to free)</summary>
-    internal static void bxl(MELROZOVector3D* iVector)
+    internal static void DestroyMELROZOVector3D(MELROZOVector3D* iVector)
     {
     }
 
     /// <summary>MELROZOPoint3D::~MELROZOPoint3D (three doubles, nothing to free)</summary>
-    internal static void bxt(MELROZOPoint3D* iPoint)
+    internal static void DestroyMELROZOPoint3D(MELROZOPoint3D* iPoint)
     {
     }
 
     /// <summary>RegistrationProcessParameters::~RegistrationProcessParameters (nothing here fills it, so it holds nothing to free)</summary>
-    internal static void bzu(RegistrationProcessParameters* iParameters)
+    internal static void DestroyRegistrationProcessParameters(RegistrationProcessParameters* iParameters)
     {
     }
 }

@@ -12,7 +12,7 @@ unsafe internal struct MELROZOVector3D
 	[System.Runtime.CompilerServices.SpecialName]
 	public static void DestroyNative(MELROZOVector3D* iNative)
 	{
-		Module1.bxl(iNative);
+		Module1.DestroyMELROZOVector3D(iNative);
 		return;
 	}
 }
@@ -27,7 +27,7 @@ unsafe public struct MELROZOPoint3D
 	[System.Runtime.CompilerServices.SpecialName]
 	public static void DestroyNative(MELROZOPoint3D* iNative)
 	{
-		Module1.bxt(iNative);
+		Module1.DestroyMELROZOPoint3D(iNative);
 		return;
 	}
 }
@@ -44,7 +44,7 @@ unsafe public struct RegistrationProcessParameters
 	[System.Runtime.CompilerServices.SpecialName]
 	public static void DestroyNative(RegistrationProcessParameters* iNative)
 	{
-		Module1.bzu(iNative);
+		Module1.DestroyRegistrationProcessParameters(iNative);
 		return;
 	}
 }
