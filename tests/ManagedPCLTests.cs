@@ -6,7 +6,7 @@ using System.Reflection.Emit;
 using ManagedPCL;
 using Xunit;
 
-// 009 ManagedPCL (J23) over its native layer (Module1 and the native objects, C# over unmanaged memory).
+// 009 ManagedPCL over its native layer (Module1 and the native objects, C# over unmanaged memory).
 public class ManagedPCLTests
 {
     /// <summary>The native object the wrapper holds (its one pointer field, read by IL: Mono's reflection boxes pointers as 0); null once released.</summary>
