@@ -20,7 +20,7 @@ namespace PointsLoader
                 Matrix3D iTransform,
                 Units iUnits)
             {
-                return new MangedFilterAxisAlignedBoundingBox(iMin, iMax, iTransform);
+                return new ManagedFilterAxisAlignedBoundingBox(iMin, iMax, iTransform);
 
                 // the above does not have the correct units. Otherwise the transform should
                 // be created icorporating them,  as all teh filters act in verity's "true"

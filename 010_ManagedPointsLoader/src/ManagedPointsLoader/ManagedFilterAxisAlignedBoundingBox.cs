@@ -5,12 +5,12 @@ namespace ManagedPointsLoader
     /// <summary>
     /// Exposes its own mNative through the base class's GetNative.
     /// </summary>
-    public class MangedFilterAxisAlignedBoundingBox : ManagedFilterBase
+    public class ManagedFilterAxisAlignedBoundingBox : ManagedFilterBase
     {
         private unsafe NativeFilterBase* mNative;
 
         /// <summary>Keeps the scan points p with iMin &lt;= iTransform.Transform(p) &lt;= iMax.</summary>
-        public unsafe MangedFilterAxisAlignedBoundingBox(Point3D iMin, Point3D iMax, Matrix3D iTransform)
+        public unsafe ManagedFilterAxisAlignedBoundingBox(Point3D iMin, Point3D iMax, Matrix3D iTransform)
         {
             double* box = stackalloc double[] {
                 iMin.X, iMin.Y, iMin.Z, iMax.X, iMax.Y, iMax.Z,
