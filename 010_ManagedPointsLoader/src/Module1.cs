@@ -64,7 +64,7 @@ internal static unsafe class Module1
     //------------------------------------------------------------------ RecapScan
 
     /// <summary>RecapScan::RecapScan(file, scan id); null (memory freed) when the scan cannot be opened.</summary>
-    internal static RecapScan* xa(RecapScan* iScan, string iFileName, string iScanId)
+    internal static RecapScan* ConstructRecapScan(RecapScan* iScan, string iFileName, string iScanId)
     {
         PlainPointScan scan = PlainPointScan.Open(iFileName, iScanId);
         if (scan == null)
@@ -84,33 +84,33 @@ internal static unsafe class Module1
     }
 
     /// <summary>RecapScan::~RecapScan</summary>
-    internal static void xb(RecapScan* iScan)
+    internal static void DestroyRecapScan(RecapScan* iScan)
     {
         GCHandle.FromIntPtr(((ScanData*)iScan)->mScan).Free();
     }
 
     /// <summary>RecapScan::IsStructured</summary>
-    internal static bool xr(RecapScan* iScan)
+    internal static bool IsScanStructured(RecapScan* iScan)
     {
         return ((ScanData*)iScan)->mIsStructured;
     }
 
     /// <summary>RecapScan::GetBounds: min x, y, z then max x, y, z into oMinMax.</summary>
-    internal static void xc(RecapScan* iScan, double* oMinMax)
+    internal static void GetScanBounds(RecapScan* iScan, double* oMinMax)
     {
         for (int i = 0; i < 6; i++)
             oMinMax[i] = ((ScanData*)iScan)->mMinMax[i];
     }
 
     /// <summary>RecapScan::GetOrigin: the scanner position x, y, z into oOrigin.</summary>
-    internal static void xs(RecapScan* iScan, double* oOrigin)
+    internal static void GetScanOrigin(RecapScan* iScan, double* oOrigin)
     {
         for (int i = 0; i < 3; i++)
             oOrigin[i] = Scan(iScan).Origin[i];
     }
 
     /// <summary>RecapScan::GetUnitName (the SDK's names are the core's unit names)</summary>
-    internal static string xd(RecapScan* iScan)
+    internal static string GetScanUnitName(RecapScan* iScan)
     {
         return Scan(iScan).UnitName;
     }
@@ -123,7 +123,7 @@ internal static unsafe class Module1
     //------------------------------------------------------------------ NativeFilterBase
 
     /// <summary>FilterAxisAlignedBoundingBox::FilterAxisAlignedBoundingBox(min, max, transform): copies the 22 doubles.</summary>
-    internal static NativeFilterBase* xe(NativeFilterBase* iFilter, double* iBox)
+    internal static NativeFilterBase* ConstructFilterAxisAlignedBoundingBox(NativeFilterBase* iFilter, double* iBox)
     {
         FilterData* data = (FilterData*)iFilter;
         data->mKind = 1;
@@ -134,7 +134,7 @@ internal static unsafe class Module1
     }
 
     /// <summary>NativeFilterBase::~NativeFilterBase</summary>
-    internal static void xg(NativeFilterBase* iFilter)
+    internal static void DestroyFilter(NativeFilterBase* iFilter)
     {
         delete(((FilterData*)iFilter)->mBox, 22 * sizeof(double));
     }
@@ -158,7 +158,7 @@ internal static unsafe class Module1
     //------------------------------------------------------------------ NativePointBatchIterator
 
     /// <summary>RecapReader::CreatePointIterator(scan, filter, batch size)</summary>
-    internal static NativePointBatchIterator* xh(NativePointBatchIterator* iIterator, RecapScan* iScan, NativeFilterBase* iFilter, int iBatchSize)
+    internal static NativePointBatchIterator* CreatePointIterator(NativePointBatchIterator* iIterator, RecapScan* iScan, NativeFilterBase* iFilter, int iBatchSize)
     {
         IteratorData* data = (IteratorData*)iIterator;
         data->mCursor = GCHandle.ToIntPtr(GCHandle.Alloc(new Cursor { mReader = Scan(iScan).OpenPoints(), mBatchSize = iBatchSize }));
@@ -179,7 +179,7 @@ internal static unsafe class Module1
     }
 
     /// <summary>PointBatchIterator::IsOpen: false once the last batch has been read (or the scan was found corrupt).</summary>
-    internal static bool xv(NativePointBatchIterator* iIterator)
+    internal static bool IsIteratorOpen(NativePointBatchIterator* iIterator)
     {
         return CursorOf(iIterator).mReader != null;
     }
@@ -188,7 +188,7 @@ internal static unsafe class Module1
     /// PointBatchIterator::GetNextBatch: up to the batch size of the points the filter keeps; null
     /// (and the iterator closes) when the scan holds a line that is not a point of the format.
     /// </summary>
-    internal static NativePointNodeCollection* xi(NativePointBatchIterator* iIterator)
+    internal static NativePointNodeCollection* GetNextBatch(NativePointBatchIterator* iIterator)
     {
         Cursor cursor = CursorOf(iIterator);
         List<PlainPoint> points = new List<PlainPoint>();
@@ -229,7 +229,7 @@ internal static unsafe class Module1
     }
 
     /// <summary>PointBatchIterator::~PointBatchIterator</summary>
-    internal static void xj(NativePointBatchIterator* iIterator)
+    internal static void DestroyPointBatchIterator(NativePointBatchIterator* iIterator)
     {
         Close(CursorOf(iIterator));
         GCHandle.FromIntPtr(((IteratorData*)iIterator)->mCursor).Free();
@@ -238,7 +238,7 @@ internal static unsafe class Module1
     //------------------------------------------------------------------ NativePointNodeCollection
 
     /// <summary>NativePointNodeCollection::~NativePointNodeCollection</summary>
-    internal static void xf(NativePointNodeCollection* iCollection)
+    internal static void DestroyPointNodeCollection(NativePointNodeCollection* iCollection)
     {
         CollectionData* data = (CollectionData*)iCollection;
         delete(data->mLocations, 0);
@@ -247,25 +247,25 @@ internal static unsafe class Module1
     }
 
     /// <summary>NativePointNodeCollection::size</summary>
-    internal static int xk(NativePointNodeCollection* iCollection)
+    internal static int GetCollectionSize(NativePointNodeCollection* iCollection)
     {
         return (int)((CollectionData*)iCollection)->mCount;
     }
 
     /// <summary>NativePointNodeCollection::locations (x, y, z per point)</summary>
-    internal static double* xl(NativePointNodeCollection* iCollection)
+    internal static double* GetCollectionLocations(NativePointNodeCollection* iCollection)
     {
         return ((CollectionData*)iCollection)->mLocations;
     }
 
     /// <summary>NativePointNodeCollection::colors (ARGB per point)</summary>
-    internal static int* xm(NativePointNodeCollection* iCollection)
+    internal static int* GetCollectionColors(NativePointNodeCollection* iCollection)
     {
         return ((CollectionData*)iCollection)->mColors;
     }
 
     /// <summary>NativePointNodeCollection::normals (x, y, z per point)</summary>
-    internal static double* xn(NativePointNodeCollection* iCollection)
+    internal static double* GetCollectionNormals(NativePointNodeCollection* iCollection)
     {
         return ((CollectionData*)iCollection)->mNormals;
     }

@@ -18,14 +18,14 @@ namespace ManagedPointsLoader
                 iTransform.M21, iTransform.M22, iTransform.M23, iTransform.M24,
                 iTransform.M31, iTransform.M32, iTransform.M33, iTransform.M34,
                 iTransform.OffsetX, iTransform.OffsetY, iTransform.OffsetZ, iTransform.M44 };
-            mNative = Module1.xe((NativeFilterBase*) Module1.@new(16ul), box);
+            mNative = Module1.ConstructFilterAxisAlignedBoundingBox((NativeFilterBase*) Module1.@new(16ul), box);
         }
 
         protected override unsafe void Dispose(bool isDisposing)
         {
             if (mNative != null)
             {
-                Module1.xg(mNative);
+                Module1.DestroyFilter(mNative);
                 Module1.delete(mNative, 16ul);
                 mNative = null;
             }

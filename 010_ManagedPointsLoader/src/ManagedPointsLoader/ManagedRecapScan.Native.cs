@@ -13,7 +13,7 @@ namespace ManagedPointsLoader
         /// <summary>Opens the scan with this id in the file; IsNotNull is false when it cannot be opened.</summary>
         public static unsafe ManagedRecapScan CreateScan(string iFileName, string iScanSourceFileId)
         {
-            return new ManagedRecapScan(Module1.xa((RecapScan*) Module1.@new(64ul), iFileName, iScanSourceFileId));
+            return new ManagedRecapScan(Module1.ConstructRecapScan((RecapScan*) Module1.@new(64ul), iFileName, iScanSourceFileId));
         }
 
         public unsafe bool IsNotNull()
@@ -25,7 +25,7 @@ namespace ManagedPointsLoader
         public unsafe ValneZa.BoundingBox GetBoundingBox()
         {
             double* minMax = stackalloc double[6];
-            Module1.xc(mNativeRecapScan, minMax);
+            Module1.GetScanBounds(mNativeRecapScan, minMax);
             GC.KeepAlive(this);
             return new ValneZa.BoundingBox(new Point3D(minMax[0], minMax[1], minMax[2]), new Point3D(minMax[3], minMax[4], minMax[5]));
         }
@@ -34,14 +34,14 @@ namespace ManagedPointsLoader
         public unsafe Point3D GetScannerLocation()
         {
             double* origin = stackalloc double[3];
-            Module1.xs(mNativeRecapScan, origin);
+            Module1.GetScanOrigin(mNativeRecapScan, origin);
             GC.KeepAlive(this);
             return new Point3D(origin[0], origin[1], origin[2]);
         }
 
         public unsafe string GetUnitTypeInMELROZOName()
         {
-            string result = Module1.xd(mNativeRecapScan);
+            string result = Module1.GetScanUnitName(mNativeRecapScan);
             GC.KeepAlive(this);
             return result;
         }
@@ -51,7 +51,7 @@ namespace ManagedPointsLoader
             var native = mNativeRecapScan;
             if (native != null)
             {
-                Module1.xb(native);
+                Module1.DestroyRecapScan(native);
                 Module1.delete(native, 64ul);
                 mNativeRecapScan = null;
             }

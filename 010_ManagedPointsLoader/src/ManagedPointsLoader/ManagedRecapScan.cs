@@ -21,7 +21,7 @@ namespace ManagedPointsLoader
         public unsafe bool IsAStructuredScan()
         {
             // No null check is made here, so the scan must hold a native object.
-            var result = Module1.xr(mNativeRecapScan);
+            var result = Module1.IsScanStructured(mNativeRecapScan);
 
             //Force reference to exist until now
             GC.KeepAlive(this);

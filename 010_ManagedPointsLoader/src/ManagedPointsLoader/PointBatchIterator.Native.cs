@@ -7,7 +7,7 @@ namespace ManagedPointsLoader
         /// <summary>The next batch of filtered points; null when the scan turns out corrupt.</summary>
         public unsafe ManagedPointNodeCollection GetNextBatch()
         {
-            NativePointNodeCollection* batch = Module1.xi(mNative);
+            NativePointNodeCollection* batch = Module1.GetNextBatch(mNative);
             GC.KeepAlive(this);
             return batch == null ? null : new ManagedPointNodeCollection(batch);
         }
@@ -17,7 +17,7 @@ namespace ManagedPointsLoader
             var native = mNative;
             if (native != null)
             {
-                Module1.xj(native);
+                Module1.DestroyPointBatchIterator(native);
                 Module1.delete(native, 16ul);
                 mNative = null;
             }

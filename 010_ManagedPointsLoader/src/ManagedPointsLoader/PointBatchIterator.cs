@@ -37,7 +37,7 @@ namespace ManagedPointsLoader
             // Read once into a local so the null check and the call see the same pointer.
             var native = mNative;
             if (native != null)
-                result = Module1.xv(native);
+                result = Module1.IsIteratorOpen(native);
 
             //Force reference to exist until now
             GC.KeepAlive(this);
