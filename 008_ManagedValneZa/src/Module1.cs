@@ -22,7 +22,7 @@ internal static unsafe class Module1
     internal static bool* __imp_gContractWarningChecksOn;
 
     /// <summary>The native side's pointer to the function that takes contract messages (null: none).</summary>
-    private static delegate* unmanaged[Stdcall]<cg*, void> sContractReporter;
+    private static delegate* unmanaged[Stdcall]<NarrowString*, void> sContractReporter;
 
     static Module1()
     {
@@ -45,27 +45,27 @@ internal static unsafe class Module1
     }
 
     /// <summary>Hands native contract messages to this function pointer (a ReportManagedContract).</summary>
-    internal static void dqa(IntPtr iReporter)
+    internal static void SetContractReporter(IntPtr iReporter)
     {
-        sContractReporter = (delegate* unmanaged[Stdcall]<cg*, void>)iReporter;
+        sContractReporter = (delegate* unmanaged[Stdcall]<NarrowString*, void>)iReporter;
     }
 
     /// <summary>A failed native contract check: when checks are on, the message goes to the reporter.</summary>
-    internal static void dqb(string iMessage)
+    internal static void ReportContractFailure(string iMessage)
     {
         if (*__imp_gContractChecksOn && sContractReporter != null)
         {
             byte[] bytes = Encoding.UTF8.GetBytes(iMessage);
             fixed (byte* data = bytes)
             {
-                cg message = new cg { mData = data, mLength = bytes.Length };
+                NarrowString message = new NarrowString { mData = data, mLength = bytes.Length };
                 sContractReporter(&message);
             }
         }
     }
 
     /// <summary>std::string to System.String</summary>
-    internal static string dqc(cg* iString)
+    internal static string ToManagedString(NarrowString* iString)
     {
         return new string((sbyte*)iString->mData, 0, (int)iString->mLength, Encoding.UTF8);
     }
@@ -73,14 +73,14 @@ internal static unsafe class Module1
     //------------------------------------------------------------------ NativeIntArray
 
     /// <summary>NativeIntArray::NativeIntArray (empty)</summary>
-    internal static NativeIntArray* dpf(NativeIntArray* iArray)
+    internal static NativeIntArray* ConstructIntArray(NativeIntArray* iArray)
     {
         iArray->mBegin = iArray->mEnd = iArray->mCapacityEnd = null;
         return iArray;
     }
 
     /// <summary>NativeIntArray::~NativeIntArray</summary>
-    internal static void dpg(NativeIntArray* iArray)
+    internal static void DestroyIntArray(NativeIntArray* iArray)
     {
         if (iArray->mBegin != null)
             Marshal.FreeHGlobal((IntPtr)iArray->mBegin);
@@ -88,7 +88,7 @@ internal static unsafe class Module1
     }
 
     /// <summary>NativeIntArray::push_back (the buffer doubles when full)</summary>
-    internal static void dph(NativeIntArray* iArray, int iValue)
+    internal static void IntArrayPushBack(NativeIntArray* iArray, int iValue)
     {
         long count = iArray->mEnd - iArray->mBegin;
         if (iArray->mEnd == iArray->mCapacityEnd)
@@ -105,29 +105,29 @@ internal static unsafe class Module1
     }
 
     /// <summary>NativeIntArray::size</summary>
-    internal static int dpi(NativeIntArray* iArray)
+    internal static int GetIntArraySize(NativeIntArray* iArray)
     {
         return (int)(iArray->mEnd - iArray->mBegin);
     }
 
     /// <summary>NativeIntArray::at (0 and a contract message for a position outside the array)</summary>
-    internal static int dpj(NativeIntArray* iArray, int iPosition)
+    internal static int GetIntArrayValueAt(NativeIntArray* iArray, int iPosition)
     {
-        bool inside = 0 <= iPosition && iPosition < dpi(iArray);
+        bool inside = 0 <= iPosition && iPosition < GetIntArraySize(iArray);
         if (!inside)
-            dqb("NativeIntArray::at: position " + iPosition + " is outside the array of " + dpi(iArray));
+            ReportContractFailure("NativeIntArray::at: position " + iPosition + " is outside the array of " + GetIntArraySize(iArray));
         return inside ? iArray->mBegin[iPosition] : 0;
     }
 
     //------------------------------------------------------------------ other native objects
 
     /// <summary>MELROZOCommandProcessLogger::~MELROZOCommandProcessLogger (holds nothing to free)</summary>
-    internal static void dpd(MELROZOCommandProcessLogger* iLogger)
+    internal static void DestroyCommandProcessLogger(MELROZOCommandProcessLogger* iLogger)
     {
     }
 
     /// <summary>NativeRenderDataCollection::~NativeRenderDataCollection</summary>
-    internal static void dqj(NativeRenderDataCollection* iData)
+    internal static void DestroyRenderDataCollection(NativeRenderDataCollection* iData)
     {
         if (iData->mBegin != null)
             Marshal.FreeHGlobal((IntPtr)iData->mBegin);
@@ -138,7 +138,7 @@ internal static unsafe class Module1
     /// Exporter::ExportTo: writes the triangles of the collections to a Wavefront OBJ file (one
     /// group per collection, coordinates times iUnitConversion); gives the number of triangles.
     /// </summary>
-    internal static int dqk(string iFileName, NativeRenderDataCollection*[] iCollections, double iUnitConversion)
+    internal static int ExportRenderData(string iFileName, NativeRenderDataCollection*[] iCollections, double iUnitConversion)
     {
         int triangles = 0;
         using (StreamWriter writer = new StreamWriter(iFileName))
@@ -168,7 +168,7 @@ internal static unsafe class Module1
     }
 
     /// <summary>dpStream::~dpStream: closes the file</summary>
-    internal static void dpz(dpStream* iStream)
+    internal static void DestroyStream(dpStream* iStream)
     {
         if (iStream->mFile != IntPtr.Zero)
         {
@@ -179,16 +179,16 @@ internal static unsafe class Module1
     }
 
     /// <summary>dpOStream::dpOStream(file): creates the file and writes the format version</summary>
-    internal static dpOStream* dpk(dpOStream* iStream, string iFileName)
+    internal static dpOStream* ConstructOutputStream(dpOStream* iStream, string iFileName)
     {
         iStream->mStream.mFile = GCHandle.ToIntPtr(GCHandle.Alloc(new FileStream(iFileName, FileMode.Create, FileAccess.Write)));
         iStream->mStream.mFormatVersion = ManagedFileVersionId.GetCurrentFileVersion();
-        dpm(iStream, iStream->mStream.mFormatVersion, false);
+        WriteInt(iStream, iStream->mStream.mFormatVersion, false);
         return iStream;
     }
 
     /// <summary>dpOStream::~dpOStream: pushes the written bytes to the file</summary>
-    internal static void dpl(dpOStream* iStream)
+    internal static void DestroyOutputStream(dpOStream* iStream)
     {
         FileStream file = FileOf(&iStream->mStream);
         if (file != null)
@@ -204,46 +204,46 @@ internal static unsafe class Module1
     }
 
     /// <summary>dpOStream::Write(int, flush)</summary>
-    internal static void dpm(dpOStream* iStream, int iValue, bool iFlush)
+    internal static void WriteInt(dpOStream* iStream, int iValue, bool iFlush)
     {
         Write(iStream, BitConverter.GetBytes(iValue), iFlush);
     }
 
     /// <summary>dpOStream::Write(double, flush)</summary>
-    internal static void dpn(dpOStream* iStream, double iValue, bool iFlush)
+    internal static void WriteDouble(dpOStream* iStream, double iValue, bool iFlush)
     {
         Write(iStream, BitConverter.GetBytes(iValue), iFlush);
     }
 
     /// <summary>dpOStream::Write(bool, flush)</summary>
-    internal static void dpo(dpOStream* iStream, bool iValue, bool iFlush)
+    internal static void WriteBool(dpOStream* iStream, bool iValue, bool iFlush)
     {
         Write(iStream, new[] { iValue ? (byte)1 : (byte)0 }, iFlush);
     }
 
     /// <summary>dpOStream::Write(string, flush)</summary>
-    internal static void dpp(dpOStream* iStream, string iValue, bool iFlush)
+    internal static void WriteString(dpOStream* iStream, string iValue, bool iFlush)
     {
         byte[] bytes = iValue == null ? new byte[0] : Encoding.UTF8.GetBytes(iValue);
-        dpm(iStream, iValue == null ? -1 : bytes.Length, false);
+        WriteInt(iStream, iValue == null ? -1 : bytes.Length, false);
         Write(iStream, bytes, iFlush);
     }
 
     /// <summary>dpIStream::dpIStream(file): opens the file and reads the format version; a file that cannot be opened leaves the stream closed</summary>
-    internal static dpIStream* dpq(dpIStream* iStream, string iFileName)
+    internal static dpIStream* ConstructInputStream(dpIStream* iStream, string iFileName)
     {
         iStream->mStream.mFile = IntPtr.Zero;
         iStream->mStream.mFormatVersion = 0;
         if (System.IO.File.Exists(iFileName))
         {
             iStream->mStream.mFile = GCHandle.ToIntPtr(GCHandle.Alloc(new FileStream(iFileName, FileMode.Open, FileAccess.Read)));
-            iStream->mStream.mFormatVersion = dps(iStream);
+            iStream->mStream.mFormatVersion = ReadInt(iStream);
         }
         return iStream;
     }
 
     /// <summary>dpIStream::~dpIStream (the file is closed by dpStream's destructor)</summary>
-    internal static void dpr(dpIStream* iStream)
+    internal static void DestroyInputStream(dpIStream* iStream)
     {
     }
 
@@ -253,50 +253,50 @@ internal static unsafe class Module1
         FileStream file = FileOf(&iStream->mStream);
         int read = file == null ? 0 : file.Read(bytes, 0, iCount);
         if (read != iCount)
-            dqb("dpIStream: read past the end of the file");
+            ReportContractFailure("dpIStream: read past the end of the file");
         return bytes;
     }
 
     /// <summary>dpIStream::ReadInt</summary>
-    internal static int dps(dpIStream* iStream)
+    internal static int ReadInt(dpIStream* iStream)
     {
         return BitConverter.ToInt32(Read(iStream, 4), 0);
     }
 
     /// <summary>dpIStream::ReadDouble</summary>
-    internal static double dpt(dpIStream* iStream)
+    internal static double ReadDouble(dpIStream* iStream)
     {
         return BitConverter.ToDouble(Read(iStream, 8), 0);
     }
 
     /// <summary>dpIStream::ReadBool</summary>
-    internal static bool dpu(dpIStream* iStream)
+    internal static bool ReadBool(dpIStream* iStream)
     {
         return Read(iStream, 1)[0] != 0;
     }
 
     /// <summary>dpIStream::ReadString (null for a string written as null)</summary>
-    internal static string dpv(dpIStream* iStream)
+    internal static string ReadString(dpIStream* iStream)
     {
-        int count = dps(iStream);
+        int count = ReadInt(iStream);
         return count < 0 ? null : Encoding.UTF8.GetString(Read(iStream, count));
     }
 
     /// <summary>dpIStream::IsAtEndOfFile (a closed stream is at its end)</summary>
-    internal static bool dpw(dpIStream* iStream)
+    internal static bool IsAtEndOfFile(dpIStream* iStream)
     {
         FileStream file = FileOf(&iStream->mStream);
         return file == null || file.Position >= file.Length;
     }
 
     /// <summary>dpStream::IsOpen</summary>
-    internal static bool dpx(dpStream* iStream)
+    internal static bool IsStreamOpen(dpStream* iStream)
     {
         return iStream->mFile != IntPtr.Zero;
     }
 
     /// <summary>dpStream::GetFormatVersion</summary>
-    internal static int dpy(dpStream* iStream)
+    internal static int GetFormatVersion(dpStream* iStream)
     {
         return iStream->mFormatVersion;
     }

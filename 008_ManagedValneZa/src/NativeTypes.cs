@@ -75,7 +75,7 @@ namespace std
 {
     /// <summary>A narrow native string: UTF-8 bytes and their count.</summary>
     [StructLayout(LayoutKind.Sequential, Size = 16)]
-    internal unsafe struct cg
+    internal unsafe struct NarrowString
     {
         internal byte* mData;
         internal long mLength;
@@ -83,7 +83,7 @@ namespace std
 
     /// <summary>A wide native string: UTF-16 characters and their count.</summary>
     [StructLayout(LayoutKind.Sequential, Size = 16)]
-    internal unsafe struct ch
+    internal unsafe struct WideString
     {
         internal char* mData;
         internal long mLength;

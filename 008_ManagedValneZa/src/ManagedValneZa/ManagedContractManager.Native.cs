@@ -12,14 +12,14 @@ namespace ManagedValneZa
         private static unsafe void AddActionToNativeContracts()
         {
             sMethodPassedToNative = ReportContract;
-            Module1.dqa(Marshal.GetFunctionPointerForDelegate(sMethodPassedToNative));
+            Module1.SetContractReporter(Marshal.GetFunctionPointerForDelegate(sMethodPassedToNative));
         }
 
-        private static unsafe void ReportContract(cg* iMessage)
+        private static unsafe void ReportContract(NarrowString* iMessage)
         {
             if (sFunctionToReportContractsTo != null)
             {
-                sFunctionToReportContractsTo(Module1.dqc(iMessage));
+                sFunctionToReportContractsTo(Module1.ToManagedString(iMessage));
             }
         }
     }

@@ -38,6 +38,6 @@ namespace ManagedValneZa
             AddActionToNativeContracts();
         }
 
-        private unsafe delegate void ReportManagedContract(cg* iMessage);
+        private unsafe delegate void ReportManagedContract(NarrowString* iMessage);
     }
 }

@@ -7,7 +7,7 @@ namespace ManagedValneZa
     public class ManagedDebugLogger
     {
         private static Action<string> sFunctionToSendMessagesTo;
-        private unsafe delegate void ReportMessage(ch* iMessage);
+        private unsafe delegate void ReportMessage(WideString* iMessage);
         /// <summary>
         /// Kept in a static field so the delegate stays reachable for as long as the class is
         /// loaded.

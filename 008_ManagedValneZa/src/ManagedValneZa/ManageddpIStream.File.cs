@@ -7,7 +7,7 @@ namespace ManagedValneZa
         /// <summary>Opens the file and reads its format version; a missing file leaves the stream closed.</summary>
         public unsafe ManageddpIStream(string iFileName)
         {
-            this.mNativeReader = Module1.dpq((dpIStream*) Module1.@new((ulong) sizeof(dpIStream)), iFileName);
+            this.mNativeReader = Module1.ConstructInputStream((dpIStream*) Module1.@new((ulong) sizeof(dpIStream)), iFileName);
             this.SetStream((dpStream*) this.mNativeReader);
         }
 
@@ -16,7 +16,7 @@ namespace ManagedValneZa
         {
             if (this.mNativeReader != null)
             {
-                Module1.dpr(this.mNativeReader);
+                Module1.DestroyInputStream(this.mNativeReader);
                 this.mNativeReader = null;
             }
             GC.KeepAlive(this);
@@ -24,21 +24,21 @@ namespace ManagedValneZa
 
         public unsafe int ReadInt()
         {
-            int result = Module1.dps(this.mNativeReader);
+            int result = Module1.ReadInt(this.mNativeReader);
             GC.KeepAlive(this);
             return result;
         }
 
         public unsafe double ReadDouble()
         {
-            double result = Module1.dpt(this.mNativeReader);
+            double result = Module1.ReadDouble(this.mNativeReader);
             GC.KeepAlive(this);
             return result;
         }
 
         public unsafe bool ReadBool()
         {
-            bool result = Module1.dpu(this.mNativeReader);
+            bool result = Module1.ReadBool(this.mNativeReader);
             GC.KeepAlive(this);
             return result;
         }
@@ -46,14 +46,14 @@ namespace ManagedValneZa
         /// <summary>Null for a string written as null.</summary>
         public unsafe string ReadString()
         {
-            string result = Module1.dpv(this.mNativeReader);
+            string result = Module1.ReadString(this.mNativeReader);
             GC.KeepAlive(this);
             return result;
         }
 
         public unsafe bool IsAtEndOfFile()
         {
-            bool result = Module1.dpw(this.mNativeReader);
+            bool result = Module1.IsAtEndOfFile(this.mNativeReader);
             GC.KeepAlive(this);
             return result;
         }

@@ -7,7 +7,7 @@ namespace ManagedValneZa
         /// <summary>Creates (or empties) the file and writes the format version at its head.</summary>
         public unsafe ManageddpOStream(string iFileName)
         {
-            this.mNativeWriter = Module1.dpk((dpOStream*) Module1.@new((ulong) sizeof(dpOStream)), iFileName);
+            this.mNativeWriter = Module1.ConstructOutputStream((dpOStream*) Module1.@new((ulong) sizeof(dpOStream)), iFileName);
             this.SetStream((dpStream*) this.mNativeWriter);
         }
 
@@ -16,7 +16,7 @@ namespace ManagedValneZa
         {
             if (this.mNativeWriter != null)
             {
-                Module1.dpl(this.mNativeWriter);
+                Module1.DestroyOutputStream(this.mNativeWriter);
                 this.mNativeWriter = null;
             }
             GC.KeepAlive(this);
@@ -25,26 +25,26 @@ namespace ManagedValneZa
         /// <summary>iFlush pushes the bytes to the file at once.</summary>
         public unsafe void WriteInt(int iValue, bool iFlush)
         {
-            Module1.dpm(this.mNativeWriter, iValue, iFlush);
+            Module1.WriteInt(this.mNativeWriter, iValue, iFlush);
             GC.KeepAlive(this);
         }
 
         public unsafe void WriteDouble(double iValue, bool iFlush)
         {
-            Module1.dpn(this.mNativeWriter, iValue, iFlush);
+            Module1.WriteDouble(this.mNativeWriter, iValue, iFlush);
             GC.KeepAlive(this);
         }
 
         public unsafe void WriteBool(bool iValue, bool iFlush)
         {
-            Module1.dpo(this.mNativeWriter, iValue, iFlush);
+            Module1.WriteBool(this.mNativeWriter, iValue, iFlush);
             GC.KeepAlive(this);
         }
 
         /// <summary>A null string is written as null and read back as null.</summary>
         public unsafe void WriteString(string iValue, bool iFlush)
         {
-            Module1.dpp(this.mNativeWriter, iValue, iFlush);
+            Module1.WriteString(this.mNativeWriter, iValue, iFlush);
             GC.KeepAlive(this);
         }
     }

@@ -13,7 +13,7 @@ namespace ManagedValneZa
             dpStream* stream = this.mNativeStream;
             if (stream != null)
             {
-                Module1.dpz(stream);
+                Module1.DestroyStream(stream);
                 Module1.delete((void*) stream, (ulong) sizeof(dpStream));
                 this.mNativeStream = null;
             }
@@ -23,7 +23,7 @@ namespace ManagedValneZa
         /// <summary>True while the stream has its file open.</summary>
         public unsafe bool IsFileOpen()
         {
-            bool result = this.mNativeStream != null && Module1.dpx(this.mNativeStream);
+            bool result = this.mNativeStream != null && Module1.IsStreamOpen(this.mNativeStream);
             GC.KeepAlive(this);
             return result;
         }
@@ -31,7 +31,7 @@ namespace ManagedValneZa
         /// <summary>The format version at the head of the file.</summary>
         public unsafe int GetFormatVersion()
         {
-            int result = this.mNativeStream == null ? 0 : Module1.dpy(this.mNativeStream);
+            int result = this.mNativeStream == null ? 0 : Module1.GetFormatVersion(this.mNativeStream);
             GC.KeepAlive(this);
             return result;
         }

@@ -37,7 +37,7 @@ namespace ManagedValneZa
             // cleared after freeing.
             if (logger != null)
             {
-                Module1.dpd(logger);
+                Module1.DestroyCommandProcessLogger(logger);
                 // 40 bytes is the size this logger type is deleted with.
                 Module1.delete((void*) logger, 40ul);
                 this.mNativeLogger = null;

@@ -16,7 +16,7 @@ namespace ManagedValneZa
             {
                 natives[i] = iCollection[i].GetNativeObjects();
             }
-            int result = Module1.dqk(iFileName, natives, this.mUnitConversion);
+            int result = Module1.ExportRenderData(iFileName, natives, this.mUnitConversion);
             GC.KeepAlive(iCollection);
             return result;
         }

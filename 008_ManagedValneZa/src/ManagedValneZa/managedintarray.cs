@@ -20,7 +20,7 @@ namespace ManagedValneZa
             {
                 if (memory != null)
                 {
-                    array = Module1.dpf(memory);
+                    array = Module1.ConstructIntArray(memory);
                 }
                 else
                 {
@@ -30,7 +30,7 @@ namespace ManagedValneZa
             }
             finally
             {
-                // If dpf throws, constructed stays false and the raw block is freed here. A null
+                // If ConstructIntArray throws, constructed stays false and the raw block is freed here. A null
                 // allocation leaves the held pointer null.
                 if (!constructed)
                 {
@@ -48,7 +48,7 @@ namespace ManagedValneZa
             // stops a later call from freeing it again.
             if (array != null)
             {
-                Module1.dpg(array);
+                Module1.DestroyIntArray(array);
                 Module1.delete((void*) array, 24ul);
                 this.mUnManagedIntArray = null;
             }
@@ -57,7 +57,7 @@ namespace ManagedValneZa
 
         public unsafe void AddInt(int iValueToAdd)
         {
-            Module1.dph(this.mUnManagedIntArray, iValueToAdd);
+            Module1.IntArrayPushBack(this.mUnManagedIntArray, iValueToAdd);
             // Keeps this object reachable until the native call returns, so the pointer is not
             // released while in use.
             GC.KeepAlive(this);
@@ -73,14 +73,14 @@ namespace ManagedValneZa
 
         public unsafe int GetSize()
         {
-            int size = Module1.dpi(this.mUnManagedIntArray);
+            int size = Module1.GetIntArraySize(this.mUnManagedIntArray);
             GC.KeepAlive(this);
             return size;
         }
 
         public unsafe int GetIntAt(int iPosition)
         {
-            int value = Module1.dpj(this.mUnManagedIntArray, iPosition);
+            int value = Module1.GetIntArrayValueAt(this.mUnManagedIntArray, iPosition);
             GC.KeepAlive(this);
             return value;
         }

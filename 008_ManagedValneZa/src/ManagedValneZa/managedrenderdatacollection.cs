@@ -10,7 +10,7 @@ namespace ManagedValneZa
         private unsafe NativeRenderDataCollection* mDataToRender;
 
         /// <summary>
-        /// Takes ownership, since the pointer is freed with dqj and delete on dispose. The caller
+        /// Takes ownership, since the pointer is freed with DestroyRenderDataCollection and delete on dispose. The caller
         /// must not free it as well.
         /// </summary>
         public unsafe ManagedRenderDataCollection(NativeRenderDataCollection* iDataToRender)
@@ -29,7 +29,7 @@ namespace ManagedValneZa
             data = this.mDataToRender;
             if (data != null)
             {
-                Module1.dqj(data);
+                Module1.DestroyRenderDataCollection(data);
                 // 24 bytes is the size this collection type is deleted with.
                 Module1.delete((void*) data, 24ul);
                 this.mDataToRender = null;
