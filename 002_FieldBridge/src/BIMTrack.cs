@@ -1042,12 +1042,12 @@ namespace FieldBridge
                     }
                 }
 
-                private Dictionary<string, string> ParseFragment(string queryString, char[] delimeters)
+                private Dictionary<string, string> ParseFragment(string queryString, char[] delimiters)
                 {
                     // Url.Query starts with '?', so splitting on '?' as well as '&' leaves an
                     // empty first segment, which RemoveEmptyEntries drops. "?code=x&state=y" gives
                     // "code=x" and "state=y".
-                    var parts = queryString.Split(delimeters, StringSplitOptions.RemoveEmptyEntries);
+                    var parts = queryString.Split(delimiters, StringSplitOptions.RemoveEmptyEntries);
                     var result = new Dictionary<string, string>();
                     foreach (var segment in parts)
                     {

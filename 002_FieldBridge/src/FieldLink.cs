@@ -753,9 +753,9 @@ namespace FieldBridge
                     CONTRACTS.Fail("Upload failed, check the response.");
                 }
             }
-            catch (System.Exception theExecption)
+            catch (System.Exception theException)
             {
-                CONTRACTS.Fail(theExecption.ToString());
+                CONTRACTS.Fail(theException.ToString());
             }
             return returnValue;
         }

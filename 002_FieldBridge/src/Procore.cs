@@ -938,7 +938,7 @@ namespace FieldBridge
                     return returnList;
                 }
 
-                public long? GetIssueTypeId(long iporjectId)
+                public long? GetIssueTypeId(long iProjectId)
                 {
                     // The type id is cached on the link, which lives as long as the singleton.
                     // Types are fetched only while the id is null, using the project id passed on
@@ -946,7 +946,7 @@ namespace FieldBridge
                     // project they name.
                     if (mProcoreSettings.current_observation_type_id == null)
                     {
-                        procoreGetObservationTypes(iporjectId);
+                        procoreGetObservationTypes(iProjectId);
                         SetCurrentObservationTypeId();
                     }
 
@@ -1153,10 +1153,10 @@ namespace FieldBridge
                     }
                 }
 
-                private Dictionary<string, string> ParseFragment(string queryString, char[] delimeters)
+                private Dictionary<string, string> ParseFragment(string queryString, char[] delimiters)
                 {
                     Dictionary<string, string> dict = new Dictionary<string, string>();
-                    var queryComponents = queryString.Split(delimeters, StringSplitOptions.RemoveEmptyEntries);
+                    var queryComponents = queryString.Split(delimiters, StringSplitOptions.RemoveEmptyEntries);
                     foreach (string queryItem in queryComponents)
                     {
                         var queryItemComponents = queryItem.Split('=');
@@ -1502,17 +1502,17 @@ namespace FieldBridge
                     string[] imageUUIDArray = iListOfImageUUIDsAndCameraInfoToUploadViewpoints.Keys.ToArray();
 
                     // Just create/get the file id and then add it to the coordination issue body:
-                    int? coodFileId = GetCoordinationIssueFileId(iProjectID, hostDocumentFileName, hostDocumentFileUUID);
+                    int? coordFileId = GetCoordinationIssueFileId(iProjectID, hostDocumentFileName, hostDocumentFileUUID);
                     IRestResponse response;
                     // A coordination_issue_file_id is sent only when a host file id was found.
                     // CoordinationIssueSubItem holds it as a plain int, which the serializer
                     // always writes (as 0 when unset). The no-file case therefore uses
                     // CoordinationIssueSubItemWithOutFileId, which has no such field at all.
-                    if (coodFileId.HasValue)
+                    if (coordFileId.HasValue)
                     {
                         CreateCoordinationIssueBody body = new CreateCoordinationIssueBody();
                         body.project_id = iProjectID;
-                        var coordIssueBody = CreateCoordinationIssueSubItem(iTitle, iDescription, coodFileId.Value, attachmentUUIDArray, iListOfImageUUIDsAndCameraInfoToUploadViewpoints, iOrientedBox, iProcoreIssue.GetProduct());
+                        var coordIssueBody = CreateCoordinationIssueSubItem(iTitle, iDescription, coordFileId.Value, attachmentUUIDArray, iListOfImageUUIDsAndCameraInfoToUploadViewpoints, iOrientedBox, iProcoreIssue.GetProduct());
                         body.coordination_issue = coordIssueBody;
                         request.AddJsonBody(body);
                     }
