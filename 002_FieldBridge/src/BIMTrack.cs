@@ -713,7 +713,7 @@ namespace FieldBridge
                     return lViewPointCreated;
                 }
 
-                private ISectionBox GetBIMTrackSectionBox(Issue.Attachment.ViewPoint attachmentAsViewPoint, Units mBimTrackAPIStandardUnit)
+                private ISectionBox GetBIMTrackSectionBox(Issue.Attachment.ViewPoint attachmentAsViewPoint, Units iBimTrackAPIStandardUnit)
                 {
                     OrientedBoundingBox lObb = attachmentAsViewPoint.GetSectionBox();
                     ISectionBox lSectionBox = null;
@@ -724,7 +724,7 @@ namespace FieldBridge
                         Product.I lProduct = lAttachmentSource.GetProduct();
                         if (lProduct != null)
                         {
-                            lSectionBox = IssueTrackingSystemSectionBox.Create(lProduct, lObb, mBimTrackAPIStandardUnit);
+                            lSectionBox = IssueTrackingSystemSectionBox.Create(lProduct, lObb, iBimTrackAPIStandardUnit);
                         }
                         else
                         {

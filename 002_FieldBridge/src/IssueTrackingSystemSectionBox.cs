@@ -10,17 +10,17 @@ namespace FieldBridge
     public static class IssueTrackingSystemSectionBox
     {
         /// <summary>
-        /// Builds a section box in mStandardUnit from the box center, its Euler angles and its
+        /// Builds a section box in iStandardUnit from the box center, its Euler angles and its
         /// dimensions. Returns null if the angles cannot be found.
         /// </summary>
-        public static ISectionBox Create(Product.I iProduct, ValneZa.OrientedBoundingBox iBox, Units mStandardUnit)
+        public static ISectionBox Create(Product.I iProduct, ValneZa.OrientedBoundingBox iBox, Units iStandardUnit)
         {
             IPoint3D theCenter = null;
             IPoint3D theRotation = null;
             IPoint3D theSize = null;
             ISectionBox theFinalSectionBox = null;
 
-            theCenter = SectionBoxPoint3D.Create(iBox.GetCenter().GetValueIn(mStandardUnit, iProduct));
+            theCenter = SectionBoxPoint3D.Create(iBox.GetCenter().GetValueIn(iStandardUnit, iProduct));
 
             // A box without a local frame is treated as aligned with the global axes.
             Frame localFrame = iBox.IsLocalFrameInGlobalCoordinatesNull() ? Frame.Global : iBox.LocalFrameInGlobalCoords;
@@ -37,7 +37,7 @@ namespace FieldBridge
             double[] dimensions = iBox.GetDimensions();
             // The dimensions are packed into a Point3D only so they can go through the same unit
             // conversion as the center.
-            theSize = SectionBoxPoint3D.Create(new System.Windows.Media.Media3D.Point3D(dimensions[0], dimensions[1], dimensions[2]).GetValueIn(mStandardUnit, iProduct));
+            theSize = SectionBoxPoint3D.Create(new System.Windows.Media.Media3D.Point3D(dimensions[0], dimensions[1], dimensions[2]).GetValueIn(iStandardUnit, iProduct));
 
             if (theCenter == null || theRotation == null || theSize == null)
             {

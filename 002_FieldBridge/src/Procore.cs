@@ -2084,11 +2084,11 @@ namespace FieldBridge
                 List<ProcoreProject> GetProjectsForCompany(double companyID);
                 void RefreshAccessToken(TokenAccessInformation tokenAccessInformation);
                 long? GetIssueTypeId(long iProjectId);
-                ProcoreObservation CreateObservation(string title, string description, ProcoreProject mProcoreProject, long? issueTypeId);
+                ProcoreObservation CreateObservation(string title, string description, ProcoreProject iProcoreProject, long? issueTypeId);
                 bool TryUploadAttachmentToObservation(long projectId, Observation.IRO procoreObservation, Attachment.IRO attachment, FileInfo iFileInfo);
                 bool TryUploadGenericAttachmentToAWSForCoordinationIssues(long projectId, Procore.ProcoreIssue.IRO concrete, Attachment.IRO iAttachment, FileInfo iFileInfo, string iContentType, out string uuidFromUpload);
                 bool TryUploadViewpointAttachmentToAWSForCoordinationIssues(long projectId, Procore.ProcoreIssue.IRO concrete, Attachment.IRO iAttachment, FileInfo iFileInfo, string iContentType, out string uuidFromUpload);
-                bool CreateCoordinationIssue(long id, Procore.ProcoreIssue.IRO concrete, string mDescription, string mTitle, IList<string> mListOfUUIDsToUploadAsAttachments, Dictionary<string, View3DInfo.I> iListOfImageUUIDsAndCameraInfoToUploadViewpoints, string hostDocumentFileName, string hostDocumentFileUUID, OrientedBoundingBox iOrientedBox);
+                bool CreateCoordinationIssue(long id, Procore.ProcoreIssue.IRO concrete, string iDescription, string iTitle, IList<string> iListOfUUIDsToUploadAsAttachments, Dictionary<string, View3DInfo.I> iListOfImageUUIDsAndCameraInfoToUploadViewpoints, string hostDocumentFileName, string hostDocumentFileUUID, OrientedBoundingBox iOrientedBox);
                 string GetInvalidHostFileIdWarning();
             }
         }
