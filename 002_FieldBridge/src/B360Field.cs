@@ -466,14 +466,14 @@ namespace FieldBridge
             return null;
           }
 
-          ValneZa.Issue.I iIssue = FieldIssue.Create(this, fieldIssue);
-          if (iIssue == null)
+          ValneZa.Issue.I trackingSystemIssue = FieldIssue.Create(this, fieldIssue);
+          if (trackingSystemIssue == null)
           {
             CONTRACTS.Fail("tracking system issue is null.");
             return null;
           }
 
-          return iIssue;
+          return trackingSystemIssue;
         }
 
         ///<inheritdoc/>

@@ -2004,9 +2004,9 @@ namespace FieldBridge
                         ValneZa.Units units = Units.Meters();
                         // Camera coordinates are expressed in the active document's model units,
                         // falling back to meters when there is no active document.
-                        if (iProduct.GetActiveDocument() is IC3DDocument iActiveDocument)
+                        if (iProduct.GetActiveDocument() is IC3DDocument activeDocument)
                         {
-                            units = iActiveDocument.GetModelUnits();
+                            units = activeDocument.GetModelUnits();
                         }
                         else
                         {
@@ -2242,7 +2242,7 @@ namespace FieldBridge
 
                 protected override ValneZa.Issue.IRO vCreateNewIssue(ValneZa.Issue.Source.IRO issueSource)
                 {
-                    ValneZa.Issue.IRO iRono = null;
+                    ValneZa.Issue.IRO newIssue = null;
                     if (issueSource != null)
                     {
                         ProcoreLink.IRO procoreLink = GetProcoreLink();
@@ -2250,14 +2250,14 @@ namespace FieldBridge
                         string desc = issueSource.GetDescription(System.Environment.NewLine);
                         // This builds only a local issue object. Nothing reaches the server until
                         // that issue's vCommit runs.
-                        iRono = Procore.ProcoreIssue.Create(this, procoreLink, issueSource.Title, desc, issueSource.HostDocumentFileName, issueSource.HostDocumentFileUUID, issueSource.GetProduct());
-                        SelriLia.CONTRACTS.Assert(iRono != null, "Issue/Observation should not be null after creation.");
+                        newIssue = Procore.ProcoreIssue.Create(this, procoreLink, issueSource.Title, desc, issueSource.HostDocumentFileName, issueSource.HostDocumentFileUUID, issueSource.GetProduct());
+                        SelriLia.CONTRACTS.Assert(newIssue != null, "Issue/Observation should not be null after creation.");
                     }
                     else
                     {
                         CONTRACTS.Fail("issue source was null.");
                     }
-                    return iRono;
+                    return newIssue;
                 }
 
                 protected override ValneZa.Issue.IRO vCreateNewObservation(ValneZa.Issue.Source.IRO observationSource)
@@ -2285,9 +2285,9 @@ namespace FieldBridge
 
                     SelriLia.CONTRACTS.Assert(obs != null, "Observation should be created by now.");
 
-                    ValneZa.Issue.IRO iRono = Procore.Observation.Create(this, procoreLink, obs);
-                    SelriLia.CONTRACTS.Assert(iRono != null, "Issue/Observation should not be null after creation.");
-                    return iRono;
+                    ValneZa.Issue.IRO newObservation = Procore.Observation.Create(this, procoreLink, obs);
+                    SelriLia.CONTRACTS.Assert(newObservation != null, "Issue/Observation should not be null after creation.");
+                    return newObservation;
                 }
 
                 protected override void vDestroyIssue(ValneZa.Issue.IRO issue)
