@@ -929,7 +929,7 @@ namespace FieldBridge
                 private void Browser_Navigated(object sender, WebBrowserNavigatedEventArgs e)
                 {
                     Dictionary<string, string> urlParameters = null;
-                    string lAccessToken = null;
+                    string lAuthorizationCode = null;
                     string lEndSessionId = null;
 
                     if (!string.IsNullOrEmpty(e.Url.Query))
@@ -941,7 +941,7 @@ namespace FieldBridge
                     {
                         if (urlParameters.ContainsKey("code"))
                         {
-                            lAccessToken = urlParameters["code"];
+                            lAuthorizationCode = urlParameters["code"];
                         }
                         else if (urlParameters.ContainsKey("endSessionId"))
                         {
@@ -957,12 +957,12 @@ namespace FieldBridge
                     // is closed before the exchange, but this handler finishes before ShowDialog
                     // returns to OAuthLogin, so the token is stored by the time vLogin checks
                     // IsAccessTokenNull.
-                    if (lAccessToken != null)
+                    if (lAuthorizationCode != null)
                     {
                         mBrowser.Visible = false;
                         mBrowser.Browser.Stop();
                         mBrowser.Close();
-                        ExchangeForAccessToken(lAccessToken);
+                        ExchangeForAccessToken(lAuthorizationCode);
                     }
                     if (lEndSessionId != null)
                     {
@@ -1527,8 +1527,8 @@ namespace FieldBridge
 
                     // Only issues created by BIMTrackIssue.Create carry the server id needed for
                     // archive and delete.
-                    BIMTrackIssue.IRO lFieldIssue = issue as BIMTrackIssue.IRO;
-                    if (lFieldIssue == null)
+                    BIMTrackIssue.IRO lBIMTrackIssue = issue as BIMTrackIssue.IRO;
+                    if (lBIMTrackIssue == null)
                     {
                         SelriLia.CONTRACTS.Fail("BIMTrackIssue issue is null.");
                         return;
@@ -1537,9 +1537,9 @@ namespace FieldBridge
                     // The delete request goes to the archived-issues path, so an issue has to be
                     // archived first. Deletion is only attempted when the archive PATCH returned
                     // 200.
-                    if (lBIMTrackLink.TryArchiveIssue(HubId, ProjectId, lFieldIssue.Id))
+                    if (lBIMTrackLink.TryArchiveIssue(HubId, ProjectId, lBIMTrackIssue.Id))
                     {
-                        CONTRACTS.Assert(lBIMTrackLink.TryDestroyIssue(HubId, ProjectId, lFieldIssue.Id), "Issue deletion failed.");
+                        CONTRACTS.Assert(lBIMTrackLink.TryDestroyIssue(HubId, ProjectId, lBIMTrackIssue.Id), "Issue deletion failed.");
                     }
                     else
                     {
@@ -1553,19 +1553,19 @@ namespace FieldBridge
                 /// The attachment object itself is passed along but its kind is not sent.
                 /// </summary>
                 private bool TryUploadNonViewPointAttachmentHelper(
-                    Issue.Attachment.IRO iTextAttachment,
+                    Issue.Attachment.IRO iAttachment,
                     Issue.IRO iCurrentIssue,
                     FileInfo iFileInfo)
                 {
                     bool lAttachmentUploaded = false;
                     BIMTrackLink.IRO lBIMTrackLink = GetBIMTrackLink();
-                    BIMTrackIssue.IRO lFieldIssue = iCurrentIssue as BIMTrackIssue.IRO;
-                    if (lFieldIssue == null)
+                    BIMTrackIssue.IRO lBIMTrackIssue = iCurrentIssue as BIMTrackIssue.IRO;
+                    if (lBIMTrackIssue == null)
                     {
                         SelriLia.CONTRACTS.Fail("BIMTrackIssue issue is null.");
                         return lAttachmentUploaded;
                     }
-                    lAttachmentUploaded = lBIMTrackLink.TryUploadAttachment(HubId, ProjectId, lFieldIssue.Id, iTextAttachment, iFileInfo);
+                    lAttachmentUploaded = lBIMTrackLink.TryUploadAttachment(HubId, ProjectId, lBIMTrackIssue.Id, iAttachment, iFileInfo);
                     return lAttachmentUploaded;
                 }
 
@@ -1608,8 +1608,8 @@ namespace FieldBridge
                 {
                     BIMTrackLink.IRO lBIMTrackLink = GetBIMTrackLink();
 
-                    BIMTrackIssue.IRO lFieldIssue = iCurrentIssue as BIMTrackIssue.IRO;
-                    var lViewPointCreated = lBIMTrackLink.CreateIssueViewPoint(lFieldIssue.Id, ProjectId, HubId, iViewPointAttachment, iFileInfo, iCameraInfo, iAddSectionBox);
+                    BIMTrackIssue.IRO lBIMTrackIssue = iCurrentIssue as BIMTrackIssue.IRO;
+                    var lViewPointCreated = lBIMTrackLink.CreateIssueViewPoint(lBIMTrackIssue.Id, ProjectId, HubId, iViewPointAttachment, iFileInfo, iCameraInfo, iAddSectionBox);
 
                     // A failed viewpoint upload is asserted here and also returned to the caller.
                     CONTRACTS.Assert(lViewPointCreated, "View point image upload failed.");

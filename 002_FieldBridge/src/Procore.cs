@@ -1178,8 +1178,8 @@ namespace FieldBridge
                 /// This method exchanges the authorization code received after logging in
                 /// for an access token and stores the resulting token information.
                 /// </summary>
-                /// <param name="iArgument">authorization code retrieved after logging in.</param>
-                private void ExchangeForToken(string iArgument)
+                /// <param name="iAuthorizationCode">authorization code retrieved after logging in.</param>
+                private void ExchangeForToken(string iAuthorizationCode)
                 {
                     var client = new RestClient();
                     client.BaseUrl = new Uri(mBaseURL);
@@ -1187,7 +1187,7 @@ namespace FieldBridge
                     request.Resource = "oauth/token";
                     request.Method = RestSharp.Method.POST;
                     request.AddParameter("grant_type", "authorization_code");
-                    request.AddParameter("code", iArgument);
+                    request.AddParameter("code", iAuthorizationCode);
                     request.AddParameter("client_id", mClientID);
                     request.AddParameter("client_secret", mClientSecret);
                     request.AddParameter("redirect_uri", mRedirectURL);
@@ -1754,7 +1754,7 @@ namespace FieldBridge
                         catch { }
                     }
                 }
-                public bool TryUploadGenericAttachmentToAWSForCoordinationIssues(long projectId, Procore.ProcoreIssue.IRO concrete, Attachment.IRO iHTMLAttachment, FileInfo iFileInfo, string iContentType, out string uuidFromUpload)
+                public bool TryUploadGenericAttachmentToAWSForCoordinationIssues(long projectId, Procore.ProcoreIssue.IRO concrete, Attachment.IRO iAttachment, FileInfo iFileInfo, string iContentType, out string uuidFromUpload)
                 {
                     uuidFromUpload = null;
                     var client = new RestClient();
