@@ -206,7 +206,7 @@ namespace FieldBridge
         {
           // Project.Create always builds a new object, so the null check only matters if that
           // factory changes.
-          IProject project = B360Field.Project.Create(fieldProject, this) as IProject;
+          IProject project = B360Field.Project.Create(fieldProject, this);
           if (project != null)
           {
             projectList.Add(project);

@@ -126,7 +126,7 @@ namespace FieldBridge
                     {
                         foreach (BIMTrackLink.BIMTrackProject lBIMTrackProject in lBIMTrackProjectList)
                         {
-                            var lProject = BIMTrack.Project.Create(lBIMTrackProject, this) as Issue.TrackingSystem.Project.I;
+                            var lProject = BIMTrack.Project.Create(lBIMTrackProject, this);
                             if (lProject != null)
                             {
                                 lProjectList.Add(lProject);
@@ -240,7 +240,7 @@ namespace FieldBridge
                 {
                     foreach (var lBimTrackHub in lBIMTrackHubList)
                     {
-                        var lHub = BIMTrack.Hub.Create(lBimTrackHub, this) as ProjectGroup.I;
+                        var lHub = BIMTrack.Hub.Create(lBimTrackHub, this);
                         if (lHub != null)
                         {
                             lHubList.Add(lHub);
@@ -1477,7 +1477,7 @@ namespace FieldBridge
                         SelriLia.CONTRACTS.Fail("Issue is null");
                         return null;
                     }
-                    var lTrackingSystemIssue = BIMTrackIssue.Create(this, lBimTrackIssue) as Issue.IRO;
+                    var lTrackingSystemIssue = BIMTrackIssue.Create(this, lBimTrackIssue);
                     if (lTrackingSystemIssue == null)
                     {
                         SelriLia.CONTRACTS.Fail("tracking system issue is null.");
