@@ -170,8 +170,7 @@ namespace FieldBridge
       {
         // An empty TokenAccessInformation makes GetAccessToken return no usable token.
         // IsSessionActive and the login check depend on this.
-        TokenAccessInformation tokenAccessInformation = new TokenAccessInformation();
-        SetTokenAccessInformation(tokenAccessInformation);
+        SetTokenAccessInformation(new TokenAccessInformation());
 
         mProjectList.Clear();
       }

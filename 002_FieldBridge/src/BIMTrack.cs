@@ -1067,8 +1067,7 @@ namespace FieldBridge
                     // ASCII is enough because the verifier only holds base64url characters.
                     var lInputStringInBytes = Encoding.ASCII.GetBytes(inputString);
 
-                    SHA256Managed sHA256 = new SHA256Managed();
-                    return sHA256.ComputeHash(lInputStringInBytes);
+                    return new SHA256Managed().ComputeHash(lInputStringInBytes);
                 }
 
                 private string Base64urlencodeNoPadding(byte[] buffer)

@@ -394,8 +394,7 @@ namespace FieldBridge
         public void fieldGetIssuePage(object sender, DoWorkEventArgs e)   // Async Call
         {
             // e.Argument must be a boxed int; anything else throws an InvalidCastException.
-            int iResetFlag = (int)e.Argument;
-            _getIssuePage(iResetFlag);
+            _getIssuePage((int)e.Argument);
 
         }
         /// <summary>
@@ -557,8 +556,7 @@ namespace FieldBridge
         {
             fieldReleaseToken();
 
-            var tokenAccessInformation = new TokenAccessInformation();
-            mSetTokenAccessInformation(tokenAccessInformation);
+            mSetTokenAccessInformation(new TokenAccessInformation());
 
             mFieldSettings.current_issue_filter_id = "";
             mFieldSettings.issue_filters.Clear();
@@ -737,8 +735,7 @@ namespace FieldBridge
             content["container_id"] = current_issue_id;
             content["container_type"] = "Issue";
 
-            string jSon = new JsonSerializer().Serialize(content);
-            _ = request.AddParameter("attachment", jSon);
+            _ = request.AddParameter("attachment", new JsonSerializer().Serialize(content));
 
             _ = request.AddFile("original", iFileInfo.FullName);
 

@@ -956,8 +956,7 @@ namespace FieldBridge
 
                 public ProcoreObservation CreateObservation(string iTitle, string iDescription, ProcoreProject iProcoreProject, long? issueTypeId)
                 {
-                    var procoreObservation = ProcoreCreateObservation(iTitle, iDescription, iProcoreProject, issueTypeId);
-                    return procoreObservation;
+                    return ProcoreCreateObservation(iTitle, iDescription, iProcoreProject, issueTypeId);
                 }
                 public bool TryUploadAttachmentToObservation(long projectId, Observation.IRO procoreObservation, Attachment.IRO attachment, FileInfo iFileInfo)
                 {
@@ -1064,8 +1063,7 @@ namespace FieldBridge
                     var epoch_start = new System.DateTime(1970, 1, 1);
                     // The result is whole seconds since the epoch, truncated toward zero. A moment
                     // 1.9 seconds past one full day gives 86400.
-                    var ts =  (int)(utc_now - epoch_start).TotalSeconds;
-                    return ts;
+                    return (int)(utc_now - epoch_start).TotalSeconds;
                 }
                 /// <summary>
                 /// This method re-directs the procore login link to the browser.
@@ -1345,9 +1343,7 @@ namespace FieldBridge
                     for (int i = 0; i < numRestTries; i++)
                     {
                         result = client.Execute(request);
-                        HttpStatusCode sc = result.StatusCode;
-
-                        if (sc != HttpStatusCode.InternalServerError)
+                        if (result.StatusCode != HttpStatusCode.InternalServerError)
                         {
                             break;
                         }
@@ -1688,8 +1684,7 @@ namespace FieldBridge
                     client.BaseUrl = new Uri(mBaseURL);
                     string token = mGetAccessTokenFunction();
                     var request = new RestRequest();
-                    string resourceString = "vapid/observations/items/" + procoreObservation.Id.ToString();
-                    request.Resource = resourceString;
+                    request.Resource = "vapid/observations/items/" + procoreObservation.Id.ToString();
                     request.AddHeader("Authorization", ("Bearer " + token));
                     request.Method = RestSharp.Method.PATCH;
                     // An observation receives attachments through a multipart PATCH on the
@@ -1767,8 +1762,7 @@ namespace FieldBridge
                     // slot, which is a uuid plus a presigned S3 form, and TryUploadToAWS then
                     // posts the file bytes to that form. Only the resulting uuid is carried in the
                     // coordination issue body.
-                    string resource = "vapid/projects/" + projectId.ToString() + "/uploads";
-                    request.Resource = resource;
+                    request.Resource = "vapid/projects/" + projectId.ToString() + "/uploads";
                     request.AddHeader("Authorization", ("Bearer " + token));
                     request.Method = RestSharp.Method.POST;
                     request.AlwaysMultipartFormData = true;
@@ -1793,8 +1787,7 @@ namespace FieldBridge
                     var request = new RestRequest();
                     var timeoutDuration = 10000;
                     request.Timeout = timeoutDuration;
-                    string resource = "vapid/projects/" + projectId.ToString() + "/uploads";
-                    request.Resource = resource;
+                    request.Resource = "vapid/projects/" + projectId.ToString() + "/uploads";
                     request.AddHeader("Authorization", ("Bearer " + token));
                     request.Method = RestSharp.Method.POST;
                     request.AlwaysMultipartFormData = true;
