@@ -542,7 +542,7 @@ namespace FieldBridge
        
         ///<inheritdoc/>
         ///<remarks>
-        /// Destroys an issue using one API call, destroyissue().
+        /// Destroys an issue using one API call, destroyIssue().
         ///</remarks>
         protected override void vDestroyIssue(ValneZa.Issue.IRO issue)
         {
@@ -562,7 +562,7 @@ namespace FieldBridge
 
           // The result of the delete call is not checked, so a failed delete is not reported to
           // the caller.
-          fieldLink.destroyissue(ticket, ProjectId, fieldIssue.Id);
+          fieldLink.destroyIssue(ticket, ProjectId, fieldIssue.Id);
         }
 
         ///<inheritdoc/>

@@ -669,7 +669,7 @@ namespace FieldBridge
             return newIssue;
         }
 
-        public void destroyissue(string ticket, string project_id, string currentIssueId)
+        public void destroyIssue(string ticket, string project_id, string currentIssueId)
         {
             RestClient client = new RestClient()
             {
