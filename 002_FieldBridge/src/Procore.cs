@@ -159,7 +159,7 @@ namespace FieldBridge
                 var currentProjectGroupId = GetIDFrom(GetActiveProjectGroup());
                 if (currentProjectGroupId.HasValue)
                 {
-                    foreach (var procProject in mProcoreLink.GetFieldProjectsFromLink(currentProjectGroupId.Value))
+                    foreach (var procProject in mProcoreLink.GetListOfProjectsFromLink(currentProjectGroupId.Value))
                     {
                         if (Procore.Project.Create(procProject, this) is ValneZa.Issue.TrackingSystem.Project.I project)
                         {
@@ -887,7 +887,7 @@ namespace FieldBridge
                     gotoProcoreLogin();
                 }
 
-                public List<ProcoreProject> GetFieldProjectsFromLink(long iProjectGroupID)
+                public List<ProcoreProject> GetListOfProjectsFromLink(long iProjectGroupID)
                 {
                     this.FillProjects(iProjectGroupID);
                     // This returns the settings list itself, not a copy. The next FillProjects
@@ -2071,7 +2071,7 @@ namespace FieldBridge
             public interface IRO
             {
                 void OAuthLogin();
-                List<ProcoreProject> GetFieldProjectsFromLink(long iProjectGroupID);
+                List<ProcoreProject> GetListOfProjectsFromLink(long iProjectGroupID);
                 bool IsSessionActive();
                 List<ProcoreCompany> GetListOfCompaniesFromLink();
                 List<ProcoreProject> GetProjectsForCompany(double companyID);
