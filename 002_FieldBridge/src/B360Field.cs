@@ -170,8 +170,7 @@ namespace FieldBridge
       {
         // An empty TokenAccessInformation makes GetAccessToken return no usable token.
         // IsSessionActive and the login check depend on this.
-        TokenAccessInformation tokenAccessInformation = new TokenAccessInformation();
-        SetTokenAccessInformation(tokenAccessInformation);
+        SetTokenAccessInformation(new TokenAccessInformation());
 
         mProjectList.Clear();
       }
@@ -206,7 +205,7 @@ namespace FieldBridge
         {
           // Project.Create always builds a new object, so the null check only matters if that
           // factory changes.
-          IProject project = B360Field.Project.Create(fieldProject, this) as IProject;
+          IProject project = B360Field.Project.Create(fieldProject, this);
           if (project != null)
           {
             projectList.Add(project);
@@ -466,14 +465,14 @@ namespace FieldBridge
             return null;
           }
 
-          ValneZa.Issue.I iIssue = FieldIssue.Create(this, fieldIssue);
-          if (iIssue == null)
+          ValneZa.Issue.I trackingSystemIssue = FieldIssue.Create(this, fieldIssue);
+          if (trackingSystemIssue == null)
           {
             CONTRACTS.Fail("tracking system issue is null.");
             return null;
           }
 
-          return iIssue;
+          return trackingSystemIssue;
         }
 
         ///<inheritdoc/>
@@ -543,7 +542,7 @@ namespace FieldBridge
        
         ///<inheritdoc/>
         ///<remarks>
-        /// Destroys an issue using one API call, destroyissue().
+        /// Destroys an issue using one API call, destroyIssue().
         ///</remarks>
         protected override void vDestroyIssue(ValneZa.Issue.IRO issue)
         {
@@ -563,7 +562,7 @@ namespace FieldBridge
 
           // The result of the delete call is not checked, so a failed delete is not reported to
           // the caller.
-          fieldLink.destroyissue(ticket, ProjectId, fieldIssue.Id);
+          fieldLink.destroyIssue(ticket, ProjectId, fieldIssue.Id);
         }
 
         ///<inheritdoc/>

@@ -126,7 +126,7 @@ namespace FieldBridge
                     {
                         foreach (BIMTrackLink.BIMTrackProject lBIMTrackProject in lBIMTrackProjectList)
                         {
-                            var lProject = BIMTrack.Project.Create(lBIMTrackProject, this) as Issue.TrackingSystem.Project.I;
+                            var lProject = BIMTrack.Project.Create(lBIMTrackProject, this);
                             if (lProject != null)
                             {
                                 lProjectList.Add(lProject);
@@ -240,7 +240,7 @@ namespace FieldBridge
                 {
                     foreach (var lBimTrackHub in lBIMTrackHubList)
                     {
-                        var lHub = BIMTrack.Hub.Create(lBimTrackHub, this) as ProjectGroup.I;
+                        var lHub = BIMTrack.Hub.Create(lBimTrackHub, this);
                         if (lHub != null)
                         {
                             lHubList.Add(lHub);
@@ -713,7 +713,7 @@ namespace FieldBridge
                     return lViewPointCreated;
                 }
 
-                private ISectionBox GetBIMTrackSectionBox(Issue.Attachment.ViewPoint attachmentAsViewPoint, Units mBimTrackAPIStandardUnit)
+                private ISectionBox GetBIMTrackSectionBox(Issue.Attachment.ViewPoint attachmentAsViewPoint, Units iBimTrackAPIStandardUnit)
                 {
                     OrientedBoundingBox lObb = attachmentAsViewPoint.GetSectionBox();
                     ISectionBox lSectionBox = null;
@@ -724,7 +724,7 @@ namespace FieldBridge
                         Product.I lProduct = lAttachmentSource.GetProduct();
                         if (lProduct != null)
                         {
-                            lSectionBox = IssueTrackingSystemSectionBox.Create(lProduct, lObb, mBimTrackAPIStandardUnit);
+                            lSectionBox = IssueTrackingSystemSectionBox.Create(lProduct, lObb, iBimTrackAPIStandardUnit);
                         }
                         else
                         {
@@ -929,7 +929,7 @@ namespace FieldBridge
                 private void Browser_Navigated(object sender, WebBrowserNavigatedEventArgs e)
                 {
                     Dictionary<string, string> urlParameters = null;
-                    string lAccessToken = null;
+                    string lAuthorizationCode = null;
                     string lEndSessionId = null;
 
                     if (!string.IsNullOrEmpty(e.Url.Query))
@@ -941,7 +941,7 @@ namespace FieldBridge
                     {
                         if (urlParameters.ContainsKey("code"))
                         {
-                            lAccessToken = urlParameters["code"];
+                            lAuthorizationCode = urlParameters["code"];
                         }
                         else if (urlParameters.ContainsKey("endSessionId"))
                         {
@@ -957,12 +957,12 @@ namespace FieldBridge
                     // is closed before the exchange, but this handler finishes before ShowDialog
                     // returns to OAuthLogin, so the token is stored by the time vLogin checks
                     // IsAccessTokenNull.
-                    if (lAccessToken != null)
+                    if (lAuthorizationCode != null)
                     {
                         mBrowser.Visible = false;
                         mBrowser.Browser.Stop();
                         mBrowser.Close();
-                        ExchangeForAccessToken(lAccessToken);
+                        ExchangeForAccessToken(lAuthorizationCode);
                     }
                     if (lEndSessionId != null)
                     {
@@ -1042,12 +1042,12 @@ namespace FieldBridge
                     }
                 }
 
-                private Dictionary<string, string> ParseFragment(string queryString, char[] delimeters)
+                private Dictionary<string, string> ParseFragment(string queryString, char[] delimiters)
                 {
                     // Url.Query starts with '?', so splitting on '?' as well as '&' leaves an
                     // empty first segment, which RemoveEmptyEntries drops. "?code=x&state=y" gives
                     // "code=x" and "state=y".
-                    var parts = queryString.Split(delimeters, StringSplitOptions.RemoveEmptyEntries);
+                    var parts = queryString.Split(delimiters, StringSplitOptions.RemoveEmptyEntries);
                     var result = new Dictionary<string, string>();
                     foreach (var segment in parts)
                     {
@@ -1067,8 +1067,7 @@ namespace FieldBridge
                     // ASCII is enough because the verifier only holds base64url characters.
                     var lInputStringInBytes = Encoding.ASCII.GetBytes(inputString);
 
-                    SHA256Managed sHA256 = new SHA256Managed();
-                    return sHA256.ComputeHash(lInputStringInBytes);
+                    return new SHA256Managed().ComputeHash(lInputStringInBytes);
                 }
 
                 private string Base64urlencodeNoPadding(byte[] buffer)
@@ -1477,7 +1476,7 @@ namespace FieldBridge
                         SelriLia.CONTRACTS.Fail("Issue is null");
                         return null;
                     }
-                    var lTrackingSystemIssue = BIMTrackIssue.Create(this, lBimTrackIssue) as Issue.IRO;
+                    var lTrackingSystemIssue = BIMTrackIssue.Create(this, lBimTrackIssue);
                     if (lTrackingSystemIssue == null)
                     {
                         SelriLia.CONTRACTS.Fail("tracking system issue is null.");
@@ -1527,8 +1526,8 @@ namespace FieldBridge
 
                     // Only issues created by BIMTrackIssue.Create carry the server id needed for
                     // archive and delete.
-                    BIMTrackIssue.IRO lFieldIssue = issue as BIMTrackIssue.IRO;
-                    if (lFieldIssue == null)
+                    BIMTrackIssue.IRO lBIMTrackIssue = issue as BIMTrackIssue.IRO;
+                    if (lBIMTrackIssue == null)
                     {
                         SelriLia.CONTRACTS.Fail("BIMTrackIssue issue is null.");
                         return;
@@ -1537,9 +1536,9 @@ namespace FieldBridge
                     // The delete request goes to the archived-issues path, so an issue has to be
                     // archived first. Deletion is only attempted when the archive PATCH returned
                     // 200.
-                    if (lBIMTrackLink.TryArchiveIssue(HubId, ProjectId, lFieldIssue.Id))
+                    if (lBIMTrackLink.TryArchiveIssue(HubId, ProjectId, lBIMTrackIssue.Id))
                     {
-                        CONTRACTS.Assert(lBIMTrackLink.TryDestroyIssue(HubId, ProjectId, lFieldIssue.Id), "Issue deletion failed.");
+                        CONTRACTS.Assert(lBIMTrackLink.TryDestroyIssue(HubId, ProjectId, lBIMTrackIssue.Id), "Issue deletion failed.");
                     }
                     else
                     {
@@ -1553,19 +1552,19 @@ namespace FieldBridge
                 /// The attachment object itself is passed along but its kind is not sent.
                 /// </summary>
                 private bool TryUploadNonViewPointAttachmentHelper(
-                    Issue.Attachment.IRO iTextAttachment,
+                    Issue.Attachment.IRO iAttachment,
                     Issue.IRO iCurrentIssue,
                     FileInfo iFileInfo)
                 {
                     bool lAttachmentUploaded = false;
                     BIMTrackLink.IRO lBIMTrackLink = GetBIMTrackLink();
-                    BIMTrackIssue.IRO lFieldIssue = iCurrentIssue as BIMTrackIssue.IRO;
-                    if (lFieldIssue == null)
+                    BIMTrackIssue.IRO lBIMTrackIssue = iCurrentIssue as BIMTrackIssue.IRO;
+                    if (lBIMTrackIssue == null)
                     {
                         SelriLia.CONTRACTS.Fail("BIMTrackIssue issue is null.");
                         return lAttachmentUploaded;
                     }
-                    lAttachmentUploaded = lBIMTrackLink.TryUploadAttachment(HubId, ProjectId, lFieldIssue.Id, iTextAttachment, iFileInfo);
+                    lAttachmentUploaded = lBIMTrackLink.TryUploadAttachment(HubId, ProjectId, lBIMTrackIssue.Id, iAttachment, iFileInfo);
                     return lAttachmentUploaded;
                 }
 
@@ -1608,8 +1607,8 @@ namespace FieldBridge
                 {
                     BIMTrackLink.IRO lBIMTrackLink = GetBIMTrackLink();
 
-                    BIMTrackIssue.IRO lFieldIssue = iCurrentIssue as BIMTrackIssue.IRO;
-                    var lViewPointCreated = lBIMTrackLink.CreateIssueViewPoint(lFieldIssue.Id, ProjectId, HubId, iViewPointAttachment, iFileInfo, iCameraInfo, iAddSectionBox);
+                    BIMTrackIssue.IRO lBIMTrackIssue = iCurrentIssue as BIMTrackIssue.IRO;
+                    var lViewPointCreated = lBIMTrackLink.CreateIssueViewPoint(lBIMTrackIssue.Id, ProjectId, HubId, iViewPointAttachment, iFileInfo, iCameraInfo, iAddSectionBox);
 
                     // A failed viewpoint upload is asserted here and also returned to the caller.
                     CONTRACTS.Assert(lViewPointCreated, "View point image upload failed.");

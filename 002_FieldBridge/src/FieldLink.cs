@@ -394,8 +394,7 @@ namespace FieldBridge
         public void fieldGetIssuePage(object sender, DoWorkEventArgs e)   // Async Call
         {
             // e.Argument must be a boxed int; anything else throws an InvalidCastException.
-            int iResetFlag = (int)e.Argument;
-            _getIssuePage(iResetFlag);
+            _getIssuePage((int)e.Argument);
 
         }
         /// <summary>
@@ -557,8 +556,7 @@ namespace FieldBridge
         {
             fieldReleaseToken();
 
-            var tokenAccessInformation = new TokenAccessInformation();
-            mSetTokenAccessInformation(tokenAccessInformation);
+            mSetTokenAccessInformation(new TokenAccessInformation());
 
             mFieldSettings.current_issue_filter_id = "";
             mFieldSettings.issue_filters.Clear();
@@ -671,7 +669,7 @@ namespace FieldBridge
             return newIssue;
         }
 
-        public void destroyissue(string ticket, string project_id, string currentIssueId)
+        public void destroyIssue(string ticket, string project_id, string currentIssueId)
         {
             RestClient client = new RestClient()
             {
@@ -737,8 +735,7 @@ namespace FieldBridge
             content["container_id"] = current_issue_id;
             content["container_type"] = "Issue";
 
-            string jSon = new JsonSerializer().Serialize(content);
-            _ = request.AddParameter("attachment", jSon);
+            _ = request.AddParameter("attachment", new JsonSerializer().Serialize(content));
 
             _ = request.AddFile("original", iFileInfo.FullName);
 
@@ -753,9 +750,9 @@ namespace FieldBridge
                     CONTRACTS.Fail("Upload failed, check the response.");
                 }
             }
-            catch (System.Exception theExecption)
+            catch (System.Exception theException)
             {
-                CONTRACTS.Fail(theExecption.ToString());
+                CONTRACTS.Fail(theException.ToString());
             }
             return returnValue;
         }

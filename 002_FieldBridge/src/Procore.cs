@@ -159,7 +159,7 @@ namespace FieldBridge
                 var currentProjectGroupId = GetIDFrom(GetActiveProjectGroup());
                 if (currentProjectGroupId.HasValue)
                 {
-                    foreach (var procProject in mProcoreLink.GetFieldProjectsFromLink(currentProjectGroupId.Value))
+                    foreach (var procProject in mProcoreLink.GetListOfProjectsFromLink(currentProjectGroupId.Value))
                     {
                         if (Procore.Project.Create(procProject, this) is ValneZa.Issue.TrackingSystem.Project.I project)
                         {
@@ -887,7 +887,7 @@ namespace FieldBridge
                     gotoProcoreLogin();
                 }
 
-                public List<ProcoreProject> GetFieldProjectsFromLink(long iProjectGroupID)
+                public List<ProcoreProject> GetListOfProjectsFromLink(long iProjectGroupID)
                 {
                     this.FillProjects(iProjectGroupID);
                     // This returns the settings list itself, not a copy. The next FillProjects
@@ -938,7 +938,7 @@ namespace FieldBridge
                     return returnList;
                 }
 
-                public long? GetIssueTypeId(long iporjectId)
+                public long? GetIssueTypeId(long iProjectId)
                 {
                     // The type id is cached on the link, which lives as long as the singleton.
                     // Types are fetched only while the id is null, using the project id passed on
@@ -946,7 +946,7 @@ namespace FieldBridge
                     // project they name.
                     if (mProcoreSettings.current_observation_type_id == null)
                     {
-                        procoreGetObservationTypes(iporjectId);
+                        procoreGetObservationTypes(iProjectId);
                         SetCurrentObservationTypeId();
                     }
 
@@ -956,8 +956,7 @@ namespace FieldBridge
 
                 public ProcoreObservation CreateObservation(string iTitle, string iDescription, ProcoreProject iProcoreProject, long? issueTypeId)
                 {
-                    var procoreObservation = ProcoreCreateObservation(iTitle, iDescription, iProcoreProject, issueTypeId);
-                    return procoreObservation;
+                    return ProcoreCreateObservation(iTitle, iDescription, iProcoreProject, issueTypeId);
                 }
                 public bool TryUploadAttachmentToObservation(long projectId, Observation.IRO procoreObservation, Attachment.IRO attachment, FileInfo iFileInfo)
                 {
@@ -1064,8 +1063,7 @@ namespace FieldBridge
                     var epoch_start = new System.DateTime(1970, 1, 1);
                     // The result is whole seconds since the epoch, truncated toward zero. A moment
                     // 1.9 seconds past one full day gives 86400.
-                    var ts =  (int)(utc_now - epoch_start).TotalSeconds;
-                    return ts;
+                    return (int)(utc_now - epoch_start).TotalSeconds;
                 }
                 /// <summary>
                 /// This method re-directs the procore login link to the browser.
@@ -1153,10 +1151,10 @@ namespace FieldBridge
                     }
                 }
 
-                private Dictionary<string, string> ParseFragment(string queryString, char[] delimeters)
+                private Dictionary<string, string> ParseFragment(string queryString, char[] delimiters)
                 {
                     Dictionary<string, string> dict = new Dictionary<string, string>();
-                    var queryComponents = queryString.Split(delimeters, StringSplitOptions.RemoveEmptyEntries);
+                    var queryComponents = queryString.Split(delimiters, StringSplitOptions.RemoveEmptyEntries);
                     foreach (string queryItem in queryComponents)
                     {
                         var queryItemComponents = queryItem.Split('=');
@@ -1178,8 +1176,8 @@ namespace FieldBridge
                 /// This method exchanges the authorization code received after logging in
                 /// for an access token and stores the resulting token information.
                 /// </summary>
-                /// <param name="iArgument">authorization code retrieved after logging in.</param>
-                private void ExchangeForToken(string iArgument)
+                /// <param name="iAuthorizationCode">authorization code retrieved after logging in.</param>
+                private void ExchangeForToken(string iAuthorizationCode)
                 {
                     var client = new RestClient();
                     client.BaseUrl = new Uri(mBaseURL);
@@ -1187,7 +1185,7 @@ namespace FieldBridge
                     request.Resource = "oauth/token";
                     request.Method = RestSharp.Method.POST;
                     request.AddParameter("grant_type", "authorization_code");
-                    request.AddParameter("code", iArgument);
+                    request.AddParameter("code", iAuthorizationCode);
                     request.AddParameter("client_id", mClientID);
                     request.AddParameter("client_secret", mClientSecret);
                     request.AddParameter("redirect_uri", mRedirectURL);
@@ -1345,9 +1343,7 @@ namespace FieldBridge
                     for (int i = 0; i < numRestTries; i++)
                     {
                         result = client.Execute(request);
-                        HttpStatusCode sc = result.StatusCode;
-
-                        if (sc != HttpStatusCode.InternalServerError)
+                        if (result.StatusCode != HttpStatusCode.InternalServerError)
                         {
                             break;
                         }
@@ -1502,17 +1498,17 @@ namespace FieldBridge
                     string[] imageUUIDArray = iListOfImageUUIDsAndCameraInfoToUploadViewpoints.Keys.ToArray();
 
                     // Just create/get the file id and then add it to the coordination issue body:
-                    int? coodFileId = GetCoordinationIssueFileId(iProjectID, hostDocumentFileName, hostDocumentFileUUID);
+                    int? coordFileId = GetCoordinationIssueFileId(iProjectID, hostDocumentFileName, hostDocumentFileUUID);
                     IRestResponse response;
                     // A coordination_issue_file_id is sent only when a host file id was found.
                     // CoordinationIssueSubItem holds it as a plain int, which the serializer
                     // always writes (as 0 when unset). The no-file case therefore uses
                     // CoordinationIssueSubItemWithOutFileId, which has no such field at all.
-                    if (coodFileId.HasValue)
+                    if (coordFileId.HasValue)
                     {
                         CreateCoordinationIssueBody body = new CreateCoordinationIssueBody();
                         body.project_id = iProjectID;
-                        var coordIssueBody = CreateCoordinationIssueSubItem(iTitle, iDescription, coodFileId.Value, attachmentUUIDArray, iListOfImageUUIDsAndCameraInfoToUploadViewpoints, iOrientedBox, iProcoreIssue.GetProduct());
+                        var coordIssueBody = CreateCoordinationIssueSubItem(iTitle, iDescription, coordFileId.Value, attachmentUUIDArray, iListOfImageUUIDsAndCameraInfoToUploadViewpoints, iOrientedBox, iProcoreIssue.GetProduct());
                         body.coordination_issue = coordIssueBody;
                         request.AddJsonBody(body);
                     }
@@ -1688,8 +1684,7 @@ namespace FieldBridge
                     client.BaseUrl = new Uri(mBaseURL);
                     string token = mGetAccessTokenFunction();
                     var request = new RestRequest();
-                    string resourceString = "vapid/observations/items/" + procoreObservation.Id.ToString();
-                    request.Resource = resourceString;
+                    request.Resource = "vapid/observations/items/" + procoreObservation.Id.ToString();
                     request.AddHeader("Authorization", ("Bearer " + token));
                     request.Method = RestSharp.Method.PATCH;
                     // An observation receives attachments through a multipart PATCH on the
@@ -1754,7 +1749,7 @@ namespace FieldBridge
                         catch { }
                     }
                 }
-                public bool TryUploadGenericAttachmentToAWSForCoordinationIssues(long projectId, Procore.ProcoreIssue.IRO concrete, Attachment.IRO iHTMLAttachment, FileInfo iFileInfo, string iContentType, out string uuidFromUpload)
+                public bool TryUploadGenericAttachmentToAWSForCoordinationIssues(long projectId, Procore.ProcoreIssue.IRO concrete, Attachment.IRO iAttachment, FileInfo iFileInfo, string iContentType, out string uuidFromUpload)
                 {
                     uuidFromUpload = null;
                     var client = new RestClient();
@@ -1767,8 +1762,7 @@ namespace FieldBridge
                     // slot, which is a uuid plus a presigned S3 form, and TryUploadToAWS then
                     // posts the file bytes to that form. Only the resulting uuid is carried in the
                     // coordination issue body.
-                    string resource = "vapid/projects/" + projectId.ToString() + "/uploads";
-                    request.Resource = resource;
+                    request.Resource = "vapid/projects/" + projectId.ToString() + "/uploads";
                     request.AddHeader("Authorization", ("Bearer " + token));
                     request.Method = RestSharp.Method.POST;
                     request.AlwaysMultipartFormData = true;
@@ -1793,8 +1787,7 @@ namespace FieldBridge
                     var request = new RestRequest();
                     var timeoutDuration = 10000;
                     request.Timeout = timeoutDuration;
-                    string resource = "vapid/projects/" + projectId.ToString() + "/uploads";
-                    request.Resource = resource;
+                    request.Resource = "vapid/projects/" + projectId.ToString() + "/uploads";
                     request.AddHeader("Authorization", ("Bearer " + token));
                     request.Method = RestSharp.Method.POST;
                     request.AlwaysMultipartFormData = true;
@@ -2004,9 +1997,9 @@ namespace FieldBridge
                         ValneZa.Units units = Units.Meters();
                         // Camera coordinates are expressed in the active document's model units,
                         // falling back to meters when there is no active document.
-                        if (iProduct.GetActiveDocument() is IC3DDocument iActiveDocument)
+                        if (iProduct.GetActiveDocument() is IC3DDocument activeDocument)
                         {
-                            units = iActiveDocument.GetModelUnits();
+                            units = activeDocument.GetModelUnits();
                         }
                         else
                         {
@@ -2078,17 +2071,17 @@ namespace FieldBridge
             public interface IRO
             {
                 void OAuthLogin();
-                List<ProcoreProject> GetFieldProjectsFromLink(long iProjectGroupID);
+                List<ProcoreProject> GetListOfProjectsFromLink(long iProjectGroupID);
                 bool IsSessionActive();
                 List<ProcoreCompany> GetListOfCompaniesFromLink();
                 List<ProcoreProject> GetProjectsForCompany(double companyID);
                 void RefreshAccessToken(TokenAccessInformation tokenAccessInformation);
                 long? GetIssueTypeId(long iProjectId);
-                ProcoreObservation CreateObservation(string title, string description, ProcoreProject mProcoreProject, long? issueTypeId);
+                ProcoreObservation CreateObservation(string title, string description, ProcoreProject iProcoreProject, long? issueTypeId);
                 bool TryUploadAttachmentToObservation(long projectId, Observation.IRO procoreObservation, Attachment.IRO attachment, FileInfo iFileInfo);
                 bool TryUploadGenericAttachmentToAWSForCoordinationIssues(long projectId, Procore.ProcoreIssue.IRO concrete, Attachment.IRO iAttachment, FileInfo iFileInfo, string iContentType, out string uuidFromUpload);
                 bool TryUploadViewpointAttachmentToAWSForCoordinationIssues(long projectId, Procore.ProcoreIssue.IRO concrete, Attachment.IRO iAttachment, FileInfo iFileInfo, string iContentType, out string uuidFromUpload);
-                bool CreateCoordinationIssue(long id, Procore.ProcoreIssue.IRO concrete, string mDescription, string mTitle, IList<string> mListOfUUIDsToUploadAsAttachments, Dictionary<string, View3DInfo.I> iListOfImageUUIDsAndCameraInfoToUploadViewpoints, string hostDocumentFileName, string hostDocumentFileUUID, OrientedBoundingBox iOrientedBox);
+                bool CreateCoordinationIssue(long id, Procore.ProcoreIssue.IRO concrete, string iDescription, string iTitle, IList<string> iListOfUUIDsToUploadAsAttachments, Dictionary<string, View3DInfo.I> iListOfImageUUIDsAndCameraInfoToUploadViewpoints, string hostDocumentFileName, string hostDocumentFileUUID, OrientedBoundingBox iOrientedBox);
                 string GetInvalidHostFileIdWarning();
             }
         }
@@ -2242,7 +2235,7 @@ namespace FieldBridge
 
                 protected override ValneZa.Issue.IRO vCreateNewIssue(ValneZa.Issue.Source.IRO issueSource)
                 {
-                    ValneZa.Issue.IRO iRono = null;
+                    ValneZa.Issue.IRO newIssue = null;
                     if (issueSource != null)
                     {
                         ProcoreLink.IRO procoreLink = GetProcoreLink();
@@ -2250,14 +2243,14 @@ namespace FieldBridge
                         string desc = issueSource.GetDescription(System.Environment.NewLine);
                         // This builds only a local issue object. Nothing reaches the server until
                         // that issue's vCommit runs.
-                        iRono = Procore.ProcoreIssue.Create(this, procoreLink, issueSource.Title, desc, issueSource.HostDocumentFileName, issueSource.HostDocumentFileUUID, issueSource.GetProduct());
-                        SelriLia.CONTRACTS.Assert(iRono != null, "Issue/Observation should not be null after creation.");
+                        newIssue = Procore.ProcoreIssue.Create(this, procoreLink, issueSource.Title, desc, issueSource.HostDocumentFileName, issueSource.HostDocumentFileUUID, issueSource.GetProduct());
+                        SelriLia.CONTRACTS.Assert(newIssue != null, "Issue/Observation should not be null after creation.");
                     }
                     else
                     {
                         CONTRACTS.Fail("issue source was null.");
                     }
-                    return iRono;
+                    return newIssue;
                 }
 
                 protected override ValneZa.Issue.IRO vCreateNewObservation(ValneZa.Issue.Source.IRO observationSource)
@@ -2285,9 +2278,9 @@ namespace FieldBridge
 
                     SelriLia.CONTRACTS.Assert(obs != null, "Observation should be created by now.");
 
-                    ValneZa.Issue.IRO iRono = Procore.Observation.Create(this, procoreLink, obs);
-                    SelriLia.CONTRACTS.Assert(iRono != null, "Issue/Observation should not be null after creation.");
-                    return iRono;
+                    ValneZa.Issue.IRO newObservation = Procore.Observation.Create(this, procoreLink, obs);
+                    SelriLia.CONTRACTS.Assert(newObservation != null, "Issue/Observation should not be null after creation.");
+                    return newObservation;
                 }
 
                 protected override void vDestroyIssue(ValneZa.Issue.IRO issue)
