@@ -21,8 +21,7 @@ namespace Verity_License_Installer
                 var tParts = iVersionString.Split(tSeparator, StringSplitOptions.RemoveEmptyEntries);
                 foreach (var item in tParts)
                 {
-                    int t = Convert.ToInt32(item);
-                    mVersionNumberList.Add(t);
+                    mVersionNumberList.Add(Convert.ToInt32(item));
                 }
             }
         }

@@ -13,11 +13,10 @@ namespace Verity_License_Installer
             InitializeComponent();
             this.Icon = Company.Create().GetIcon();
             openVerityButton.BackColor = Company.Create().GetOpenVerityButtonBackColor();
-            var openVerityIconPath = "";
             var stringBuilder = new System.Text.StringBuilder();
             stringBuilder.AppendLine("License installation is complete!");
             stringBuilder.AppendLine("Your license expires on " + date );
-            stringBuilder.AppendLine(openVerityIconPath);
+            stringBuilder.AppendLine("");
             openVerityMessage.Text = stringBuilder.ToString();
         }
 
