@@ -40,8 +40,8 @@ namespace NavisWorksPlugin
                 else
                 {
                     // A loaded plugin of another type also gives status 1.
-                    var navisworsPlugin = plugin as NavisworksPluginCommandHandlerVerity;
-                    if (navisworsPlugin == null)
+                    var navisworksPlugin = plugin as NavisworksPluginCommandHandlerVerity;
+                    if (navisworksPlugin == null)
                     {
                         status = 1;
                     }
@@ -57,16 +57,16 @@ namespace NavisWorksPlugin
                             var s = parameters[0].ToLower();
                             if (s.Contains("rithm"))
                             {
-                                navisworsPlugin.StartDialog("OpenRithm");
+                                navisworksPlugin.StartDialog("OpenRithm");
                             }
                             else
                             {
-                                navisworsPlugin.StartDialog("OpenVerity");
+                                navisworksPlugin.StartDialog("OpenVerity");
                             }
                         }
                         else
                         {
-                            navisworsPlugin.StartDialog("OpenVerity");
+                            navisworksPlugin.StartDialog("OpenVerity");
                         }
                         // Status 0 means the dialog was requested; it does not mean the licence
                         // check passed, because a refused command still returns normally.

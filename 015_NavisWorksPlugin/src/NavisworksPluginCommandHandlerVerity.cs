@@ -252,16 +252,16 @@ namespace NavisWorksPlugin
         // Returns null for every name except the license server command.
         private static Action GetOverrideExecutionMethod(string name)
         {
-            Action ovverideExecutionMethod = null;
+            Action overrideExecutionMethod = null;
 
             switch (name)
             {
                 case ValneZa.Registrationstrings.ApplicationStrings.AlrinorLicenseServer:
-                    ovverideExecutionMethod = () => { LicenseDialogs.ShowLeicaLicenseServerAddressDialog(); };
+                    overrideExecutionMethod = () => { LicenseDialogs.ShowLeicaLicenseServerAddressDialog(); };
                     break;
             }
 
-            return ovverideExecutionMethod;
+            return overrideExecutionMethod;
         }
 
 
