@@ -28,13 +28,13 @@ namespace NavisWorksPlugin.SharedCode
       ApplicationController.SingletonInstance.AddView(myView);
       
       Document currentHostDocument = Autodesk.Navisworks.Api.Application.ActiveDocument;
-      var viewModelNames = iProduct.GetHostViewModels();
+      var hostViewModels = iProduct.GetHostViewModels();
       ViewViewModelBindingFactory.I bindingFactory = HostExecutionBinderFactory.Create();
 
       ViewViewModelBinder.I theButtonViewModelBinder = null;
       bool matchFound = false;
       // The first view model whose binding accepts the name wins, and the loop stops there.
-      foreach (var keyValue in viewModelNames)
+      foreach (var keyValue in hostViewModels)
       {
         theButtonViewModelBinder = keyValue.Value.ViewModel.CreateBinding(bindingFactory);
         if (theButtonViewModelBinder.IsNameValid(name, null))
