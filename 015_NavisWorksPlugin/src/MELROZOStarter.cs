@@ -54,8 +54,7 @@ namespace NavisWorksPlugin
                             // Matching is case-insensitive and by substring, so any first
                             // parameter containing "rithm" (e.g. "OpenRithm") selects that dialog.
                             // Only the first parameter is read.
-                            var s = parameters[0].ToLower();
-                            if (s.Contains("rithm"))
+                            if (parameters[0].ToLower().Contains("rithm"))
                             {
                                 navisworksPlugin.StartDialog("OpenRithm");
                             }
@@ -83,12 +82,11 @@ namespace NavisWorksPlugin
         /// </summary>
         public static Func<bool> GetOpenVerityAction()
         {
-            Func<bool> a = () => {
+            return () => {
                 string[] parameters = new string[1] { Registrationstrings.ApplicationStrings.OpenVerity };
                 int status = MELROZOStarter.StartApplication(parameters);
                 if (status == 0) { return true; } else { return false; }
             };
-            return a;
         }
 
         /// <summary>
@@ -97,12 +95,11 @@ namespace NavisWorksPlugin
         /// </summary>
         public static Func<bool> GetOpenRithmAction()
         {
-            Func<bool> a = () => {
+            return () => {
                 string[] parameters = new string[1] { Registrationstrings.ApplicationStrings.OpenRithm };
                 int status = MELROZOStarter.StartApplication(parameters);
                 if (status == 0) { return true; } else { return false; }
             };
-            return a;
         }
 
     }

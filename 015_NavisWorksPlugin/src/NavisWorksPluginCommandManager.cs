@@ -47,10 +47,9 @@ namespace NavisWorksPlugin
             if (sSingleton == null)
             {
                 sSingleton = new Concrete();
-                ApplicationTools tools = ApplicationTools.SingletonInstance;
                 // Set once, together with the first creation, so the host year is known before any
                 // product is created.
-                tools.SetNavisworksYearFromApiMajor(Autodesk.Navisworks.Api.Application.Version.ApiMajor);
+                ApplicationTools.SingletonInstance.SetNavisworksYearFromApiMajor(Autodesk.Navisworks.Api.Application.Version.ApiMajor);
             }
         }
 

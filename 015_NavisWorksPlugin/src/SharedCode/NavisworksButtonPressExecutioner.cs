@@ -24,8 +24,7 @@ namespace NavisWorksPlugin.SharedCode
     
     public void Execute(Product.I iProduct)
     {
-      var myView = new FormView();
-      ApplicationController.SingletonInstance.AddView(myView);
+      ApplicationController.SingletonInstance.AddView(new FormView());
       
       Document currentHostDocument = Autodesk.Navisworks.Api.Application.ActiveDocument;
       var hostViewModels = iProduct.GetHostViewModels();
@@ -43,8 +42,7 @@ namespace NavisWorksPlugin.SharedCode
           // command is then not executed.
           if (keyValue.Value.ShouldLoadHostDocument())
           {
-            var doc = new NavisworksDocument(currentHostDocument, iProduct);
-            iProduct.AddHostDocument(doc);
+            iProduct.AddHostDocument(new NavisworksDocument(currentHostDocument, iProduct));
           }
           matchFound = true;
           break;
