@@ -9,7 +9,7 @@ using System.Windows.Media.Media3D;
 using Nw = Autodesk.Navisworks.Api;
 using WinForms = System.Windows.Forms;
 
-// 011 NavisWorksServices (J12-J17) on documents the Navisworks stand-in loads from small model files.
+// 011 NavisWorksServices on documents the Navisworks stand-in loads from small model files.
 // The stand-in has one active document for the process: every test that uses it is in this collection.
 [Collection("Navisworks host")]
 public class NavisWorksServicesTests : IDisposable
