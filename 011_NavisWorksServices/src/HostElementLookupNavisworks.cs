@@ -345,15 +345,15 @@ namespace NavisWorksServices
                                    NavisworksElementFingerprint iFingerprint, 
                                    IHostDocument iDocument)
             {
-                return new Concreate(id, intColl, type, iFingerprint, iDocument);
+                return new Concrete(id, intColl, type, iFingerprint, iDocument);
             }
 
             public static I Create(Guid id, ModelItem modelItem, HostElement.GeometryType? iType, NavisworksDocument navisDocument)
             {
-                return new Concreate(id, modelItem, iType, navisDocument);
+                return new Concrete(id, modelItem, iType, navisDocument);
             }
 
-            private class Concreate : ValneZa.HostElementLookup.HostElementInfo.Base,
+            private class Concrete : ValneZa.HostElementLookup.HostElementInfo.Base,
                                       I
             {
                 private Collection<int> mIndexPath;
@@ -367,7 +367,7 @@ namespace NavisWorksServices
                 /// <param name="type">             The type. </param>
                 /// <param name="iFingerprint">     The fingerprint. </param>
                 /// <param name="iDocument">        The document. </param>
-                public Concreate(Guid id, 
+                public Concrete(Guid id, 
                                  Collection<int> intColl, 
                                  HostElement.GeometryType? type, 
                                  NavisworksElementFingerprint iFingerprint,
@@ -384,7 +384,7 @@ namespace NavisWorksServices
                 /// <param name="modelItem">            The model item. </param>
                 /// <param name="iType">                Type of the. </param>
                 /// <param name="navisworksDocument">   The navisworks document. </param>
-                public Concreate(Guid id, ModelItem modelItem, HostElement.GeometryType? iType, NavisworksDocument navisworksDocument)
+                public Concrete(Guid id, ModelItem modelItem, HostElement.GeometryType? iType, NavisworksDocument navisworksDocument)
                     : base(navisworksDocument, id, iType)
                 {
                     mModelItem = modelItem;
@@ -493,16 +493,16 @@ namespace NavisWorksServices
                     Guid? _guid = NavisworksUtilities.GetGuid(_itemToUse);
                     if (_guid == null)
                     {
-                        if(CheckFingerprintAndIfNotAvaliableAskUserForRebind(_itemToUse, iShouldRebindItemWithNoGuid) == false)
+                        if(CheckFingerprintAndIfNotAvailableAskUserForRebind(_itemToUse, iShouldRebindItemWithNoGuid) == false)
                         {
                             return null;
                         }
 
                         ApplicationController _appController = ApplicationController.SingletonInstance;
                         Identifier _guidIdentifier = HostElement.GuidPropertyIdentifier;
-                        ValneZa.Property.Key.I _porpertyKeyToUseToSetGuid = _appController.GetProperty(_guidIdentifier.GUID);
+                        ValneZa.Property.Key.I _propertyKeyToUseToSetGuid = _appController.GetProperty(_guidIdentifier.GUID);
                         NavisworksUtilities.SetPropertyOnItem(_itemToUse,
-                                                              _porpertyKeyToUseToSetGuid,
+                                                              _propertyKeyToUseToSetGuid,
                                                               ValneZa.Property.Value.CreateFrom(elementGuidToCheckAgainst.ToString(), (ValneZa.Property.Key.I)null));
                         wasTheGuidTheSame = true;
                         mModelItem = _itemToUse;
@@ -566,7 +566,7 @@ namespace NavisWorksServices
                 /// <param name="iShouldRebindItemWithNoGuid">  true to i should rebind item with none unique identifier. </param>
                 ///
                 /// <returns>   true if we should use the item, false if not. </returns>
-                private bool CheckFingerprintAndIfNotAvaliableAskUserForRebind(ModelItem item, Func<bool> iShouldRebindItemWithNoGuid)
+                private bool CheckFingerprintAndIfNotAvailableAskUserForRebind(ModelItem item, Func<bool> iShouldRebindItemWithNoGuid)
                 {
                     // A saved fingerprint decides alone: a match binds and a mismatch refuses
                     // without asking. Only when there is no saved fingerprint, no document, or no
@@ -634,7 +634,7 @@ namespace NavisWorksServices
                     protected override void vStreamTo(ValneZa.HostElementLookup.HostElementInfo.I info, 
                                                       SelriLia.MELROZOStream.Output.IRO writer)
                     {
-                        HostElementInfoNavisworks.Concreate _concreteInfo = info as HostElementInfoNavisworks.Concreate;
+                        HostElementInfoNavisworks.Concrete _concreteInfo = info as HostElementInfoNavisworks.Concrete;
                         if (_concreteInfo != null)
                         {
                             base.WriteGuid(_concreteInfo.GetElementIdentifier(), writer);

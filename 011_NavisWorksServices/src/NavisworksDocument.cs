@@ -229,7 +229,7 @@ namespace NavisWorksServices
         /// The only gate before host calls in most methods: a null or disposed document is reported
         /// and gives false with a null out value.
         /// </summary>
-        private bool TryGetHostDocuement(out Document document)
+        private bool TryGetHostDocument(out Document document)
         {
             document = null;
             if (mDocument == null)
@@ -357,7 +357,7 @@ namespace NavisWorksServices
             List<IHostScanCloud> retVal = new List<IHostScanCloud>();
 
             Document document;
-            if (!TryGetHostDocuement(out document))
+            if (!TryGetHostDocument(out document))
             {
                 return retVal;
             }
@@ -409,7 +409,7 @@ namespace NavisWorksServices
         public ValneZa.Units? GetUnits()
         {
             Document document;
-            if (!TryGetHostDocuement(out document))
+            if (!TryGetHostDocument(out document))
             {
                 // Without a usable document there are no units.
                 return null;
@@ -428,7 +428,7 @@ namespace NavisWorksServices
         {
             IList<IHostElement> filteredVersionOfPreviouslySelectedItems = null;
             Document document;
-            if (!TryGetHostDocuement(out document))
+            if (!TryGetHostDocument(out document))
             {
                 filteredVersionOfPreviouslySelectedItems = new List<IHostElement>();
             }
@@ -458,7 +458,7 @@ namespace NavisWorksServices
             IList<IHostElement> filteredItems = new List<IHostElement>();
             filteredNavisItems = new List<ModelItem>();
             Document document;
-            if (!TryGetHostDocuement(out document))
+            if (!TryGetHostDocument(out document))
             {
                 return filteredItems;
             }
@@ -554,7 +554,7 @@ namespace NavisWorksServices
             List<IHostElement> filteredVersionOfPreviouslySelectedItems = new List<IHostElement>();
 
             Document document;
-            if (!TryGetHostDocuement(out document))
+            if (!TryGetHostDocument(out document))
             {
                 return filteredVersionOfPreviouslySelectedItems;
             }
@@ -693,7 +693,7 @@ namespace NavisWorksServices
         public void EnterInspectionMode()
         {
             Document document;
-            if (!TryGetHostDocuement(out document))
+            if (!TryGetHostDocument(out document))
             {
                 return;
             }
@@ -745,7 +745,7 @@ namespace NavisWorksServices
         private void ResetAllPointCloudsToPermanentMaterials()
         {
             Document document;
-            if (!TryGetHostDocuement(out document))
+            if (!TryGetHostDocument(out document))
             {
                 return;
             }
@@ -770,7 +770,7 @@ namespace NavisWorksServices
         public void ExitInspectionMode()
         {
             Document document;
-            if (!TryGetHostDocuement(out document))
+            if (!TryGetHostDocument(out document))
             {
                 return;
             }
@@ -788,7 +788,7 @@ namespace NavisWorksServices
         private void ToggleSectionBoxMode(ISectionBox iSectionBox, bool iEnable)
         {
             Document document;
-            if (!TryGetHostDocuement(out document))
+            if (!TryGetHostDocument(out document))
             {
                 return;
             }
@@ -814,7 +814,7 @@ namespace NavisWorksServices
         public string GetFileName()
         {
             Document document;
-            if (!TryGetHostDocuement(out document))
+            if (!TryGetHostDocument(out document))
             {
                 return string.Empty;
             }
@@ -829,7 +829,7 @@ namespace NavisWorksServices
         {
             string retVal = string.Empty;
             Document document;
-            if (!TryGetHostDocuement(out document))
+            if (!TryGetHostDocument(out document))
             {
                 CONTRACTS.Fail("Unable to get host Document.");
                 return retVal;
@@ -1414,7 +1414,7 @@ namespace NavisWorksServices
             if (IsDefined())
             {
                 Document document = null;
-                if (TryGetHostDocuement(out document))
+                if (TryGetHostDocument(out document))
                 {
                     document.CurrentSelection.SelectAll();
                 }
@@ -1433,7 +1433,7 @@ namespace NavisWorksServices
                 return;
             }
             Document document = null;
-            if (!TryGetHostDocuement(out document))
+            if (!TryGetHostDocument(out document))
             {
                 return;
             }
@@ -1614,7 +1614,7 @@ namespace NavisWorksServices
         public BoundingBox GetBoundingBoxForEntireDocument(bool iIgnoreHidden)
         {
             Document document = null;
-            if (!TryGetHostDocuement(out document))
+            if (!TryGetHostDocument(out document))
             {
                 return null;
             }

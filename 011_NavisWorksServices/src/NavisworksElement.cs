@@ -316,12 +316,12 @@ namespace NavisWorksServices
             // example, 0.5 becomes (int)127.5 = 127.
             Color color = hostObject.FindFirstGeometry().PermanentColor;
             double red = color.R;
-            double gree = color.G;
+            double green = color.G;
             double blue = color.B;
 
             double factor = 255.0;
             int r = (int)(red * factor);
-            int g = (int)(gree * factor);
+            int g = (int)(green * factor);
             int b = (int)(blue * factor);
 
             return System.Drawing.Color.FromArgb(r, g, b);
@@ -377,10 +377,10 @@ namespace NavisWorksServices
                 Point3D pointOfInterest = boundingBox.GetCenter();
 
                 //convert back to system points
-                using (Autodesk.Navisworks.Api.Point3D pointOfIntereset2 =
+                using (Autodesk.Navisworks.Api.Point3D hostPointOfInterest =
                         new Autodesk.Navisworks.Api.Point3D(pointOfInterest.X, pointOfInterest.Y, pointOfInterest.Z))
                 {
-                    double distanceFromCamera = cameraPosition.DistanceTo(pointOfIntereset2);
+                    double distanceFromCamera = cameraPosition.DistanceTo(hostPointOfInterest);
                     //set the focal distance  "dist" is a variable created from measuring between points.
                     currentView.FocalDistance = distanceFromCamera;
                     
@@ -389,15 +389,15 @@ namespace NavisWorksServices
                     SetZoomLevel(currentView, cameraPosition, boundingBox);                    
 
                     //set the camera position, camera direction and vertical axis                         
-                    currentView.Position = cameraPosition; //Note: if we need to reset cameraPosition, call currentView.PointAt(pointOfIntereset2) first.
+                    currentView.Position = cameraPosition; //Note: if we need to reset cameraPosition, call currentView.PointAt(hostPointOfInterest) first.
 
                     //update it
-                    currentView.PointAt(pointOfIntereset2);
+                    currentView.PointAt(hostPointOfInterest);
                     // The view is aimed again after AlignUp, so that forcing +Z up does not leave
                     // the camera off the element's centre.
                     currentView.AlignUp(new Autodesk.Navisworks.Api.Vector3D(0, 0, 1));
 
-                    currentView.PointAt(pointOfIntereset2);                    
+                    currentView.PointAt(hostPointOfInterest);                    
                 }
 
                 //make sure camera is where we expect
@@ -539,17 +539,17 @@ namespace NavisWorksServices
             {
                 using (MELROZOTransaction.I existingOrNewTransaction = mDocument.BeginTransaction("Verity Transform"))
                 {
-                    retVal = TranformAsDesigned(value, cachedMesh);
+                    retVal = TransformAsDesigned(value, cachedMesh);
                 }
             }
             else
             {
-                return TranformAsDesigned(value, cachedMesh);
+                return TransformAsDesigned(value, cachedMesh);
             }
             return retVal;           
         }
 
-        private bool TranformAsDesigned(RegistrationTransform value, TriangleCollection.IRO cachedMesh)
+        private bool TransformAsDesigned(RegistrationTransform value, TriangleCollection.IRO cachedMesh)
         {
             // Uses only the first fragment's untransformed mesh as the as-designed reference,
             // paired index by index with the cached aligned mesh.

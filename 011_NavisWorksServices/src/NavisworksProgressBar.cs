@@ -268,7 +268,7 @@ namespace NavisWorksServices
 
             internal static I CreateSimple(int iNumSteps, string iTitle, string iMessage)
             {
-                return new ConcreteSimpleProgessBar(iNumSteps, iTitle, iMessage);
+                return new ConcreteSimpleProgressBar(iNumSteps, iTitle, iMessage);
             }
 
             #endregion internal methods
@@ -385,11 +385,11 @@ namespace NavisWorksServices
                     sMutexLock.ReleaseMutex();
                 }
             }
-            private class ConcreteSimpleProgessBar : I
+            private class ConcreteSimpleProgressBar : I
             {
                 private ProgressBarSimple.I mProgressBar;
 
-                public ConcreteSimpleProgessBar(int iNumSteps, string iTitle, string iMessage)
+                public ConcreteSimpleProgressBar(int iNumSteps, string iTitle, string iMessage)
                 {
                     mProgressBar = ProgressBarSimple.Create(iNumSteps, iTitle, iMessage);
                 }

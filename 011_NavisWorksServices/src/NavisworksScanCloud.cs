@@ -168,10 +168,10 @@ namespace NavisWorksServices
 
             private bool ModelItemHasMoreThanOneChild(ModelItem iModelItem )
             {
-                var childrenOfpArentModelItem = iModelItem.Children;
+                var childrenOfParentModelItem = iModelItem.Children;
                 
                 var numOfChildren = 0;
-                foreach (var mi in childrenOfpArentModelItem)
+                foreach (var mi in childrenOfParentModelItem)
                 {
                     numOfChildren++;
                 }

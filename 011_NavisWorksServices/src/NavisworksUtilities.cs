@@ -195,8 +195,8 @@ namespace NavisWorksServices
       if (result == null) {
         NavisworksScanCloud.I cloud1 = (element as NavisworksScanCloud.I);
         if (cloud1 != null) {
-          bool sucess = cloud1.TryGetHostObject(out result);
-          if (sucess == false) {
+          bool success = cloud1.TryGetHostObject(out result);
+          if (success == false) {
             CONTRACTS.Fail("itme not found");
           }
           CONTRACTS.Assert(result != null, "must not be null here");

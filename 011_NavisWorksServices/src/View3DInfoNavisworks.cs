@@ -35,7 +35,7 @@ namespace NavisWorksServices
 
         static Point3D NwGetFocalPoint(Autodesk.Navisworks.Api.Viewpoint viewPoint, Autodesk.Navisworks.Api.Interop.ComApi.InwNvCamera cam, View3DInfo.I iLastSetInfo)
         {
-            Point3D outFocalPointPoint = new Point3D();
+            Point3D outFocalPoint = new Point3D();
             Point3D workingPos = NwGetPosition(viewPoint);
             // Used only when the viewpoint has no focal distance and there is no earlier info
             // either.
@@ -75,11 +75,11 @@ namespace NavisWorksServices
 
             // Focal point = position + distance * view direction, e.g. (1,2,3) + 5 * (0,0,-1) =
             // (1,2,-2); the view direction is taken to be unit length.
-            outFocalPointPoint.X = workingPos.X + distance * viewDirection.X;
-            outFocalPointPoint.Y = workingPos.Y + distance * viewDirection.Y;
-            outFocalPointPoint.Z = workingPos.Z + distance * viewDirection.Z;
+            outFocalPoint.X = workingPos.X + distance * viewDirection.X;
+            outFocalPoint.Y = workingPos.Y + distance * viewDirection.Y;
+            outFocalPoint.Z = workingPos.Z + distance * viewDirection.Z;
 
-            return outFocalPointPoint;
+            return outFocalPoint;
         }
 
 
