@@ -145,8 +145,8 @@ namespace NavisWorksServices
             /// </summary>
             public System.Windows.Media.Media3D.Point3D? GetScannerLocation(ModelItem item)
             {
-                System.Windows.Media.Media3D.Point3D? v;
-                v = null;
+                System.Windows.Media.Media3D.Point3D? scannerLocation;
+                scannerLocation = null;
 
                 DataProperty dp = NavisworksUtilities.GetPropertyFromModelItem(
                     item, "AutodeskRealityCaptureProps", "AutodeskRealityCaptureOrigin");
@@ -158,7 +158,7 @@ namespace NavisWorksServices
                     global::Autodesk.Navisworks.Api.Point3D vRaw
                         = vData.ToPoint3D();
                     ModelItem pParent = item.Parent;
-                    v = NavisworksUtilities.GetLocationFrom(vRaw);
+                    scannerLocation = NavisworksUtilities.GetLocationFrom(vRaw);
 
                     
 
@@ -205,7 +205,7 @@ namespace NavisWorksServices
 
                         
 
-                         v = matrix.Transform(v.Value);
+                         scannerLocation = matrix.Transform(scannerLocation.Value);
 
                     }
                 } 
@@ -214,7 +214,7 @@ namespace NavisWorksServices
 
 
 
-                return v;
+                return scannerLocation;
             }
 
             /// <summary>

@@ -340,12 +340,12 @@ namespace NavisWorksServices
         public static partial class HostElementInfoNavisworks
         {
             public static I Create(Guid id,
-                                   Collection<int> intColl, 
+                                   Collection<int> indexPath, 
                                    HostElement.GeometryType? type,
                                    NavisworksElementFingerprint iFingerprint, 
                                    IHostDocument iDocument)
             {
-                return new Concrete(id, intColl, type, iFingerprint, iDocument);
+                return new Concrete(id, indexPath, type, iFingerprint, iDocument);
             }
 
             public static I Create(Guid id, ModelItem modelItem, HostElement.GeometryType? iType, NavisworksDocument navisDocument)
@@ -363,18 +363,18 @@ namespace NavisWorksServices
                 /// <summary>   Constructor when you already have the collection of indices. </summary>
                 ///
                 /// <param name="id">               The unique identifier. </param>
-                /// <param name="intColl">          The int collection. </param>
+                /// <param name="indexPath">        The index path. </param>
                 /// <param name="type">             The type. </param>
                 /// <param name="iFingerprint">     The fingerprint. </param>
                 /// <param name="iDocument">        The document. </param>
                 public Concrete(Guid id, 
-                                 Collection<int> intColl, 
+                                 Collection<int> indexPath, 
                                  HostElement.GeometryType? type, 
                                  NavisworksElementFingerprint iFingerprint,
                                  IHostDocument iDocument)
                     : base(iDocument, id, type)
                 {
-                    mIndexPath = intColl;
+                    mIndexPath = indexPath;
                     mFingerprint = iFingerprint;
                 }
 
@@ -667,7 +667,7 @@ namespace NavisWorksServices
                                             IHostDocument document)
                     {
                         Guid _id = base.ReadGuid(reader);
-                        Collection<int> _intColl = new System.Collections.ObjectModel.Collection<int>(reader.ReadListOfInts());
+                        Collection<int> _indexPath = new System.Collections.ObjectModel.Collection<int>(reader.ReadListOfInts());
 
                         HostElement.GeometryType? _type = base.ReadGeometryType(reader);
                         
@@ -680,7 +680,7 @@ namespace NavisWorksServices
                                                                               new Func<SelriLia.MELROZOStream.Input.IRO,NavisworksElementFingerprint>(NavisworksElementFingerprint.StreamFrom));
                         }
 
-                        return HostElementInfoNavisworks.Create(_id, _intColl, _type, _fingerprint, document);
+                        return HostElementInfoNavisworks.Create(_id, _indexPath, _type, _fingerprint, document);
                     }
                 }
             }
@@ -909,15 +909,15 @@ namespace NavisWorksServices
                     }
                     else if (path.Count > currentIndex)
                     {
-                        int path_currentIndex_ = path[currentIndex];
+                        int childIndex = path[currentIndex];
 
                         TreeNode _treeNode = null;
                         // Intermediate nodes are created on demand with no info, so nodes along a
                         // path may carry a null Info.
-                        if (mDictionaryOfNodes.TryGetValue(path_currentIndex_, out _treeNode) == false)
+                        if (mDictionaryOfNodes.TryGetValue(childIndex, out _treeNode) == false)
                         {
                             _treeNode = new TreeNode(this);
-                            mDictionaryOfNodes.Add(path_currentIndex_, _treeNode);
+                            mDictionaryOfNodes.Add(childIndex, _treeNode);
                         }
 
                         _treeNode.Add(path, currentIndex + 1, elementInfo);
@@ -946,8 +946,8 @@ namespace NavisWorksServices
                     else if (currentIndex < path.Count)
                     {
                         TreeNode _retValue = null;
-                        int path_currentIndex_ = path[currentIndex];
-                        if(mDictionaryOfNodes.TryGetValue(path_currentIndex_, out _retValue) == false)
+                        int childIndex = path[currentIndex];
+                        if(mDictionaryOfNodes.TryGetValue(childIndex, out _retValue) == false)
                         {
                             return null;
                         }
@@ -974,8 +974,8 @@ namespace NavisWorksServices
                     else if (currentIndex < path.Count)
                     {
                         TreeNode _retValue = null;
-                        int path_currentIndex_ = path[currentIndex];
-                        if (mDictionaryOfNodes.TryGetValue(path_currentIndex_, out _retValue) == false)
+                        int childIndex = path[currentIndex];
+                        if (mDictionaryOfNodes.TryGetValue(childIndex, out _retValue) == false)
                         {
                             // The first missing index stops the descent here, rather than
                             // returning null as GetNode does.

@@ -56,12 +56,14 @@ namespace NavisWorksServices
             /// <summary>
             ///     Creates the scan from.
             /// </summary>
-            /// <param name="arg1">The arg1.</param>
-            /// <param name="arg2">The arg2.</param>
-            /// <param name="arg3">The arg3.</param>
+            /// <param name="item">The item.</param>
+            /// <param name="iDoc">The i document.</param>
+            /// <param name="iNotifyFirstTimeElementSeenThisSession">
+            ///     The i notify first time element seen this session.
+            /// </param>
             /// <returns>I.</returns>
-            NavisworksScanCloud.I CreateScanFrom(ModelItem arg1, NavisworksDocument arg2,
-                Action<Guid, IHostElement, HostElement.GeometryType, bool> arg3);
+            NavisworksScanCloud.I CreateScanFrom(ModelItem item, NavisworksDocument iDoc,
+                Action<Guid, IHostElement, HostElement.GeometryType, bool> iNotifyFirstTimeElementSeenThisSession);
 
             /// <summary>
             ///     Gets the model elements.

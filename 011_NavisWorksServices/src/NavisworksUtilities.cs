@@ -188,14 +188,14 @@ namespace NavisWorksServices
       if (element == null) {
         return result;
       }
-      NavisworksModelElement e1 = (element as NavisworksModelElement);
-      if (e1 != null) {
-        result = e1.HostObject;
+      NavisworksModelElement modelElement = (element as NavisworksModelElement);
+      if (modelElement != null) {
+        result = modelElement.HostObject;
       }
       if (result == null) {
-        NavisworksScanCloud.I cloud1 = (element as NavisworksScanCloud.I);
-        if (cloud1 != null) {
-          bool success = cloud1.TryGetHostObject(out result);
+        NavisworksScanCloud.I scanCloud = (element as NavisworksScanCloud.I);
+        if (scanCloud != null) {
+          bool success = scanCloud.TryGetHostObject(out result);
           if (success == false) {
             CONTRACTS.Fail("itme not found");
           }
@@ -220,11 +220,11 @@ namespace NavisWorksServices
         List<ModelItem> geometry = new List<ModelItem>();
         GetGeometry(modelItem, ref geometry);
         foreach (ModelItem geometryItem in geometry) {
-          InwOaPath mPath = ComApiBridge.ToInwOaPath(geometryItem);
-          foreach (InwOaFragment3 fragment in mPath.Fragments()) {
+          InwOaPath itemPath = ComApiBridge.ToInwOaPath(geometryItem);
+          foreach (InwOaFragment3 fragment in itemPath.Fragments()) {
             bool validFragment = false;
             if (pathCheckingOn) {
-              validFragment = NavisworksUtilities.IsFragmentValid(mPath, fragment);
+              validFragment = NavisworksUtilities.IsFragmentValid(itemPath, fragment);
             } else {
               validFragment = true;
             }
