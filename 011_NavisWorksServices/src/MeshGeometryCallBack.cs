@@ -45,9 +45,9 @@ namespace NavisWorksServices
                 // affecting the collected vertices.
                 List<Point3D> retVal = new List<Point3D>();
 
-                foreach (VertexPosition aTriangle in this.mPointList)
+                foreach (VertexPosition aVertexPosition in this.mPointList)
                 {
-                    retVal.Add(aTriangle.Position);
+                    retVal.Add(aVertexPosition.Position);
                 }
 
                 return retVal;

@@ -601,11 +601,11 @@ namespace NavisWorksServices
                 // The item's axis-aligned world box is tested against the oriented box. This is a
                 // box-overlap test and can accept items whose actual points all lie outside.
                 BoundingBox3D srcItemBoundingBox = item.BoundingBox();
-                ValneZa.BoundingBox aToCheckAgainstBounding = new ValneZa.BoundingBox(
+                ValneZa.BoundingBox itemBoundingBox = new ValneZa.BoundingBox(
                     NavisworksUtilities.GetLocationFrom(srcItemBoundingBox.Min),
                     NavisworksUtilities.GetLocationFrom(srcItemBoundingBox.Max));
 
-                if (OrientedBoundingBox.Intersect(iBoxToCheckAgainst, aToCheckAgainstBounding))
+                if (OrientedBoundingBox.Intersect(iBoxToCheckAgainst, itemBoundingBox))
                 {
                     retVal = true;
                 }

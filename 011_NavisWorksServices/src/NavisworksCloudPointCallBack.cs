@@ -53,7 +53,7 @@ namespace NavisWorksServices
 
             // for efficiency sake ... do not use property it's always a new object !!!
             // hence not v1.coord[1]
-            Array rgb = (Array)v1.coord;
+            Array coord = (Array)v1.coord;
             Int32 redVal = -1;
             Int32 greenVal = -1;
             Int32 blueVal = -1;
@@ -62,7 +62,7 @@ namespace NavisWorksServices
             // fourth is ignored.
             Array rgbColor = (Array)v1.color;
 
-            CONTRACTS.Assert(rgb.Length == 3 && rgbColor.Length == 4, 
+            CONTRACTS.Assert(coord.Length == 3 && rgbColor.Length == 4, 
                 "Bad number of components for NW location or color.");
 
             // Components are scaled from 0..1 to 0..255 with truncation, for example 0.5 gives
@@ -100,7 +100,7 @@ namespace NavisWorksServices
                 normal = aNormal;
             }
             // add to the point set
-            this.mPointSetBuilder.AddPoint(new Point3D((float)rgb.GetValue(1), (float)rgb.GetValue(2), (float)rgb.GetValue(3)), color, normal);
+            this.mPointSetBuilder.AddPoint(new Point3D((float)coord.GetValue(1), (float)coord.GetValue(2), (float)coord.GetValue(3)), color, normal);
         }
 
         /// <summary>

@@ -1243,8 +1243,8 @@ namespace NavisWorksServices
                 if (fileSaved && (prevFileName != renderFileName))
                 {
                     mCurrentFileName = renderFileName;
-                    bool fileNameChanged = false;
-                    CallOnFileNameChanged(fileNameChanged);
+                    bool didDocumentChange = false;
+                    CallOnFileNameChanged(didDocumentChange);
                 }
 
                 CONTRACTS.Assert(fileSaved, "must be successful");
@@ -1274,19 +1274,18 @@ namespace NavisWorksServices
 
             if (!shouldReturn)
             {
-                bool isOpenDocumentClear = false;
-                // Despite the name, this flag is set when some document is not clear, meaning it
-                // has content.
+                bool isAnOpenDocumentNotClear = false;
+                // Set when some document is not clear, meaning it has content.
                 foreach (Document doc in Autodesk.Navisworks.Api.Application.Documents)
                 {
                     if (!doc.IsClear)
                     {
-                        isOpenDocumentClear = true;
+                        isAnOpenDocumentNotClear = true;
                         break;
                     }
                 }
                 bool shouldOpenDocument = true;
-                if (isOpenDocumentClear)
+                if (isAnOpenDocumentNotClear)
                 {
                     StringBuilder messageForUser = new StringBuilder();
                     messageForUser.AppendLine("Do you want to open the Navisworks document which corresponds to the Verity Project?");

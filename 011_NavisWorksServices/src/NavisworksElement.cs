@@ -537,7 +537,7 @@ namespace NavisWorksServices
             bool wasInTransaction = mDocument.IsActiveTransaction;
             if (!wasInTransaction)
             {
-                using (MELROZOTransaction.I existingOrNewTransaction = mDocument.BeginTransaction("Verity Transform"))
+                using (MELROZOTransaction.I newTransaction = mDocument.BeginTransaction("Verity Transform"))
                 {
                     retVal = TransformAsDesigned(value, cachedMesh);
                 }

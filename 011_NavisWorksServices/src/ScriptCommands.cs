@@ -33,7 +33,7 @@ namespace NavisWorksServices
         static void RegisterCommands()
         {
             Manager.I cmdMgr = ApplicationTools.SingletonInstance.GetCommandManager();
-            cmdMgr.Add(CreateNewProject.Create);
+            cmdMgr.Add(SaveNavisworksProjectAs.Create);
             cmdMgr.Add(AppendModelToNavisworks.Create);
             cmdMgr.Add(SelectModelInNavisworks.Create);
             cmdMgr.Add(AppendRCScansToNavisworks.Create);
@@ -237,7 +237,7 @@ namespace NavisWorksServices
         /// Script command, called SaveNavisworksProjectAs in scripts, that saves the current
         /// document under the path in NameOfProject.
         /// </summary>
-        public static class CreateNewProject
+        public static class SaveNavisworksProjectAs
         {
             const string NAME = "SaveNavisworksProjectAs";
 
