@@ -15,9 +15,7 @@ namespace NavisWorksServices
             bool rtn = false;
             if(null != model)
             {
-                string filename = model.FileName;
-
-                rtn = DoesFilenameEndWith(iEnding, filename);
+                rtn = DoesFilenameEndWith(iEnding, model.FileName);
             }
 
             return rtn;

@@ -179,8 +179,7 @@ namespace NavisWorksServices
             {
                 if (mSearchTree == null)
                 {
-                    List<HostElementInfo.I> _infoList = GetAllHostElementInfoForCurrentHost();
-                    mSearchTree = SearchTree.Create(_infoList);
+                    mSearchTree = SearchTree.Create(GetAllHostElementInfoForCurrentHost());
                 }
                 return mSearchTree;
             }
@@ -725,8 +724,7 @@ namespace NavisWorksServices
 
                 public void Add(HostElementInfoNavisworks.I elementInfo)
                 {
-                    Collection<int> intCollection = elementInfo.GetPath();
-                    mRoot.Add(intCollection, elementInfo);
+                    mRoot.Add(elementInfo.GetPath(), elementInfo);
                 }
 
                 /// <summary>

@@ -188,8 +188,7 @@ namespace NavisWorksServices
         /// <returns>System.Int32.</returns>
         private int AddToPointList(Point3D vertex1)
         {
-            VertexPosition aPos = new VertexPosition(vertex1);
-            this.mPointList.Add(aPos);
+            this.mPointList.Add(new VertexPosition(vertex1));
             // This is the index of the entry just added. It assumes the list only grows and
             // nothing is removed.
             return this.mPointList.Count - 1;
@@ -243,8 +242,7 @@ namespace NavisWorksServices
         private Point3D TransformVertex(Point3D vertex1)
         {
             // transform the vertex, transform matrix in mTransform
-            Point3D retPoint = this.mTransform.Transform(vertex1);
-            return retPoint;
+            return this.mTransform.Transform(vertex1);
         }
         #endregion Private Methods
 

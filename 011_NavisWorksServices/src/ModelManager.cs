@@ -156,8 +156,7 @@ namespace NavisWorksServices
                 // failure reports it.
                 if (this.GetFactory() != null)
                 {
-                    var binders = ValneZa.HostElementImporter.Manager.GetBinders(this.GetFactory());
-                    this.AddBinders(binders);
+                    this.AddBinders(ValneZa.HostElementImporter.Manager.GetBinders(this.GetFactory()));
                 }
                 else
                 {

@@ -94,10 +94,9 @@ namespace NavisWorksServices
             if (mStoreNormals)
             {
                 Array normals = (Array)v1.normal;
-                Vector3D aNormal = new Vector3D((float)normals.GetValue(1),
-                                                (float)normals.GetValue(2),
-                                                (float)normals.GetValue(3));
-                normal = aNormal;
+                normal = new Vector3D((float)normals.GetValue(1),
+                                      (float)normals.GetValue(2),
+                                      (float)normals.GetValue(3));
             }
             // add to the point set
             this.mPointSetBuilder.AddPoint(new Point3D((float)coord.GetValue(1), (float)coord.GetValue(2), (float)coord.GetValue(3)), color, normal);

@@ -198,12 +198,11 @@ namespace NavisWorksServices
         /// </summary>
         private IDictionary<GeometryType, Func<ModelItem, NavisworksDocument, Action<Guid, IHostElement, GeometryType, bool>, IHostElement>> GetElementCreators()
         {
-            var retVal = new Dictionary<GeometryType, Func<ModelItem, NavisworksDocument, Action<Guid, IHostElement, GeometryType, bool>, IHostElement>>()
+            return new Dictionary<GeometryType, Func<ModelItem, NavisworksDocument, Action<Guid, IHostElement, GeometryType, bool>, IHostElement>>()
             {
                 { GeometryType.pointCloud, mModelManager.CreateScanFrom },
                 { GeometryType.Mesh, NavisworksModelElement.Create }
             };
-            return retVal;
         }
 
         /// <summary>
@@ -807,8 +806,7 @@ namespace NavisWorksServices
 
         private string CreateClippingPlanesString(ISectionBox iSectionBox, bool iEnable)
         {
-            var clippingPlanesString = SectionBoxCalculator.CreateClippingPlanesString(iSectionBox, iEnable);
-            return clippingPlanesString;
+            return SectionBoxCalculator.CreateClippingPlanesString(iSectionBox, iEnable);
         }
 
         public string GetFileName()
@@ -1005,8 +1003,7 @@ namespace NavisWorksServices
 
 
             TimeStamp.I timeStamp = TimeStamp.Create(File.GetLastWriteTime(renderFileName));
-            FileNameWithTimeStamp.I pair = FileNameWithTimeStamp.Create(renderFileName, timeStamp);
-            return pair;
+            return FileNameWithTimeStamp.Create(renderFileName, timeStamp);
 
         }
 

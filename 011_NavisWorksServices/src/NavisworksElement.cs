@@ -254,11 +254,10 @@ namespace NavisWorksServices
                 //change to shaded rendering mode  so that we can see it
                 Viewpoint curViewPoint = mDocument.ActiveView.CreateViewpointCopy();
                 curViewPoint.RenderStyle = ViewpointRenderStyle.Shaded;
-                Autodesk.Navisworks.Api.ViewChange curViewChangeMask = Autodesk.Navisworks.Api.ViewChange.Quiet;
                 
                 // Quiet applies the shaded render style without raising the usual view-change
                 // notification.
-                Autodesk.Navisworks.Api.Application.ActiveDocument.ActiveView.CopyViewpointFrom(curViewPoint, curViewChangeMask);
+                Autodesk.Navisworks.Api.Application.ActiveDocument.ActiveView.CopyViewpointFrom(curViewPoint, Autodesk.Navisworks.Api.ViewChange.Quiet);
             }
         }
                 
@@ -424,8 +423,7 @@ namespace NavisWorksServices
             {
                 for (int j = i + 1; j < tCount; ++j)
                 {
-                    Vector3D sub = cornerPoints[i] - cornerPoints[j];
-                    vectors.Add(sub);
+                    vectors.Add(cornerPoints[i] - cornerPoints[j]);
                 }
             }
 
@@ -670,8 +668,7 @@ namespace NavisWorksServices
                                              transformMatrix.M31, transformMatrix.M32, transformMatrix.M33);
 
             Autodesk.Navisworks.Api.Vector3D from = new Autodesk.Navisworks.Api.Vector3D(transformMatrix.OffsetX, transformMatrix.OffsetY, transformMatrix.OffsetZ);
-            Autodesk.Navisworks.Api.Transform3D transform = new Autodesk.Navisworks.Api.Transform3D(fromMatrix, from);
-            return transform;
+            return new Autodesk.Navisworks.Api.Transform3D(fromMatrix, from);
         }
 
         internal ModelItemEnumerableCollection GetChildrenItems()

@@ -85,13 +85,9 @@ namespace NavisWorksServices
     /// </summary>
     internal static Point3D Convert(Point3D iPosition, Units iCurrentUnits, Units iNewUnits)
     {
-      Point3D result;
-
       double factor = ValneZa.Units.GetConversionFactor(iCurrentUnits, iNewUnits);
       Vector3D v1 = (Vector3D)(iPosition);
-      result = (Point3D)(Vector3D.Multiply((factor), v1));
-
-      return result;
+      return (Point3D)(Vector3D.Multiply((factor), v1));
     }
 
     /// <summary>
@@ -139,7 +135,6 @@ namespace NavisWorksServices
       int rankExpectedOfBothArrays = 1;
       Array modelItemPathArray = (Array)modelItemPath.ArrayData;
       int lengthOfModelItemArray = modelItemPathArray.Length;
-      int lengthOfModelItemArrayAgain = lengthOfModelItemArray;
       if (modelItemPathArray.Rank != rankExpectedOfBothArrays) {
         fragmentIsValid = false;
       } else {
@@ -148,7 +143,7 @@ namespace NavisWorksServices
           fragmentIsValid = false;
         } else {
           // it should now be safe to use the Length Method
-          if (lengthOfModelItemArrayAgain != fragmentPathArray.Length) {
+          if (lengthOfModelItemArray != fragmentPathArray.Length) {
             fragmentIsValid = false;
           } else {
             // The two arrays may start at different lower bounds, so each one is indexed from its
@@ -599,8 +594,7 @@ namespace NavisWorksServices
                                        string categoryName,
                                        string propertyName)
     {
-      DataProperty property = item.PropertyCategories.FindPropertyByName(categoryName, propertyName);
-      return property;
+      return item.PropertyCategories.FindPropertyByName(categoryName, propertyName);
     }
 
     public static void DisplayDataProperties(ModelItem item)
