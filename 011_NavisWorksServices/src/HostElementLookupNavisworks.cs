@@ -502,7 +502,7 @@ namespace NavisWorksServices
                         ValneZa.Property.Key.I _propertyKeyToUseToSetGuid = _appController.GetProperty(_guidIdentifier.GUID);
                         NavisworksUtilities.SetPropertyOnItem(_itemToUse,
                                                               _propertyKeyToUseToSetGuid,
-                                                              ValneZa.Property.Value.CreateFrom(elementGuidToCheckAgainst.ToString(), (ValneZa.Property.Key.I)null));
+                                                              ValneZa.Property.Value.CreateFrom(elementGuidToCheckAgainst.ToString(), null));
                         wasTheGuidTheSame = true;
                         mModelItem = _itemToUse;
                     }
