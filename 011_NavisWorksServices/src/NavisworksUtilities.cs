@@ -408,7 +408,7 @@ namespace NavisWorksServices
       } else {
         value = null;
       }
-      return Property.Value.CreateFrom(value, null); ;
+      return Property.Value.CreateFrom(value, null);
     }
 
     /// <summary>
