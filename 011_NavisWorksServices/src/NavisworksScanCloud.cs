@@ -328,13 +328,13 @@ namespace NavisWorksServices
                 }
                 if (model != null)
                 {
-                    var mat3d = model.Transform;
+                    var modelTransform = model.Transform;
                     CONTRACTS.Assert(model.FileName.ToLower().EndsWith("rcp")|| model.FileName.ToLower().EndsWith("rcs"),"Parent must be a RCP or a RCS file.");
-                    if (mat3d != null)
+                    if (modelTransform != null)
                     {
 
                         return FrameTransform.Create(
-                            NavisworksUtilities.Transform3DtoMatrix3D(mat3d)//Navisworks
+                            NavisworksUtilities.Transform3DtoMatrix3D(modelTransform)//Navisworks
                             );
                     }
                 }
@@ -378,7 +378,7 @@ namespace NavisWorksServices
                 var fragments = NavisworksUtilities.GetGeometryFragments(mItem, false);
                 
                 //Check file type:
-                var modelSourceFileType = NavisworksUtilities.GetSourceFile(mItem);
+                var modelSourceFile = NavisworksUtilities.GetSourceFile(mItem);
 
                 foreach(var fragment in fragments)
                 {
