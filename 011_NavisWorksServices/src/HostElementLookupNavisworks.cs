@@ -179,8 +179,7 @@ namespace NavisWorksServices
             {
                 if (mSearchTree == null)
                 {
-                    List<HostElementInfo.I> _infoList = GetAllHostElementInfoForCurrentHost();
-                    mSearchTree = SearchTree.Create(_infoList);
+                    mSearchTree = SearchTree.Create(GetAllHostElementInfoForCurrentHost());
                 }
                 return mSearchTree;
             }
@@ -340,20 +339,20 @@ namespace NavisWorksServices
         public static partial class HostElementInfoNavisworks
         {
             public static I Create(Guid id,
-                                   Collection<int> intColl, 
+                                   Collection<int> indexPath, 
                                    HostElement.GeometryType? type,
                                    NavisworksElementFingerprint iFingerprint, 
                                    IHostDocument iDocument)
             {
-                return new Concreate(id, intColl, type, iFingerprint, iDocument);
+                return new Concrete(id, indexPath, type, iFingerprint, iDocument);
             }
 
             public static I Create(Guid id, ModelItem modelItem, HostElement.GeometryType? iType, NavisworksDocument navisDocument)
             {
-                return new Concreate(id, modelItem, iType, navisDocument);
+                return new Concrete(id, modelItem, iType, navisDocument);
             }
 
-            private class Concreate : ValneZa.HostElementLookup.HostElementInfo.Base,
+            private class Concrete : ValneZa.HostElementLookup.HostElementInfo.Base,
                                       I
             {
                 private Collection<int> mIndexPath;
@@ -363,18 +362,18 @@ namespace NavisWorksServices
                 /// <summary>   Constructor when you already have the collection of indices. </summary>
                 ///
                 /// <param name="id">               The unique identifier. </param>
-                /// <param name="intColl">          The int collection. </param>
+                /// <param name="indexPath">        The index path. </param>
                 /// <param name="type">             The type. </param>
                 /// <param name="iFingerprint">     The fingerprint. </param>
                 /// <param name="iDocument">        The document. </param>
-                public Concreate(Guid id, 
-                                 Collection<int> intColl, 
+                public Concrete(Guid id, 
+                                 Collection<int> indexPath, 
                                  HostElement.GeometryType? type, 
                                  NavisworksElementFingerprint iFingerprint,
                                  IHostDocument iDocument)
                     : base(iDocument, id, type)
                 {
-                    mIndexPath = intColl;
+                    mIndexPath = indexPath;
                     mFingerprint = iFingerprint;
                 }
 
@@ -384,7 +383,7 @@ namespace NavisWorksServices
                 /// <param name="modelItem">            The model item. </param>
                 /// <param name="iType">                Type of the. </param>
                 /// <param name="navisworksDocument">   The navisworks document. </param>
-                public Concreate(Guid id, ModelItem modelItem, HostElement.GeometryType? iType, NavisworksDocument navisworksDocument)
+                public Concrete(Guid id, ModelItem modelItem, HostElement.GeometryType? iType, NavisworksDocument navisworksDocument)
                     : base(navisworksDocument, id, iType)
                 {
                     mModelItem = modelItem;
@@ -493,17 +492,17 @@ namespace NavisWorksServices
                     Guid? _guid = NavisworksUtilities.GetGuid(_itemToUse);
                     if (_guid == null)
                     {
-                        if(CheckFingerprintAndIfNotAvaliableAskUserForRebind(_itemToUse, iShouldRebindItemWithNoGuid) == false)
+                        if(CheckFingerprintAndIfNotAvailableAskUserForRebind(_itemToUse, iShouldRebindItemWithNoGuid) == false)
                         {
                             return null;
                         }
 
                         ApplicationController _appController = ApplicationController.SingletonInstance;
                         Identifier _guidIdentifier = HostElement.GuidPropertyIdentifier;
-                        ValneZa.Property.Key.I _porpertyKeyToUseToSetGuid = _appController.GetProperty(_guidIdentifier.GUID);
+                        ValneZa.Property.Key.I _propertyKeyToUseToSetGuid = _appController.GetProperty(_guidIdentifier.GUID);
                         NavisworksUtilities.SetPropertyOnItem(_itemToUse,
-                                                              _porpertyKeyToUseToSetGuid,
-                                                              ValneZa.Property.Value.CreateFrom(elementGuidToCheckAgainst.ToString(), (ValneZa.Property.Key.I)null));
+                                                              _propertyKeyToUseToSetGuid,
+                                                              ValneZa.Property.Value.CreateFrom(elementGuidToCheckAgainst.ToString(), null));
                         wasTheGuidTheSame = true;
                         mModelItem = _itemToUse;
                     }
@@ -566,7 +565,7 @@ namespace NavisWorksServices
                 /// <param name="iShouldRebindItemWithNoGuid">  true to i should rebind item with none unique identifier. </param>
                 ///
                 /// <returns>   true if we should use the item, false if not. </returns>
-                private bool CheckFingerprintAndIfNotAvaliableAskUserForRebind(ModelItem item, Func<bool> iShouldRebindItemWithNoGuid)
+                private bool CheckFingerprintAndIfNotAvailableAskUserForRebind(ModelItem item, Func<bool> iShouldRebindItemWithNoGuid)
                 {
                     // A saved fingerprint decides alone: a match binds and a mismatch refuses
                     // without asking. Only when there is no saved fingerprint, no document, or no
@@ -634,7 +633,7 @@ namespace NavisWorksServices
                     protected override void vStreamTo(ValneZa.HostElementLookup.HostElementInfo.I info, 
                                                       SelriLia.MELROZOStream.Output.IRO writer)
                     {
-                        HostElementInfoNavisworks.Concreate _concreteInfo = info as HostElementInfoNavisworks.Concreate;
+                        HostElementInfoNavisworks.Concrete _concreteInfo = info as HostElementInfoNavisworks.Concrete;
                         if (_concreteInfo != null)
                         {
                             base.WriteGuid(_concreteInfo.GetElementIdentifier(), writer);
@@ -667,7 +666,7 @@ namespace NavisWorksServices
                                             IHostDocument document)
                     {
                         Guid _id = base.ReadGuid(reader);
-                        Collection<int> _intColl = new System.Collections.ObjectModel.Collection<int>(reader.ReadListOfInts());
+                        Collection<int> _indexPath = new System.Collections.ObjectModel.Collection<int>(reader.ReadListOfInts());
 
                         HostElement.GeometryType? _type = base.ReadGeometryType(reader);
                         
@@ -680,7 +679,7 @@ namespace NavisWorksServices
                                                                               new Func<SelriLia.MELROZOStream.Input.IRO,NavisworksElementFingerprint>(NavisworksElementFingerprint.StreamFrom));
                         }
 
-                        return HostElementInfoNavisworks.Create(_id, _intColl, _type, _fingerprint, document);
+                        return HostElementInfoNavisworks.Create(_id, _indexPath, _type, _fingerprint, document);
                     }
                 }
             }
@@ -725,8 +724,7 @@ namespace NavisWorksServices
 
                 public void Add(HostElementInfoNavisworks.I elementInfo)
                 {
-                    Collection<int> intCollection = elementInfo.GetPath();
-                    mRoot.Add(intCollection, elementInfo);
+                    mRoot.Add(elementInfo.GetPath(), elementInfo);
                 }
 
                 /// <summary>
@@ -909,15 +907,15 @@ namespace NavisWorksServices
                     }
                     else if (path.Count > currentIndex)
                     {
-                        int path_currentIndex_ = path[currentIndex];
+                        int childIndex = path[currentIndex];
 
                         TreeNode _treeNode = null;
                         // Intermediate nodes are created on demand with no info, so nodes along a
                         // path may carry a null Info.
-                        if (mDictionaryOfNodes.TryGetValue(path_currentIndex_, out _treeNode) == false)
+                        if (mDictionaryOfNodes.TryGetValue(childIndex, out _treeNode) == false)
                         {
                             _treeNode = new TreeNode(this);
-                            mDictionaryOfNodes.Add(path_currentIndex_, _treeNode);
+                            mDictionaryOfNodes.Add(childIndex, _treeNode);
                         }
 
                         _treeNode.Add(path, currentIndex + 1, elementInfo);
@@ -946,8 +944,8 @@ namespace NavisWorksServices
                     else if (currentIndex < path.Count)
                     {
                         TreeNode _retValue = null;
-                        int path_currentIndex_ = path[currentIndex];
-                        if(mDictionaryOfNodes.TryGetValue(path_currentIndex_, out _retValue) == false)
+                        int childIndex = path[currentIndex];
+                        if(mDictionaryOfNodes.TryGetValue(childIndex, out _retValue) == false)
                         {
                             return null;
                         }
@@ -974,8 +972,8 @@ namespace NavisWorksServices
                     else if (currentIndex < path.Count)
                     {
                         TreeNode _retValue = null;
-                        int path_currentIndex_ = path[currentIndex];
-                        if (mDictionaryOfNodes.TryGetValue(path_currentIndex_, out _retValue) == false)
+                        int childIndex = path[currentIndex];
+                        if (mDictionaryOfNodes.TryGetValue(childIndex, out _retValue) == false)
                         {
                             // The first missing index stops the descent here, rather than
                             // returning null as GetNode does.

@@ -56,12 +56,14 @@ namespace NavisWorksServices
             /// <summary>
             ///     Creates the scan from.
             /// </summary>
-            /// <param name="arg1">The arg1.</param>
-            /// <param name="arg2">The arg2.</param>
-            /// <param name="arg3">The arg3.</param>
+            /// <param name="item">The item.</param>
+            /// <param name="iDoc">The i document.</param>
+            /// <param name="iNotifyFirstTimeElementSeenThisSession">
+            ///     The i notify first time element seen this session.
+            /// </param>
             /// <returns>I.</returns>
-            NavisworksScanCloud.I CreateScanFrom(ModelItem arg1, NavisworksDocument arg2,
-                Action<Guid, IHostElement, HostElement.GeometryType, bool> arg3);
+            NavisworksScanCloud.I CreateScanFrom(ModelItem item, NavisworksDocument iDoc,
+                Action<Guid, IHostElement, HostElement.GeometryType, bool> iNotifyFirstTimeElementSeenThisSession);
 
             /// <summary>
             ///     Gets the model elements.
@@ -154,8 +156,7 @@ namespace NavisWorksServices
                 // failure reports it.
                 if (this.GetFactory() != null)
                 {
-                    var binders = ValneZa.HostElementImporter.Manager.GetBinders(this.GetFactory());
-                    this.AddBinders(binders);
+                    this.AddBinders(ValneZa.HostElementImporter.Manager.GetBinders(this.GetFactory()));
                 }
                 else
                 {
@@ -599,11 +600,11 @@ namespace NavisWorksServices
                 // The item's axis-aligned world box is tested against the oriented box. This is a
                 // box-overlap test and can accept items whose actual points all lie outside.
                 BoundingBox3D srcItemBoundingBox = item.BoundingBox();
-                ValneZa.BoundingBox aToCheckAgainstBounding = new ValneZa.BoundingBox(
+                ValneZa.BoundingBox itemBoundingBox = new ValneZa.BoundingBox(
                     NavisworksUtilities.GetLocationFrom(srcItemBoundingBox.Min),
                     NavisworksUtilities.GetLocationFrom(srcItemBoundingBox.Max));
 
-                if (OrientedBoundingBox.Intersect(iBoxToCheckAgainst, aToCheckAgainstBounding))
+                if (OrientedBoundingBox.Intersect(iBoxToCheckAgainst, itemBoundingBox))
                 {
                     retVal = true;
                 }

@@ -198,12 +198,11 @@ namespace NavisWorksServices
         /// </summary>
         private IDictionary<GeometryType, Func<ModelItem, NavisworksDocument, Action<Guid, IHostElement, GeometryType, bool>, IHostElement>> GetElementCreators()
         {
-            var retVal = new Dictionary<GeometryType, Func<ModelItem, NavisworksDocument, Action<Guid, IHostElement, GeometryType, bool>, IHostElement>>()
+            return new Dictionary<GeometryType, Func<ModelItem, NavisworksDocument, Action<Guid, IHostElement, GeometryType, bool>, IHostElement>>()
             {
                 { GeometryType.pointCloud, mModelManager.CreateScanFrom },
                 { GeometryType.Mesh, NavisworksModelElement.Create }
             };
-            return retVal;
         }
 
         /// <summary>
@@ -229,7 +228,7 @@ namespace NavisWorksServices
         /// The only gate before host calls in most methods: a null or disposed document is reported
         /// and gives false with a null out value.
         /// </summary>
-        private bool TryGetHostDocuement(out Document document)
+        private bool TryGetHostDocument(out Document document)
         {
             document = null;
             if (mDocument == null)
@@ -357,7 +356,7 @@ namespace NavisWorksServices
             List<IHostScanCloud> retVal = new List<IHostScanCloud>();
 
             Document document;
-            if (!TryGetHostDocuement(out document))
+            if (!TryGetHostDocument(out document))
             {
                 return retVal;
             }
@@ -409,7 +408,7 @@ namespace NavisWorksServices
         public ValneZa.Units? GetUnits()
         {
             Document document;
-            if (!TryGetHostDocuement(out document))
+            if (!TryGetHostDocument(out document))
             {
                 // Without a usable document there are no units.
                 return null;
@@ -428,7 +427,7 @@ namespace NavisWorksServices
         {
             IList<IHostElement> filteredVersionOfPreviouslySelectedItems = null;
             Document document;
-            if (!TryGetHostDocuement(out document))
+            if (!TryGetHostDocument(out document))
             {
                 filteredVersionOfPreviouslySelectedItems = new List<IHostElement>();
             }
@@ -458,7 +457,7 @@ namespace NavisWorksServices
             IList<IHostElement> filteredItems = new List<IHostElement>();
             filteredNavisItems = new List<ModelItem>();
             Document document;
-            if (!TryGetHostDocuement(out document))
+            if (!TryGetHostDocument(out document))
             {
                 return filteredItems;
             }
@@ -554,7 +553,7 @@ namespace NavisWorksServices
             List<IHostElement> filteredVersionOfPreviouslySelectedItems = new List<IHostElement>();
 
             Document document;
-            if (!TryGetHostDocuement(out document))
+            if (!TryGetHostDocument(out document))
             {
                 return filteredVersionOfPreviouslySelectedItems;
             }
@@ -693,7 +692,7 @@ namespace NavisWorksServices
         public void EnterInspectionMode()
         {
             Document document;
-            if (!TryGetHostDocuement(out document))
+            if (!TryGetHostDocument(out document))
             {
                 return;
             }
@@ -745,7 +744,7 @@ namespace NavisWorksServices
         private void ResetAllPointCloudsToPermanentMaterials()
         {
             Document document;
-            if (!TryGetHostDocuement(out document))
+            if (!TryGetHostDocument(out document))
             {
                 return;
             }
@@ -770,7 +769,7 @@ namespace NavisWorksServices
         public void ExitInspectionMode()
         {
             Document document;
-            if (!TryGetHostDocuement(out document))
+            if (!TryGetHostDocument(out document))
             {
                 return;
             }
@@ -788,7 +787,7 @@ namespace NavisWorksServices
         private void ToggleSectionBoxMode(ISectionBox iSectionBox, bool iEnable)
         {
             Document document;
-            if (!TryGetHostDocuement(out document))
+            if (!TryGetHostDocument(out document))
             {
                 return;
             }
@@ -807,14 +806,13 @@ namespace NavisWorksServices
 
         private string CreateClippingPlanesString(ISectionBox iSectionBox, bool iEnable)
         {
-            var clippingPlanesString = SectionBoxCalculator.CreateClippingPlanesString(iSectionBox, iEnable);
-            return clippingPlanesString;
+            return SectionBoxCalculator.CreateClippingPlanesString(iSectionBox, iEnable);
         }
 
         public string GetFileName()
         {
             Document document;
-            if (!TryGetHostDocuement(out document))
+            if (!TryGetHostDocument(out document))
             {
                 return string.Empty;
             }
@@ -829,7 +827,7 @@ namespace NavisWorksServices
         {
             string retVal = string.Empty;
             Document document;
-            if (!TryGetHostDocuement(out document))
+            if (!TryGetHostDocument(out document))
             {
                 CONTRACTS.Fail("Unable to get host Document.");
                 return retVal;
@@ -1005,8 +1003,7 @@ namespace NavisWorksServices
 
 
             TimeStamp.I timeStamp = TimeStamp.Create(File.GetLastWriteTime(renderFileName));
-            FileNameWithTimeStamp.I pair = FileNameWithTimeStamp.Create(renderFileName, timeStamp);
-            return pair;
+            return FileNameWithTimeStamp.Create(renderFileName, timeStamp);
 
         }
 
@@ -1243,8 +1240,8 @@ namespace NavisWorksServices
                 if (fileSaved && (prevFileName != renderFileName))
                 {
                     mCurrentFileName = renderFileName;
-                    bool fileNameChanged = false;
-                    CallOnFileNameChanged(fileNameChanged);
+                    bool didDocumentChange = false;
+                    CallOnFileNameChanged(didDocumentChange);
                 }
 
                 CONTRACTS.Assert(fileSaved, "must be successful");
@@ -1274,19 +1271,18 @@ namespace NavisWorksServices
 
             if (!shouldReturn)
             {
-                bool isOpenDocumentClear = false;
-                // Despite the name, this flag is set when some document is not clear, meaning it
-                // has content.
+                bool isAnOpenDocumentNotClear = false;
+                // Set when some document is not clear, meaning it has content.
                 foreach (Document doc in Autodesk.Navisworks.Api.Application.Documents)
                 {
                     if (!doc.IsClear)
                     {
-                        isOpenDocumentClear = true;
+                        isAnOpenDocumentNotClear = true;
                         break;
                     }
                 }
                 bool shouldOpenDocument = true;
-                if (isOpenDocumentClear)
+                if (isAnOpenDocumentNotClear)
                 {
                     StringBuilder messageForUser = new StringBuilder();
                     messageForUser.AppendLine("Do you want to open the Navisworks document which corresponds to the Verity Project?");
@@ -1414,7 +1410,7 @@ namespace NavisWorksServices
             if (IsDefined())
             {
                 Document document = null;
-                if (TryGetHostDocuement(out document))
+                if (TryGetHostDocument(out document))
                 {
                     document.CurrentSelection.SelectAll();
                 }
@@ -1433,7 +1429,7 @@ namespace NavisWorksServices
                 return;
             }
             Document document = null;
-            if (!TryGetHostDocuement(out document))
+            if (!TryGetHostDocument(out document))
             {
                 return;
             }
@@ -1614,7 +1610,7 @@ namespace NavisWorksServices
         public BoundingBox GetBoundingBoxForEntireDocument(bool iIgnoreHidden)
         {
             Document document = null;
-            if (!TryGetHostDocuement(out document))
+            if (!TryGetHostDocument(out document))
             {
                 return null;
             }

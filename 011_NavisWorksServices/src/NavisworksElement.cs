@@ -254,11 +254,10 @@ namespace NavisWorksServices
                 //change to shaded rendering mode  so that we can see it
                 Viewpoint curViewPoint = mDocument.ActiveView.CreateViewpointCopy();
                 curViewPoint.RenderStyle = ViewpointRenderStyle.Shaded;
-                Autodesk.Navisworks.Api.ViewChange curViewChangeMask = Autodesk.Navisworks.Api.ViewChange.Quiet;
                 
                 // Quiet applies the shaded render style without raising the usual view-change
                 // notification.
-                Autodesk.Navisworks.Api.Application.ActiveDocument.ActiveView.CopyViewpointFrom(curViewPoint, curViewChangeMask);
+                Autodesk.Navisworks.Api.Application.ActiveDocument.ActiveView.CopyViewpointFrom(curViewPoint, Autodesk.Navisworks.Api.ViewChange.Quiet);
             }
         }
                 
@@ -316,12 +315,12 @@ namespace NavisWorksServices
             // example, 0.5 becomes (int)127.5 = 127.
             Color color = hostObject.FindFirstGeometry().PermanentColor;
             double red = color.R;
-            double gree = color.G;
+            double green = color.G;
             double blue = color.B;
 
             double factor = 255.0;
             int r = (int)(red * factor);
-            int g = (int)(gree * factor);
+            int g = (int)(green * factor);
             int b = (int)(blue * factor);
 
             return System.Drawing.Color.FromArgb(r, g, b);
@@ -377,10 +376,10 @@ namespace NavisWorksServices
                 Point3D pointOfInterest = boundingBox.GetCenter();
 
                 //convert back to system points
-                using (Autodesk.Navisworks.Api.Point3D pointOfIntereset2 =
+                using (Autodesk.Navisworks.Api.Point3D hostPointOfInterest =
                         new Autodesk.Navisworks.Api.Point3D(pointOfInterest.X, pointOfInterest.Y, pointOfInterest.Z))
                 {
-                    double distanceFromCamera = cameraPosition.DistanceTo(pointOfIntereset2);
+                    double distanceFromCamera = cameraPosition.DistanceTo(hostPointOfInterest);
                     //set the focal distance  "dist" is a variable created from measuring between points.
                     currentView.FocalDistance = distanceFromCamera;
                     
@@ -389,15 +388,15 @@ namespace NavisWorksServices
                     SetZoomLevel(currentView, cameraPosition, boundingBox);                    
 
                     //set the camera position, camera direction and vertical axis                         
-                    currentView.Position = cameraPosition; //Note: if we need to reset cameraPosition, call currentView.PointAt(pointOfIntereset2) first.
+                    currentView.Position = cameraPosition; //Note: if we need to reset cameraPosition, call currentView.PointAt(hostPointOfInterest) first.
 
                     //update it
-                    currentView.PointAt(pointOfIntereset2);
+                    currentView.PointAt(hostPointOfInterest);
                     // The view is aimed again after AlignUp, so that forcing +Z up does not leave
                     // the camera off the element's centre.
                     currentView.AlignUp(new Autodesk.Navisworks.Api.Vector3D(0, 0, 1));
 
-                    currentView.PointAt(pointOfIntereset2);                    
+                    currentView.PointAt(hostPointOfInterest);                    
                 }
 
                 //make sure camera is where we expect
@@ -424,8 +423,7 @@ namespace NavisWorksServices
             {
                 for (int j = i + 1; j < tCount; ++j)
                 {
-                    Vector3D sub = cornerPoints[i] - cornerPoints[j];
-                    vectors.Add(sub);
+                    vectors.Add(cornerPoints[i] - cornerPoints[j]);
                 }
             }
 
@@ -537,19 +535,19 @@ namespace NavisWorksServices
             bool wasInTransaction = mDocument.IsActiveTransaction;
             if (!wasInTransaction)
             {
-                using (MELROZOTransaction.I existingOrNewTransaction = mDocument.BeginTransaction("Verity Transform"))
+                using (MELROZOTransaction.I newTransaction = mDocument.BeginTransaction("Verity Transform"))
                 {
-                    retVal = TranformAsDesigned(value, cachedMesh);
+                    retVal = TransformAsDesigned(value, cachedMesh);
                 }
             }
             else
             {
-                return TranformAsDesigned(value, cachedMesh);
+                return TransformAsDesigned(value, cachedMesh);
             }
             return retVal;           
         }
 
-        private bool TranformAsDesigned(RegistrationTransform value, TriangleCollection.IRO cachedMesh)
+        private bool TransformAsDesigned(RegistrationTransform value, TriangleCollection.IRO cachedMesh)
         {
             // Uses only the first fragment's untransformed mesh as the as-designed reference,
             // paired index by index with the cached aligned mesh.
@@ -670,8 +668,7 @@ namespace NavisWorksServices
                                              transformMatrix.M31, transformMatrix.M32, transformMatrix.M33);
 
             Autodesk.Navisworks.Api.Vector3D from = new Autodesk.Navisworks.Api.Vector3D(transformMatrix.OffsetX, transformMatrix.OffsetY, transformMatrix.OffsetZ);
-            Autodesk.Navisworks.Api.Transform3D transform = new Autodesk.Navisworks.Api.Transform3D(fromMatrix, from);
-            return transform;
+            return new Autodesk.Navisworks.Api.Transform3D(fromMatrix, from);
         }
 
         internal ModelItemEnumerableCollection GetChildrenItems()

@@ -85,13 +85,9 @@ namespace NavisWorksServices
     /// </summary>
     internal static Point3D Convert(Point3D iPosition, Units iCurrentUnits, Units iNewUnits)
     {
-      Point3D result;
-
       double factor = ValneZa.Units.GetConversionFactor(iCurrentUnits, iNewUnits);
       Vector3D v1 = (Vector3D)(iPosition);
-      result = (Point3D)(Vector3D.Multiply((factor), v1));
-
-      return result;
+      return (Point3D)(Vector3D.Multiply((factor), v1));
     }
 
     /// <summary>
@@ -139,7 +135,6 @@ namespace NavisWorksServices
       int rankExpectedOfBothArrays = 1;
       Array modelItemPathArray = (Array)modelItemPath.ArrayData;
       int lengthOfModelItemArray = modelItemPathArray.Length;
-      int lengthOfModelItemArrayAgain = lengthOfModelItemArray;
       if (modelItemPathArray.Rank != rankExpectedOfBothArrays) {
         fragmentIsValid = false;
       } else {
@@ -148,7 +143,7 @@ namespace NavisWorksServices
           fragmentIsValid = false;
         } else {
           // it should now be safe to use the Length Method
-          if (lengthOfModelItemArrayAgain != fragmentPathArray.Length) {
+          if (lengthOfModelItemArray != fragmentPathArray.Length) {
             fragmentIsValid = false;
           } else {
             // The two arrays may start at different lower bounds, so each one is indexed from its
@@ -188,15 +183,15 @@ namespace NavisWorksServices
       if (element == null) {
         return result;
       }
-      NavisworksModelElement e1 = (element as NavisworksModelElement);
-      if (e1 != null) {
-        result = e1.HostObject;
+      NavisworksModelElement modelElement = (element as NavisworksModelElement);
+      if (modelElement != null) {
+        result = modelElement.HostObject;
       }
       if (result == null) {
-        NavisworksScanCloud.I cloud1 = (element as NavisworksScanCloud.I);
-        if (cloud1 != null) {
-          bool sucess = cloud1.TryGetHostObject(out result);
-          if (sucess == false) {
+        NavisworksScanCloud.I scanCloud = (element as NavisworksScanCloud.I);
+        if (scanCloud != null) {
+          bool success = scanCloud.TryGetHostObject(out result);
+          if (success == false) {
             CONTRACTS.Fail("itme not found");
           }
           CONTRACTS.Assert(result != null, "must not be null here");
@@ -220,11 +215,11 @@ namespace NavisWorksServices
         List<ModelItem> geometry = new List<ModelItem>();
         GetGeometry(modelItem, ref geometry);
         foreach (ModelItem geometryItem in geometry) {
-          InwOaPath mPath = ComApiBridge.ToInwOaPath(geometryItem);
-          foreach (InwOaFragment3 fragment in mPath.Fragments()) {
+          InwOaPath itemPath = ComApiBridge.ToInwOaPath(geometryItem);
+          foreach (InwOaFragment3 fragment in itemPath.Fragments()) {
             bool validFragment = false;
             if (pathCheckingOn) {
-              validFragment = NavisworksUtilities.IsFragmentValid(mPath, fragment);
+              validFragment = NavisworksUtilities.IsFragmentValid(itemPath, fragment);
             } else {
               validFragment = true;
             }
@@ -413,7 +408,7 @@ namespace NavisWorksServices
       } else {
         value = null;
       }
-      return Property.Value.CreateFrom(value, null); ;
+      return Property.Value.CreateFrom(value, null);
     }
 
     /// <summary>
@@ -599,8 +594,7 @@ namespace NavisWorksServices
                                        string categoryName,
                                        string propertyName)
     {
-      DataProperty property = item.PropertyCategories.FindPropertyByName(categoryName, propertyName);
-      return property;
+      return item.PropertyCategories.FindPropertyByName(categoryName, propertyName);
     }
 
     public static void DisplayDataProperties(ModelItem item)
