@@ -7,7 +7,7 @@ using System.Text.RegularExpressions;
 using System.Windows.Media.Media3D;
 using Xunit;
 
-// 012 PointsLoader.exe (J2) through Program.Main, over 010's native layer and the ReCap stand-in.
+// 012 PointsLoader.exe through Program.Main, over 010's native layer and the ReCap stand-in.
 // Each run gets its own AppDomain: the program's log, status and error counters are per process.
 public class PointsLoaderTests : IDisposable
 {
@@ -88,7 +88,7 @@ public class PointsLoaderTests : IDisposable
     }
 
     [Fact]
-    public void J2_VoxelizesAScanIntoVoxelFilesIndexAndLog_InOutputUnits()
+    public void VoxelizesAScanIntoVoxelFilesIndexAndLog_InOutputUnits()
     {
         string scan = Scan("units Centimeters\nscan a\n0 0 0 255 0 0 0 0 1\n100 0 0\n350 100 50\nscan b\n9000 0 0\n");
         Run(scan, "cloud.c3VoxDef", true);
