@@ -16,12 +16,12 @@ namespace PointsLoader
         ///      name modifications this method makes will replace the original filename.
         /// </summary>
         /// <param name="iFilenameWithMacro"></param>
-        /// <param name="iStringToReplaceMacrowWith"></param>
+        /// <param name="iStringToReplaceMacroWith"></param>
         /// <param name="oFinalString"></param>
         /// <returns></returns>
         public static bool TryReplaceFileCounterMacro(
             string iFilenameWithMacro,
-            string iStringToReplaceMacrowWith,
+            string iStringToReplaceMacroWith,
             out string oFinalString)
         {
             // Delegates with the fixed "$Counter$" token, so the counter rule matches every other
@@ -29,7 +29,7 @@ namespace PointsLoader
             return TryReplaceMacro(
                 iFilenameWithMacro,
                 "$Counter$",
-                iStringToReplaceMacrowWith,
+                iStringToReplaceMacroWith,
                 out oFinalString);
            
         }
@@ -43,13 +43,13 @@ namespace PointsLoader
         /// else, it replaces.
         /// </summary>
         /// <param name="iFilenameWithMacro"></param>
-        /// <param name="iStringToReplaceMacrowWith"></param>
+        /// <param name="iStringToReplaceMacroWith"></param>
         /// <param name="oFinalString"></param>
         /// <returns>True if the macro is valid and appears in the filename <code>iFilenameWithMacro</code></returns>
         public static bool TryReplaceMacro(
             string iFilenameWithMacro,
             string iMacroToReplace,
-            string iStringToReplaceMacrowWith, 
+            string iStringToReplaceMacroWith, 
             out string oFinalString)
         {
             // On every false path the out value is string.Empty, never the input, so callers must
@@ -66,7 +66,7 @@ namespace PointsLoader
                 {
                     // Replaces every occurrence, not just the first: "a$Counter$b$Counter$" with
                     // "7" gives "a7b7".
-                    oFinalString = iFilenameWithMacro.Replace(iMacroToReplace, iStringToReplaceMacrowWith);
+                    oFinalString = iFilenameWithMacro.Replace(iMacroToReplace, iStringToReplaceMacroWith);
                     // Replacing the macro with itself leaves the string unchanged and trips this
                     // assert.
                     CONTRACTS.Assert(oFinalString != iFilenameWithMacro, "no replace happened");

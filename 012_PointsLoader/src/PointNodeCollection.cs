@@ -35,9 +35,9 @@ namespace PointsLoader
         {
             private BaseImpl mImpl;
 
-            public PImpl(BaseImpl iImple)
+            public PImpl(BaseImpl iImpl)
             {
-                mImpl = iImple;
+                mImpl = iImpl;
             }
 
             public void Add(I filteredCollection)
@@ -259,14 +259,14 @@ namespace PointsLoader
         /// </summary>
         private class Addable : BaseImpl
         {
-            private const bool CANBAADDEDTO = true;
+            private const bool CANBEADDEDTO = true;
 
             private List<Point3D> mLocations = new List<Point3D>();
             private List<Color> mColors = new List<Color>();
             private List<Vector3D> mNormals = new List<Vector3D>();
 
             public Addable()
-                : base(CANBAADDEDTO)
+                : base(CANBEADDEDTO)
             {
 
             }

@@ -39,7 +39,7 @@ namespace PointsLoader {
         OrientedBoundingBox mOBB;
 
         PointNodeCollection.I mInternalCollection;
-        static int sMaxPointsToPutInFIle = 260000;
+        static int sMaxPointsToPutInFile = 260000;
 
         public Concrete(string iOutPutPath, string iOutputNameTemplate) {
           mOutputNameTemplate = iOutputNameTemplate;
@@ -126,7 +126,7 @@ namespace PointsLoader {
               } else {
                 // A buffer is written only once it holds more than 260000 points, so a batch file
                 // can exceed that by up to one incoming collection.
-                if(numberOfPointsInCollection > sMaxPointsToPutInFIle) {
+                if(numberOfPointsInCollection > sMaxPointsToPutInFile) {
                   okToWrite = true;
                 } else {
                   CONTRACTS.Assert(okToWrite == false, "do not write");
@@ -138,7 +138,7 @@ namespace PointsLoader {
                 // new buffer without copying.
                 mInternalCollection = null;
               } else {
-                CONTRACTS.Assert(mInternalCollection.GetSize() < sMaxPointsToPutInFIle, "must be smaller");
+                CONTRACTS.Assert(mInternalCollection.GetSize() < sMaxPointsToPutInFile, "must be smaller");
               }
             }
           }
@@ -311,12 +311,12 @@ namespace PointsLoader {
               double[] max = mOriginalBox.Max.GetArrayOfValues();
               double[] range2 = range.GetArrayOfValues();
             
-              double défaultLengthOfVoxelSizeInBoxUnits = sDefaultLengthOfVoxelSize.GetValueIn(mBoxUnits);
+              double defaultLengthOfVoxelSizeInBoxUnits = sDefaultLengthOfVoxelSize.GetValueIn(mBoxUnits);
               for(int i = 0; i < 3; i++) {
                 // Bin count per axis is the extent over 2 m, rounded and never below 1, so real
                 // bins can be up to about 1.5 times or down to about 0.67 times the nominal size.
                 // Example: a 5 m extent gives round(2.5) = 2 bins of 2.5 m.
-                double rr = Math.Round(range2[i] / défaultLengthOfVoxelSizeInBoxUnits);
+                double rr = Math.Round(range2[i] / defaultLengthOfVoxelSizeInBoxUnits);
                 if(rr < 1) {
                   rr = 1;
                 }
@@ -328,8 +328,8 @@ namespace PointsLoader {
               }
             }
 
-            double ConvertFromBoxUnitToPointUnit(double ivalueInBoxUnit) {
-              Length l = new Length(ivalueInBoxUnit, mBoxUnits);
+            double ConvertFromBoxUnitToPointUnit(double iValueInBoxUnit) {
+              Length l = new Length(iValueInBoxUnit, mBoxUnits);
               return l.GetValueIn(mIncomingPointUnits);
             }
 
@@ -686,18 +686,18 @@ namespace PointsLoader {
               mOutPutPath = iOutPutPath;
             }
 
-            internal bool TryGetFilename(string iVoxelID, string iBatchID, out string fileTowriteTo) {
+            internal bool TryGetFilename(string iVoxelID, string iBatchID, out string oFileToWriteTo) {
               CONTRACTS.Assert(mFilenameToWriteTo.Contains(VOXELID_MACRO), "must contain voxel id macro");
               CONTRACTS.Assert(mFilenameToWriteTo.Contains(BATCHID_MACRO), "must contain batch id macro");
 
-              fileTowriteTo = null;
+              oFileToWriteTo = null;
               string temp;
               bool worked = FilenameWithMacros.TryReplaceMacro(mFilenameToWriteTo, VOXELID_MACRO, iVoxelID, out temp);
               if(worked) {
                 string temp2;
                 worked = FilenameWithMacros.TryReplaceMacro(temp, BATCHID_MACRO, iBatchID, out temp2);
                 if(worked) {
-                  fileTowriteTo = temp2;
+                  oFileToWriteTo = temp2;
                 }
               }
               return worked;
