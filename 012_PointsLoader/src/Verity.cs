@@ -297,10 +297,10 @@ namespace PointsLoader {
             }
 
             void CreateVoxelStructure() {
-              SetUpVoxelIndicies();
+              SetUpVoxelIndices();
             }
 
-            void SetUpVoxelIndicies() {
+            void SetUpVoxelIndices() {
               Vector3D range = Point3D.Subtract(mOriginalBox.Max, mOriginalBox.Min);
               if(CONTRACTS.ON) {
                 Vector3D l111 = new Vector3D(1, 1, 1);
@@ -355,11 +355,11 @@ namespace PointsLoader {
 
               // Points outside the grid on any axis are dropped here, after being counted and
               // reported.
-              int[] voxelIndicies = TryFindIndicies(location);
-              if(voxelIndicies != null) {
-                CreateVoxelIfNotThere(voxelIndicies);
+              int[] voxelIndices = TryFindIndices(location);
+              if(voxelIndices != null) {
+                CreateVoxelIfNotThere(voxelIndices);
 
-                Store(voxelIndicies, ref location, ref color, ref vector3D);
+                Store(voxelIndices, ref location, ref color, ref vector3D);
 
                 mPointsProcessedSinceLastFlush++;
                 mTotalPointsProcessed++;
@@ -440,17 +440,17 @@ namespace PointsLoader {
               }
             }
 
-            void Store(int[] voxelIndicies, ref Point3D location, ref Color color, ref Vector3D vector3D) {
-              mVoxels[voxelIndicies[0]][voxelIndicies[1]][voxelIndicies[2]].Add(ref location, ref color, ref vector3D);
+            void Store(int[] voxelIndices, ref Point3D location, ref Color color, ref Vector3D vector3D) {
+              mVoxels[voxelIndices[0]][voxelIndices[1]][voxelIndices[2]].Add(ref location, ref color, ref vector3D);
             }
 
             /// <summary>
             /// Builds the three nested dictionary levels in order x, y, z; each level must exist
             /// before the next is indexed.
             /// </summary>
-            void CreateVoxelIfNotThere(int[] voxelIndicies) {
+            void CreateVoxelIfNotThere(int[] voxelIndices) {
               for(int i = 0; i < 3; i++) {
-                int indexToCreateIfNotThere = voxelIndicies[i];
+                int indexToCreateIfNotThere = voxelIndices[i];
 
                 switch(i) {
                   case 0:
@@ -459,34 +459,34 @@ namespace PointsLoader {
                     }
                     break;
                   case 1:
-                    if(mVoxels[voxelIndicies[0]].ContainsKey(indexToCreateIfNotThere) == false) {
-                      mVoxels[voxelIndicies[0]][indexToCreateIfNotThere] = new Dictionary<int, Voxel>();
+                    if(mVoxels[voxelIndices[0]].ContainsKey(indexToCreateIfNotThere) == false) {
+                      mVoxels[voxelIndices[0]][indexToCreateIfNotThere] = new Dictionary<int, Voxel>();
                     }
 
                     break;
                   case 2:
-                    if(mVoxels[voxelIndicies[0]][voxelIndicies[1]].ContainsKey(indexToCreateIfNotThere) == false) {
-                      BoundingBox boundingBoxForVoxel = GetBoundingBoxFor(voxelIndicies);
+                    if(mVoxels[voxelIndices[0]][voxelIndices[1]].ContainsKey(indexToCreateIfNotThere) == false) {
+                      BoundingBox boundingBoxForVoxel = GetBoundingBoxFor(voxelIndices);
                       string Identifier = string.Empty;
                       for(int j = 0; j < 3; j++) {
                         // The identifier pads each index to four digits, so file names sort by
                         // index for indices up to 9999.
-                        Identifier += voxelIndicies[j].ToString("D4") + "_";
+                        Identifier += voxelIndices[j].ToString("D4") + "_";
                       }
 
-                      mVoxels[voxelIndicies[0]][voxelIndicies[1]][indexToCreateIfNotThere] = new Voxel(Identifier, boundingBoxForVoxel, mFilenameTemplate);
+                      mVoxels[voxelIndices[0]][voxelIndices[1]][indexToCreateIfNotThere] = new Voxel(Identifier, boundingBoxForVoxel, mFilenameTemplate);
                     }
                     break;
                 }
               }
             }
 
-            BoundingBox GetBoundingBoxFor(int[] voxelIndicies) {
+            BoundingBox GetBoundingBoxFor(int[] voxelIndices) {
               double[] bottom = new double[3];
               double[] top = new double[3];
               for(int i = 0; i < 3; i++) {
-                bottom[i] = mAxisIndexers[i].GetBottomOfBin(voxelIndicies[i]);
-                top[i] = mAxisIndexers[i].GetTopOfBin(voxelIndicies[i]);
+                bottom[i] = mAxisIndexers[i].GetBottomOfBin(voxelIndices[i]);
+                top[i] = mAxisIndexers[i].GetTopOfBin(voxelIndices[i]);
               }
 
               Point3D p1 = new Point3D(bottom[0], bottom[1], bottom[2]);
@@ -494,7 +494,7 @@ namespace PointsLoader {
               return new BoundingBox(p1, p2);
             }
 
-            int[] TryFindIndicies(Point3D point3D) {
+            int[] TryFindIndices(Point3D point3D) {
               PointsOutsideBoundingBox.ErrorManager.I em = PointsOutsideBoundingBox.ErrorManager.GetSingleton();    
               double[] locationToFind = point3D.GetArrayOfValues();
               int[] toReturn = new int[3];
