@@ -71,10 +71,9 @@ namespace PointsLoader
                                 break;
                             }
 
-                            System.Windows.Media.Media3D.Matrix3D totalTransform = iTransform;
                             PointNodeCollection.I pointCollection = PointNodeCollection.Create(
                                 pointNodeCollection,
-                                totalTransform,
+                                iTransform,
                                 iInputUnits,
                                 iOutputUnits);
 

@@ -320,11 +320,9 @@ namespace PointsLoader {
                 if(rr < 1) {
                   rr = 1;
                 }
-                int nn = (int)rr;
                 // Box limits are converted into point units here, so later index lookups compare
                 // raw point coordinates without converting each one.
-                AxisIndexer refg = new AxisIndexer(ConvertFromBoxUnitToPointUnit(min[i]), ConvertFromBoxUnitToPointUnit(max[i]), nn);
-                mAxisIndexers[i] = refg;
+                mAxisIndexers[i] = new AxisIndexer(ConvertFromBoxUnitToPointUnit(min[i]), ConvertFromBoxUnitToPointUnit(max[i]), (int)rr);
               }
             }
 
