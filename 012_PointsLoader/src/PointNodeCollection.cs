@@ -223,11 +223,11 @@ namespace PointsLoader
                 }
                 else
                 {
-                    foreach (Point3D ppointFileLoc in locations)
+                    foreach (Point3D pointFileLoc in locations)
                     {
                         // Units are converted before the transform, so the matrix acts on values
                         // in the output units.
-                        Point3D iPointLoc = ppointFileLoc.GetValueIn(iOutputUnits, null, iInputUnits);
+                        Point3D iPointLoc = pointFileLoc.GetValueIn(iOutputUnits, null, iInputUnits);
 
                         iManagedPointLocations.Add(iTransform.Transform(iPointLoc));
                     }

@@ -43,11 +43,11 @@ namespace PointsLoader
                     string JSONString = serializer.Serialize(mStatusMessages);
 
                     // Opening with append false overwrites any existing file.
-                    using (StreamWriter unus = new StreamWriter(iFilename, false))
+                    using (StreamWriter writer = new StreamWriter(iFilename, false))
                     {
-                        unus.Write(JSONString);
-                        unus.WriteLine();
-                        unus.Close();
+                        writer.Write(JSONString);
+                        writer.WriteLine();
+                        writer.Close();
                     }
                 }
             }

@@ -287,10 +287,10 @@ namespace PointsLoader {
             /// </summary>
             static BoundingBox ModifyBox(BoundingBox boundingBoxForVoxel) {
               double maxValue = 0;
-              foreach(double a in boundingBoxForVoxel.GetCenter().GetArrayOfValues()) {
-                double zz = Math.Abs(a * 0.0001);
-                if(zz > maxValue) {
-                  maxValue = zz;
+              foreach(double coordinate in boundingBoxForVoxel.GetCenter().GetArrayOfValues()) {
+                double growth = Math.Abs(coordinate * 0.0001);
+                if(growth > maxValue) {
+                  maxValue = growth;
                 }
               }
               return boundingBoxForVoxel.GrowBoundsBy(maxValue);
@@ -309,20 +309,20 @@ namespace PointsLoader {
             
               double[] min = mOriginalBox.Min.GetArrayOfValues();
               double[] max = mOriginalBox.Max.GetArrayOfValues();
-              double[] range2 = range.GetArrayOfValues();
+              double[] rangeValues = range.GetArrayOfValues();
             
               double defaultLengthOfVoxelSizeInBoxUnits = sDefaultLengthOfVoxelSize.GetValueIn(mBoxUnits);
               for(int i = 0; i < 3; i++) {
                 // Bin count per axis is the extent over 2 m, rounded and never below 1, so real
                 // bins can be up to about 1.5 times or down to about 0.67 times the nominal size.
                 // Example: a 5 m extent gives round(2.5) = 2 bins of 2.5 m.
-                double rr = Math.Round(range2[i] / defaultLengthOfVoxelSizeInBoxUnits);
-                if(rr < 1) {
-                  rr = 1;
+                double numberOfBins = Math.Round(rangeValues[i] / defaultLengthOfVoxelSizeInBoxUnits);
+                if(numberOfBins < 1) {
+                  numberOfBins = 1;
                 }
                 // Box limits are converted into point units here, so later index lookups compare
                 // raw point coordinates without converting each one.
-                mAxisIndexers[i] = new AxisIndexer(ConvertFromBoxUnitToPointUnit(min[i]), ConvertFromBoxUnitToPointUnit(max[i]), (int)rr);
+                mAxisIndexers[i] = new AxisIndexer(ConvertFromBoxUnitToPointUnit(min[i]), ConvertFromBoxUnitToPointUnit(max[i]), (int)numberOfBins);
               }
             }
 
@@ -332,8 +332,8 @@ namespace PointsLoader {
             }
 
             public void FlushAllVoxelsToDisk() {
-              foreach(var zz in GatherAllVoxels()) {
-                zz.Flush();
+              foreach(var voxel in GatherAllVoxels()) {
+                voxel.Flush();
               }
             }
 
@@ -374,12 +374,12 @@ namespace PointsLoader {
               List<Voxel> voxelsInList = GatherAllVoxels();
 
               int numberOfPointsInMemory = 0;
-              foreach(var zz in voxelsInList) {
-                int ttmp;
+              foreach(var voxel in voxelsInList) {
+                int pointsLeftInMemory;
                 // First pass writes out any single voxel holding at least 1 million points, and
                 // totals what remains in memory.
-                zz.FlushIfHasMorePointsThan(MAXIMUM_NUMBER_OF_POINTS_A_VOXEL_CAN_HAVE_BEFORE_FLUSHING, out ttmp);
-                numberOfPointsInMemory += ttmp;
+                voxel.FlushIfHasMorePointsThan(MAXIMUM_NUMBER_OF_POINTS_A_VOXEL_CAN_HAVE_BEFORE_FLUSHING, out pointsLeftInMemory);
+                numberOfPointsInMemory += pointsLeftInMemory;
               }
 
               // When the total still in memory exceeds 20 million, voxels are flushed from the
@@ -392,12 +392,12 @@ namespace PointsLoader {
                 // Groups voxels by their in-memory count so they can be visited in descending
                 // order of size; voxels with equal counts share a key.
                 var colNumOfPoints_toVoxel = new Dictionary<int, List<Voxel>>();
-                foreach(Voxel a in voxelsInList) {
-                  int numberOfPoints = a.GetNumberOfPointsInMemory();
+                foreach(Voxel voxel in voxelsInList) {
+                  int numberOfPoints = voxel.GetNumberOfPointsInMemory();
                   if(colNumOfPoints_toVoxel.ContainsKey(numberOfPoints) == false) {
-                    colNumOfPoints_toVoxel.Add(numberOfPoints, new List<Voxel> { a });
+                    colNumOfPoints_toVoxel.Add(numberOfPoints, new List<Voxel> { voxel });
                   } else {
-                    colNumOfPoints_toVoxel[numberOfPoints].Add(a);
+                    colNumOfPoints_toVoxel[numberOfPoints].Add(voxel);
                   }
                 }
                 List<int> sortedColNumOfPoints = colNumOfPoints_toVoxel.Keys.ToList();
@@ -430,8 +430,8 @@ namespace PointsLoader {
 
                 if(CONTRACTS.ON) {
                   int test = 0;
-                  foreach(var zzz in voxelsInList) {
-                    test += zzz.GetNumberOfPointsInMemory();
+                  foreach(var voxel in voxelsInList) {
+                    test += voxel.GetNumberOfPointsInMemory();
                   }
                   CONTRACTS.Assert(test < MAXIMUM_NUMBER_OF_POINTS_ALLOWED_IN_MEMORY, "must have reduced");
                 }
@@ -513,14 +513,14 @@ namespace PointsLoader {
 
             public IList<VoxelDefinition> GetListOfVoxelDefinitions() {
               List<Voxel> allVoxels = GatherAllVoxels();
-              List<VoxelDefinition> vll = new List<VoxelDefinition>();
-              foreach(var zz in allVoxels) {
-                VoxelDefinition vvv = zz.CreateVoxelDefinition();
-                if(vvv != null) {
-                  vll.Add(vvv);
+              List<VoxelDefinition> voxelDefinitions = new List<VoxelDefinition>();
+              foreach(var voxel in allVoxels) {
+                VoxelDefinition voxelDefinition = voxel.CreateVoxelDefinition();
+                if(voxelDefinition != null) {
+                  voxelDefinitions.Add(voxelDefinition);
                 }
               }  
-              return vll;
+              return voxelDefinitions;
             }
           }
 
@@ -689,13 +689,13 @@ namespace PointsLoader {
               CONTRACTS.Assert(mFilenameToWriteTo.Contains(BATCHID_MACRO), "must contain batch id macro");
 
               oFileToWriteTo = null;
-              string temp;
-              bool worked = FilenameWithMacros.TryReplaceMacro(mFilenameToWriteTo, VOXELID_MACRO, iVoxelID, out temp);
+              string filenameWithVoxelID;
+              bool worked = FilenameWithMacros.TryReplaceMacro(mFilenameToWriteTo, VOXELID_MACRO, iVoxelID, out filenameWithVoxelID);
               if(worked) {
-                string temp2;
-                worked = FilenameWithMacros.TryReplaceMacro(temp, BATCHID_MACRO, iBatchID, out temp2);
+                string filename;
+                worked = FilenameWithMacros.TryReplaceMacro(filenameWithVoxelID, BATCHID_MACRO, iBatchID, out filename);
                 if(worked) {
-                  oFileToWriteTo = temp2;
+                  oFileToWriteTo = filename;
                 }
               }
               return worked;
