@@ -212,14 +212,14 @@ namespace PointsLoader
                 Units iInputUnits,
                 Units iOutputUnits)
             {
-                IList<Point3D> iManagedPointLocations = new List<Point3D>();
+                IList<Point3D> transformedLocations = new List<Point3D>();
 
                 IList<Point3D> locations = mManagedPointCollection.GetLocations();
 
                 // A null location list stays null here, and vGetSize would then throw.
                 if (locations == null)
                 {
-                    iManagedPointLocations = null;
+                    transformedLocations = null;
                 }
                 else
                 {
@@ -227,13 +227,13 @@ namespace PointsLoader
                     {
                         // Units are converted before the transform, so the matrix acts on values
                         // in the output units.
-                        Point3D iPointLoc = pointFileLoc.GetValueIn(iOutputUnits, null, iInputUnits);
+                        Point3D convertedLocation = pointFileLoc.GetValueIn(iOutputUnits, null, iInputUnits);
 
-                        iManagedPointLocations.Add(iTransform.Transform(iPointLoc));
+                        transformedLocations.Add(iTransform.Transform(convertedLocation));
                     }
                 }
 
-                return iManagedPointLocations;
+                return transformedLocations;
             }
 
             protected override int vGetSize()
