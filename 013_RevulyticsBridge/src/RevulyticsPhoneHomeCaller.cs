@@ -173,12 +173,12 @@ namespace RevulyticsBridge
                 if (RUIState.errorCreateArtifacts == state ||
                     RUIState.errorArtifactsAlreadyExist == state)
                 {
-                    string iAppName = iProduct.GetApplicationName();
+                    string appName = iProduct.GetApplicationName();
                     string language = "English";
                     string appVersion = iProduct.GetSoftwareVersionManager().GetApplicationVersionTag();
                     string buildVersion = iProduct.GetBuildIdString();
 
-                    RUIResult setProdDataResult = RevulyticsPhoneHomeCaller.m_RUISDK.SetProductData(iAppName, language,
+                    RUIResult setProdDataResult = RevulyticsPhoneHomeCaller.m_RUISDK.SetProductData(appName, language,
                                                                                                 appVersion, buildVersion);
                     if (setProdDataResult != RUIResult.result_ok)
                     {
