@@ -35,9 +35,9 @@ namespace PointsLoader
         {
             private BaseImpl mImpl;
 
-            public PImpl(BaseImpl iImple)
+            public PImpl(BaseImpl iImpl)
             {
-                mImpl = iImple;
+                mImpl = iImpl;
             }
 
             public void Add(I filteredCollection)
@@ -212,28 +212,28 @@ namespace PointsLoader
                 Units iInputUnits,
                 Units iOutputUnits)
             {
-                IList<Point3D> iManagedPointLocations = new List<Point3D>();
+                IList<Point3D> transformedLocations = new List<Point3D>();
 
                 IList<Point3D> locations = mManagedPointCollection.GetLocations();
 
                 // A null location list stays null here, and vGetSize would then throw.
                 if (locations == null)
                 {
-                    iManagedPointLocations = null;
+                    transformedLocations = null;
                 }
                 else
                 {
-                    foreach (Point3D ppointFileLoc in locations)
+                    foreach (Point3D pointFileLoc in locations)
                     {
                         // Units are converted before the transform, so the matrix acts on values
                         // in the output units.
-                        Point3D iPointLoc = ppointFileLoc.GetValueIn(iOutputUnits, null, iInputUnits);
+                        Point3D convertedLocation = pointFileLoc.GetValueIn(iOutputUnits, null, iInputUnits);
 
-                        iManagedPointLocations.Add(iTransform.Transform(iPointLoc));
+                        transformedLocations.Add(iTransform.Transform(convertedLocation));
                     }
                 }
 
-                return iManagedPointLocations;
+                return transformedLocations;
             }
 
             protected override int vGetSize()
@@ -259,14 +259,14 @@ namespace PointsLoader
         /// </summary>
         private class Addable : BaseImpl
         {
-            private const bool CANBAADDEDTO = true;
+            private const bool CANBEADDEDTO = true;
 
             private List<Point3D> mLocations = new List<Point3D>();
             private List<Color> mColors = new List<Color>();
             private List<Vector3D> mNormals = new List<Vector3D>();
 
             public Addable()
-                : base(CANBAADDEDTO)
+                : base(CANBEADDEDTO)
             {
 
             }

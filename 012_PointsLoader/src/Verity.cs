@@ -39,7 +39,7 @@ namespace PointsLoader {
         OrientedBoundingBox mOBB;
 
         PointNodeCollection.I mInternalCollection;
-        static int sMaxPointsToPutInFIle = 260000;
+        static int sMaxPointsToPutInFile = 260000;
 
         public Concrete(string iOutPutPath, string iOutputNameTemplate) {
           mOutputNameTemplate = iOutputNameTemplate;
@@ -126,7 +126,7 @@ namespace PointsLoader {
               } else {
                 // A buffer is written only once it holds more than 260000 points, so a batch file
                 // can exceed that by up to one incoming collection.
-                if(numberOfPointsInCollection > sMaxPointsToPutInFIle) {
+                if(numberOfPointsInCollection > sMaxPointsToPutInFile) {
                   okToWrite = true;
                 } else {
                   CONTRACTS.Assert(okToWrite == false, "do not write");
@@ -138,7 +138,7 @@ namespace PointsLoader {
                 // new buffer without copying.
                 mInternalCollection = null;
               } else {
-                CONTRACTS.Assert(mInternalCollection.GetSize() < sMaxPointsToPutInFIle, "must be smaller");
+                CONTRACTS.Assert(mInternalCollection.GetSize() < sMaxPointsToPutInFile, "must be smaller");
               }
             }
           }
@@ -287,20 +287,20 @@ namespace PointsLoader {
             /// </summary>
             static BoundingBox ModifyBox(BoundingBox boundingBoxForVoxel) {
               double maxValue = 0;
-              foreach(double a in boundingBoxForVoxel.GetCenter().GetArrayOfValues()) {
-                double zz = Math.Abs(a * 0.0001);
-                if(zz > maxValue) {
-                  maxValue = zz;
+              foreach(double coordinate in boundingBoxForVoxel.GetCenter().GetArrayOfValues()) {
+                double growth = Math.Abs(coordinate * 0.0001);
+                if(growth > maxValue) {
+                  maxValue = growth;
                 }
               }
               return boundingBoxForVoxel.GrowBoundsBy(maxValue);
             }
 
             void CreateVoxelStructure() {
-              SetUpVoxelIndicies();
+              SetUpVoxelIndices();
             }
 
-            void SetUpVoxelIndicies() {
+            void SetUpVoxelIndices() {
               Vector3D range = Point3D.Subtract(mOriginalBox.Max, mOriginalBox.Min);
               if(CONTRACTS.ON) {
                 Vector3D l111 = new Vector3D(1, 1, 1);
@@ -309,33 +309,31 @@ namespace PointsLoader {
             
               double[] min = mOriginalBox.Min.GetArrayOfValues();
               double[] max = mOriginalBox.Max.GetArrayOfValues();
-              double[] range2 = range.GetArrayOfValues();
+              double[] rangeValues = range.GetArrayOfValues();
             
-              double défaultLengthOfVoxelSizeInBoxUnits = sDefaultLengthOfVoxelSize.GetValueIn(mBoxUnits);
+              double defaultLengthOfVoxelSizeInBoxUnits = sDefaultLengthOfVoxelSize.GetValueIn(mBoxUnits);
               for(int i = 0; i < 3; i++) {
                 // Bin count per axis is the extent over 2 m, rounded and never below 1, so real
                 // bins can be up to about 1.5 times or down to about 0.67 times the nominal size.
                 // Example: a 5 m extent gives round(2.5) = 2 bins of 2.5 m.
-                double rr = Math.Round(range2[i] / défaultLengthOfVoxelSizeInBoxUnits);
-                if(rr < 1) {
-                  rr = 1;
+                double numberOfBins = Math.Round(rangeValues[i] / defaultLengthOfVoxelSizeInBoxUnits);
+                if(numberOfBins < 1) {
+                  numberOfBins = 1;
                 }
-                int nn = (int)rr;
                 // Box limits are converted into point units here, so later index lookups compare
                 // raw point coordinates without converting each one.
-                AxisIndexer refg = new AxisIndexer(ConvertFromBoxUnitToPointUnit(min[i]), ConvertFromBoxUnitToPointUnit(max[i]), nn);
-                mAxisIndexers[i] = refg;
+                mAxisIndexers[i] = new AxisIndexer(ConvertFromBoxUnitToPointUnit(min[i]), ConvertFromBoxUnitToPointUnit(max[i]), (int)numberOfBins);
               }
             }
 
-            double ConvertFromBoxUnitToPointUnit(double ivalueInBoxUnit) {
-              Length l = new Length(ivalueInBoxUnit, mBoxUnits);
+            double ConvertFromBoxUnitToPointUnit(double iValueInBoxUnit) {
+              Length l = new Length(iValueInBoxUnit, mBoxUnits);
               return l.GetValueIn(mIncomingPointUnits);
             }
 
             public void FlushAllVoxelsToDisk() {
-              foreach(var zz in GatherAllVoxels()) {
-                zz.Flush();
+              foreach(var voxel in GatherAllVoxels()) {
+                voxel.Flush();
               }
             }
 
@@ -355,11 +353,11 @@ namespace PointsLoader {
 
               // Points outside the grid on any axis are dropped here, after being counted and
               // reported.
-              int[] voxelIndicies = TryFindIndicies(location);
-              if(voxelIndicies != null) {
-                CreateVoxelIfNotThere(voxelIndicies);
+              int[] voxelIndices = TryFindIndices(location);
+              if(voxelIndices != null) {
+                CreateVoxelIfNotThere(voxelIndices);
 
-                Store(voxelIndicies, ref location, ref color, ref vector3D);
+                Store(voxelIndices, ref location, ref color, ref vector3D);
 
                 mPointsProcessedSinceLastFlush++;
                 mTotalPointsProcessed++;
@@ -376,12 +374,12 @@ namespace PointsLoader {
               List<Voxel> voxelsInList = GatherAllVoxels();
 
               int numberOfPointsInMemory = 0;
-              foreach(var zz in voxelsInList) {
-                int ttmp;
+              foreach(var voxel in voxelsInList) {
+                int pointsLeftInMemory;
                 // First pass writes out any single voxel holding at least 1 million points, and
                 // totals what remains in memory.
-                zz.FlushIfHasMorePointsThan(MAXIMUM_NUMBER_OF_POINTS_A_VOXEL_CAN_HAVE_BEFORE_FLUSHING, out ttmp);
-                numberOfPointsInMemory += ttmp;
+                voxel.FlushIfHasMorePointsThan(MAXIMUM_NUMBER_OF_POINTS_A_VOXEL_CAN_HAVE_BEFORE_FLUSHING, out pointsLeftInMemory);
+                numberOfPointsInMemory += pointsLeftInMemory;
               }
 
               // When the total still in memory exceeds 20 million, voxels are flushed from the
@@ -394,12 +392,12 @@ namespace PointsLoader {
                 // Groups voxels by their in-memory count so they can be visited in descending
                 // order of size; voxels with equal counts share a key.
                 var colNumOfPoints_toVoxel = new Dictionary<int, List<Voxel>>();
-                foreach(Voxel a in voxelsInList) {
-                  int numberOfPoints = a.GetNumberOfPointsInMemory();
+                foreach(Voxel voxel in voxelsInList) {
+                  int numberOfPoints = voxel.GetNumberOfPointsInMemory();
                   if(colNumOfPoints_toVoxel.ContainsKey(numberOfPoints) == false) {
-                    colNumOfPoints_toVoxel.Add(numberOfPoints, new List<Voxel> { a });
+                    colNumOfPoints_toVoxel.Add(numberOfPoints, new List<Voxel> { voxel });
                   } else {
-                    colNumOfPoints_toVoxel[numberOfPoints].Add(a);
+                    colNumOfPoints_toVoxel[numberOfPoints].Add(voxel);
                   }
                 }
                 List<int> sortedColNumOfPoints = colNumOfPoints_toVoxel.Keys.ToList();
@@ -432,25 +430,25 @@ namespace PointsLoader {
 
                 if(CONTRACTS.ON) {
                   int test = 0;
-                  foreach(var zzz in voxelsInList) {
-                    test += zzz.GetNumberOfPointsInMemory();
+                  foreach(var voxel in voxelsInList) {
+                    test += voxel.GetNumberOfPointsInMemory();
                   }
                   CONTRACTS.Assert(test < MAXIMUM_NUMBER_OF_POINTS_ALLOWED_IN_MEMORY, "must have reduced");
                 }
               }
             }
 
-            void Store(int[] voxelIndicies, ref Point3D location, ref Color color, ref Vector3D vector3D) {
-              mVoxels[voxelIndicies[0]][voxelIndicies[1]][voxelIndicies[2]].Add(ref location, ref color, ref vector3D);
+            void Store(int[] voxelIndices, ref Point3D location, ref Color color, ref Vector3D vector3D) {
+              mVoxels[voxelIndices[0]][voxelIndices[1]][voxelIndices[2]].Add(ref location, ref color, ref vector3D);
             }
 
             /// <summary>
             /// Builds the three nested dictionary levels in order x, y, z; each level must exist
             /// before the next is indexed.
             /// </summary>
-            void CreateVoxelIfNotThere(int[] voxelIndicies) {
+            void CreateVoxelIfNotThere(int[] voxelIndices) {
               for(int i = 0; i < 3; i++) {
-                int indexToCreateIfNotThere = voxelIndicies[i];
+                int indexToCreateIfNotThere = voxelIndices[i];
 
                 switch(i) {
                   case 0:
@@ -459,34 +457,34 @@ namespace PointsLoader {
                     }
                     break;
                   case 1:
-                    if(mVoxels[voxelIndicies[0]].ContainsKey(indexToCreateIfNotThere) == false) {
-                      mVoxels[voxelIndicies[0]][indexToCreateIfNotThere] = new Dictionary<int, Voxel>();
+                    if(mVoxels[voxelIndices[0]].ContainsKey(indexToCreateIfNotThere) == false) {
+                      mVoxels[voxelIndices[0]][indexToCreateIfNotThere] = new Dictionary<int, Voxel>();
                     }
 
                     break;
                   case 2:
-                    if(mVoxels[voxelIndicies[0]][voxelIndicies[1]].ContainsKey(indexToCreateIfNotThere) == false) {
-                      BoundingBox boundingBoxForVoxel = GetBoundingBoxFor(voxelIndicies);
+                    if(mVoxels[voxelIndices[0]][voxelIndices[1]].ContainsKey(indexToCreateIfNotThere) == false) {
+                      BoundingBox boundingBoxForVoxel = GetBoundingBoxFor(voxelIndices);
                       string Identifier = string.Empty;
                       for(int j = 0; j < 3; j++) {
                         // The identifier pads each index to four digits, so file names sort by
                         // index for indices up to 9999.
-                        Identifier += voxelIndicies[j].ToString("D4") + "_";
+                        Identifier += voxelIndices[j].ToString("D4") + "_";
                       }
 
-                      mVoxels[voxelIndicies[0]][voxelIndicies[1]][indexToCreateIfNotThere] = new Voxel(Identifier, boundingBoxForVoxel, mFilenameTemplate);
+                      mVoxels[voxelIndices[0]][voxelIndices[1]][indexToCreateIfNotThere] = new Voxel(Identifier, boundingBoxForVoxel, mFilenameTemplate);
                     }
                     break;
                 }
               }
             }
 
-            BoundingBox GetBoundingBoxFor(int[] voxelIndicies) {
+            BoundingBox GetBoundingBoxFor(int[] voxelIndices) {
               double[] bottom = new double[3];
               double[] top = new double[3];
               for(int i = 0; i < 3; i++) {
-                bottom[i] = mAxisIndexers[i].GetBottomOfBin(voxelIndicies[i]);
-                top[i] = mAxisIndexers[i].GetTopOfBin(voxelIndicies[i]);
+                bottom[i] = mAxisIndexers[i].GetBottomOfBin(voxelIndices[i]);
+                top[i] = mAxisIndexers[i].GetTopOfBin(voxelIndices[i]);
               }
 
               Point3D p1 = new Point3D(bottom[0], bottom[1], bottom[2]);
@@ -494,7 +492,7 @@ namespace PointsLoader {
               return new BoundingBox(p1, p2);
             }
 
-            int[] TryFindIndicies(Point3D point3D) {
+            int[] TryFindIndices(Point3D point3D) {
               PointsOutsideBoundingBox.ErrorManager.I em = PointsOutsideBoundingBox.ErrorManager.GetSingleton();    
               double[] locationToFind = point3D.GetArrayOfValues();
               int[] toReturn = new int[3];
@@ -515,14 +513,14 @@ namespace PointsLoader {
 
             public IList<VoxelDefinition> GetListOfVoxelDefinitions() {
               List<Voxel> allVoxels = GatherAllVoxels();
-              List<VoxelDefinition> vll = new List<VoxelDefinition>();
-              foreach(var zz in allVoxels) {
-                VoxelDefinition vvv = zz.CreateVoxelDefinition();
-                if(vvv != null) {
-                  vll.Add(vvv);
+              List<VoxelDefinition> voxelDefinitions = new List<VoxelDefinition>();
+              foreach(var voxel in allVoxels) {
+                VoxelDefinition voxelDefinition = voxel.CreateVoxelDefinition();
+                if(voxelDefinition != null) {
+                  voxelDefinitions.Add(voxelDefinition);
                 }
               }  
-              return vll;
+              return voxelDefinitions;
             }
           }
 
@@ -686,18 +684,18 @@ namespace PointsLoader {
               mOutPutPath = iOutPutPath;
             }
 
-            internal bool TryGetFilename(string iVoxelID, string iBatchID, out string fileTowriteTo) {
+            internal bool TryGetFilename(string iVoxelID, string iBatchID, out string oFileToWriteTo) {
               CONTRACTS.Assert(mFilenameToWriteTo.Contains(VOXELID_MACRO), "must contain voxel id macro");
               CONTRACTS.Assert(mFilenameToWriteTo.Contains(BATCHID_MACRO), "must contain batch id macro");
 
-              fileTowriteTo = null;
-              string temp;
-              bool worked = FilenameWithMacros.TryReplaceMacro(mFilenameToWriteTo, VOXELID_MACRO, iVoxelID, out temp);
+              oFileToWriteTo = null;
+              string filenameWithVoxelID;
+              bool worked = FilenameWithMacros.TryReplaceMacro(mFilenameToWriteTo, VOXELID_MACRO, iVoxelID, out filenameWithVoxelID);
               if(worked) {
-                string temp2;
-                worked = FilenameWithMacros.TryReplaceMacro(temp, BATCHID_MACRO, iBatchID, out temp2);
+                string filename;
+                worked = FilenameWithMacros.TryReplaceMacro(filenameWithVoxelID, BATCHID_MACRO, iBatchID, out filename);
                 if(worked) {
-                  fileTowriteTo = temp2;
+                  oFileToWriteTo = filename;
                 }
               }
               return worked;
