@@ -16,7 +16,7 @@ using VerityCore;
 using Xunit;
 using Nw = Autodesk.Navisworks.Api;
 
-// 015 (J5-J11): the licence stand-ins refuse, so the commands' own work is run behind the licence
+// 015: the licence stand-ins refuse, so the commands' own work is run behind the licence
 // check, through the binders the product's host view models make (as NavisworksButtonPressExecutioner
 // does after its gate); the refusal itself is driven through the plug-in's entries.
 [Collection("Navisworks host")]
